@@ -86,7 +86,7 @@ namespace Ralranor.Text.Html
 						}
 						else
 						{
-							htmltr.InLay += new TD(s.ToString());
+							htmltr.InLay += new TD(s.ToString()).ToHtml(configuration);
 						}
 					}
 					

@@ -170,12 +170,12 @@ namespace Ralranor.Text.Html
 
         public override string ToHtml(IHtmlBuilderConfiguration configuration)
         {
-            // When NoRap is true, the attribute is written as the literal text " norap ".
+            // When NoRap is true, the attribute is written as the literal text " nowrap ".
             Attributes =
                 ((m_Alignment == null) ? "" : m_Alignment.ToHtml(configuration)) +
                 ((m_VAlignment == null) ? "" : m_VAlignment.ToHtml(configuration)) +
                 ((m_width == null) ? "" : m_width.ToHtml(configuration)) +
-                ((m_bNoRap) ? " norap ": "") +
+                ((m_bNoRap) ? " nowrap ": "") +
                 ((m_height == null) ? "" : m_height.ToHtml(configuration)) +
                 ((m_colspan == null) ? "" : m_colspan.ToHtml(configuration)) +
                 ((m_rowspan == null) ? "" : m_rowspan.ToHtml(configuration)) +
