@@ -1,5 +1,4 @@
 using System;
-using Ralranor.Localization;
 
 namespace Ralranor
 {
