@@ -1,0 +1,22 @@
+using System;
+
+using Ralranor.ExceptionBase;
+
+namespace Ralranor.Security.Cryptography
+{
+	/// <summary>
+	/// Ausnahme bei Verschlüsselung, Entschlüsselung oder Hash-Berechnung.
+	/// </summary>
+	public class CryptoException : RalranorException
+	{
+		public CryptoException(string message, string source)
+			: base(message, source)
+		{
+		}
+
+		public CryptoException(string message, string source, Exception innerException)
+			: base(message, source, innerException)
+		{
+		}
+	}
+}
