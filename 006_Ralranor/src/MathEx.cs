@@ -32,13 +32,14 @@ namespace Ralranor
 			if (NumberToRound > 0 && digit > 0)
 			{
 				// Adds half a unit before cutting off the rest, which rounds halves upwards. The
-				// scale is derived from digit*10 and digit*100, not from a power of ten. Example:
-				// digit 1 turns 2.35 into 2.4 by 2.4*10 = 24, then 24/10.
-				NumberToRound = NumberToRound + (new decimal(5) / ((decimal) digit * 100));
+				// scale is ten to the power of digit. Example: digit 1 turns 2.35 into 2.4 by
+				// 2.4*10 = 24, then 24/10.
+				decimal scale = (decimal) Math.Pow(10, digit);
+				NumberToRound = NumberToRound + (new decimal(5) / (scale * 10));
 
-				int roundto = (int) (NumberToRound * (digit*10)); 
+				int roundto = (int) (NumberToRound * scale); 
 
-				return (((decimal) roundto) / (digit*10));
+				return (((decimal) roundto) / scale);
 			}
 			else
 				return Math.Round(NumberToRound, digit);

@@ -35,6 +35,7 @@ namespace TorraLor.Tests.Ralranor
 		{
 			Assert.Equal(2.4m, MathEx.RoundKaufmann(2.35m, 1));
 			Assert.Equal(2.3m, MathEx.RoundKaufmann(2.34m, 1));
+			Assert.Equal(1.24m, MathEx.RoundKaufmann(1.235m, 2));
 			Assert.Equal(-10, MathEx.Abrunden10(-17));
 
 			decimal value;
