@@ -29,6 +29,7 @@ namespace Ralranor.Threading
 
 		private bool m_ThreadStarted;
 		private bool m_ThreadFinished;
+		private volatile bool m_StopRequested;
 
 		#endregion
 
@@ -65,6 +66,7 @@ namespace Ralranor.Threading
 				if ( !m_ThreadStarted)
 				{
 					m_ThreadFinished = false;
+					m_StopRequested = false;
 					// Started, aborted and suspended events are manual-reset and stay signalled
 					// once set; shutdown, suspend and resume are auto-reset and are consumed by
 					// one wait.
@@ -114,6 +116,7 @@ namespace Ralranor.Threading
 				{
 					// Resume is also set so a thread parked in CheckState's suspend wait wakes up
 					// and sees the shutdown.
+					m_StopRequested = true;
 					m_ThreadShutdownEvent.Set();
 					m_ThreadResumeEvent.Set();
 					// With TimeSpan.MaxValue this waits for the thread to finish on its own; on a
@@ -218,6 +221,14 @@ namespace Ralranor.Threading
 		}
 
 		/// <summary>
+		/// Gibt den Wert zurück, der angibt, ob der Thread weiterarbeiten soll; false, sobald Stop aufgerufen wurde.
+		/// </summary>
+		protected bool Enabled
+		{
+			get {return !m_StopRequested;}
+		}
+
+		/// <summary>
 		/// Prüft, ob der Thread weiterarbeiten soll. Als Default wird eine Zeitspanne von 1 Sekunde verwendet.
 		/// </summary>
 		/// <returns>
@@ -239,6 +250,20 @@ namespace Ralranor.Threading
 		{
 			int indexTriggeredEvent;
 			return CheckState( stateChangeWaitTime, new NativeEvent[]{}, out indexTriggeredEvent);
+		}
+
+		/// <summary>
+		/// Prüft, ob der Thread weiterarbeiten soll.
+		/// </summary>
+		/// <param name="stateChangeWaitTime">Zeitspanne, um auf den Wechsel von Suspend- zu Resume-State zu warten.</param>
+		/// <param name="additionalEvents">Zusätzliche Ereignisse, auf die gewartet werden soll.</param>
+		/// <returns>
+		/// <see langword="true"/>, wenn der Thread weiterarbeiten soll, ansonsten <see langword="false"/>.
+		/// </returns>
+		protected bool CheckState( TimeSpan stateChangeWaitTime, NativeEvent[] additionalEvents)
+		{
+			int indexTriggeredEvent;
+			return CheckState( stateChangeWaitTime, additionalEvents, out indexTriggeredEvent);
 		}
 
 		/// <summary>

@@ -1,0 +1,139 @@
+using System;
+using System.Collections;
+using System.Threading;
+using Ralranor.Collections;
+using Ralranor.Log;
+using Ralranor.Threading;
+using Xunit;
+
+namespace TorraLor.Tests.Ralranor
+{
+	public class ThreadingTests
+	{
+		/// <summary>A worker as CGCom's dispatcher runs: waits on the queue while Enabled.</summary>
+		class QueueWorker : ThreadBase
+		{
+			public readonly WaitableQueue Queue = new WaitableQueue();
+			public readonly ArrayList Taken = ArrayList.Synchronized(new ArrayList());
+			public readonly ManualResetEvent Ended = new ManualResetEvent(false);
+
+			protected override void ThreadMethod()
+			{
+				while (Enabled)
+				{
+					while (Queue.Count > 0)
+						Taken.Add(Queue.Dequeue());
+					CheckState(TimeSpan.MaxValue, new NativeEvent[] { Queue.EnqueuedEvent });
+				}
+				Ended.Set();
+			}
+		}
+
+		static bool WaitFor(Func<bool> condition)
+		{
+			for (int i = 0; i < 200 && !condition(); i++)
+				Thread.Sleep(10);
+			return condition();
+		}
+
+		[Fact]
+		public void WorkerTakesWhatIsEnqueuedAndStops()
+		{
+			QueueWorker worker = new QueueWorker();
+			worker.Start();
+			Assert.True(worker.IsRunning);
+
+			worker.Queue.Enqueue("a");
+			worker.Queue.Enqueue("b");
+			Assert.True(WaitFor(() => worker.Taken.Count == 2));
+			Assert.Equal("a", worker.Taken[0]);
+
+			worker.Stop();
+			Assert.True(worker.Ended.WaitOne(0));
+			Assert.False(worker.IsRunning);
+		}
+
+		/// <summary>A worker as TcpCommunication's sender runs: CheckState tells which event woke it.</summary>
+		class IndexWorker : ThreadBase
+		{
+			public readonly NativeEvent Work = new NativeEvent(false, false);
+			public int LastIndex = -2;
+			public int Rounds;
+
+			protected override void ThreadMethod()
+			{
+				int index = 0;
+				while (CheckState(TimeSpan.MaxValue, new NativeEvent[] { Work }, out index))
+				{
+					LastIndex = index;
+					Rounds++;
+				}
+			}
+		}
+
+		[Fact]
+		public void CheckStateReportsTheEventAndEndsOnStop()
+		{
+			IndexWorker worker = new IndexWorker();
+			worker.Start();
+			worker.Work.Set();
+			Assert.True(WaitFor(() => worker.Rounds == 1));
+			Assert.Equal(0, worker.LastIndex);
+
+			worker.Suspend();
+			worker.Work.Set();
+			Thread.Sleep(50);
+			Assert.Equal(1, worker.Rounds);
+			worker.Resume();
+			Assert.True(WaitFor(() => worker.Rounds == 2));
+
+			worker.Stop();
+			Assert.False(worker.IsRunning);
+		}
+
+		class Sum : AsyncRequest
+		{
+			public int Result;
+			public bool Fail;
+
+			public Sum(ILogger logger) : base(logger) { }
+
+			public override void DoAsyncRequest()
+			{
+				if (Fail)
+					throw new InvalidOperationException("failed");
+				Result = 1 + 2;
+			}
+
+			public void End() { EndInternal(false); }
+		}
+
+		[Fact]
+		public void RequestManagerCompletesARequestAndRejectsASecondWhilePending()
+		{
+			AsyncRequestManager manager = new AsyncRequestManager(new LogNull());
+			Sum sum = new Sum(new LogNull());
+			ManualResetEvent called = new ManualResetEvent(false);
+
+			IAsyncResult result = manager.BeginRequest(sum, r => called.Set(), "state");
+			Assert.True(called.WaitOne(2000));
+			Assert.True(result.IsCompleted);
+			Assert.Equal("state", result.AsyncState);
+			manager.ValidateRequest(result);
+			sum.End();
+			Assert.Equal(3, sum.Result);
+			Assert.Throws<InvalidOperationException>(() => sum.End());
+			Assert.Throws<InvalidOperationException>(() => manager.ValidateRequest(new Sum(new LogNull())));
+		}
+
+		[Fact]
+		public void RequestExceptionIsThrownByEnd()
+		{
+			Sum sum = new Sum(new LogNull());
+			sum.Fail = true;
+			sum.Begin(null, null);
+			Assert.True(sum.AsyncWaitHandle.WaitOne());
+			Assert.Throws<InvalidOperationException>(() => sum.End());
+		}
+	}
+}
