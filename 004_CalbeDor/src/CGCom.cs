@@ -220,7 +220,7 @@ namespace CalbeDor
             }
         }
 
-        public void AddRequest(int id, string command, string[] parameters)
+        public void AddRequest(int id, string command, params string[] parameters)
         {
             AddRequest(id, command, parameters, TimeSpan.FromSeconds(0));
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Ralranor.Collections;
-using Ralranor.Exceptions;
+using Ralranor.ExceptionBase;
 using Ralranor.Threading;
 using System.Net;
 using System.Net.Sockets;
@@ -189,7 +189,7 @@ namespace CalbeDor
       {
         int waitResult = 0;
 
-        while(this.CheckState(TimeSpan.MaxValue, new NativeEvent[] {SendQueue.EnqueuedEvent}, ref waitResult)) 
+        while(this.CheckState(TimeSpan.MaxValue, new NativeEvent[] {SendQueue.EnqueuedEvent}, out waitResult)) 
         {
           if(waitResult == 0) 
           {

@@ -551,7 +551,7 @@ namespace CalbeDor
 			{
 				int waitResult = 0;
 
-				while(this.CheckState(TimeSpan.MaxValue, new NativeEvent [] {IncomingQueue.EnqueuedEvent}, ref waitResult)) 
+				while(this.CheckState(TimeSpan.MaxValue, new NativeEvent [] {IncomingQueue.EnqueuedEvent}, out waitResult)) 
 				{
 					// wenn Daten in die Eingangswarteschlange gegeben wurden, dann wird jetzt geparst!
 					if (waitResult == 0) 

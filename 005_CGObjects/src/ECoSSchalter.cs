@@ -18,7 +18,7 @@ namespace CGObjects
 			// shows "001" and 100011 shows "012".
 			return
 				string.Format(
-					CGMisc.Localization.GetString("Schalter {0}"),
+					Ralranor.Localization.Resource.GetString("Schalter {0}"),
 					(m_ID-100000+1).ToString().PadLeft(3, '0'));
 		}
 
