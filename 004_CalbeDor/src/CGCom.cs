@@ -100,12 +100,12 @@ namespace CalbeDor
         }
 
         /// <summary>
-        /// Returns true while the send buffer still holds unconfirmed bytes, so true means "busy"
-        /// despite the name. Callers should read it as the inverse of idle.
+        /// Returns true once the send buffer holds no unconfirmed bytes, that is when every request
+        /// sent has had its reply.
         /// </summary>
         public bool Idle
         {
-            get { return SendBufferLength > 0; }
+            get { return SendBufferLength == 0; }
         }
 
         public int SendBufferLength

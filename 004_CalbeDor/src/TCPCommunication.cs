@@ -346,9 +346,8 @@ namespace CalbeDor
         // ist noch was im Puffer? dann IdleChanged auslösen
         if(m_OnIdleChanged != null) 
         {
-          // The idle flag passed out is derived from the read buffer count, not from the send
-          // count just set.
-          m_OnIdleChanged(m_TcpReadBufferUsedLength > 0);
+          // The idle flag passed out is true once the send count just set is zero.
+          m_OnIdleChanged(m_TcpSendBufferUsedLength == 0);
         }
       }
     }
