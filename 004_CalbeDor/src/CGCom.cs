@@ -100,12 +100,12 @@ namespace CalbeDor
         }
 
         /// <summary>
-        /// Returns true once the send buffer holds no unconfirmed bytes, that is when every request
-        /// sent has had its reply.
+        /// Returns true once no request is outstanding, that is when every request added, sent or
+        /// still queued, has had its reply.
         /// </summary>
         public bool Idle
         {
-            get { return SendBufferLength == 0; }
+            get { return RequestsRunning.Count == 0; }
         }
 
         public int SendBufferLength
