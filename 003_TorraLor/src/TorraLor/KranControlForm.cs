@@ -83,8 +83,10 @@ namespace TorraLor
 			m_Label3.Text = m_Ini.GetKey(String.Format("Kran_{0}", index+1), "AchseX2Text", "Achse X2");
 			m_Label4.Text = m_Ini.GetKey(String.Format("Kran_{0}", index+1), "AchseY2Text", "Achse Y2");
 
-			// If the setting is empty or no decoder matches, m_LokB keeps the decoder of the
-			// previously selected crane.
+			// If the setting is empty or no decoder matches, the crane has no m_LokB (nor m_LokH
+			// below), so it never drives the decoder of the previously selected crane.
+			m_LokB = null;
+			m_LokH = null;
 			string t = m_Ini.GetKey(String.Format("Kran_{0}", index+1), "LokB", "");
 			if (t != "")
 				foreach (CGObjects.ECoSLok loc in m_ECoSControl.ECoSLokList)

@@ -578,7 +578,7 @@ namespace TorraLor
 					//
 					// load lok, soliarcit and s88 data
 					//
-					if (!ECoSControl.Init(ref errMsg, false, 0, 0, 0, 0))
+					if (!ECoSControl.Init(out errMsg, false, 0, 0, 0, 0))
 					{
 						MessageBox.Show(errMsg, "Fehler");
 						// Clearing the instance makes ECOS_Connected false, so the next Init click
@@ -1386,8 +1386,8 @@ namespace TorraLor
 		}
 		private string m_ProgPath = "";
 		/// <summary>
-		/// CodeBase is a file URI, so its "file:\" prefix left after GetDirectoryName is stripped
-		/// to get a plain path for the icon lookups.
+		/// CodeBase is a file URI, so its local path gives the program folder, where host.ini and
+		/// the icons are looked up.
 		/// </summary>
 		private void MainForm_Load(object sender, EventArgs e)
 		{
@@ -1396,9 +1396,7 @@ namespace TorraLor
 				this.Text,
 				System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Major,
 				System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Minor);
-			m_ProgPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-			if (m_ProgPath.StartsWith(@"file:\"))
-				m_ProgPath = m_ProgPath.Substring(@"file:\".Length);
+			m_ProgPath = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 			EnableControls(false);
 			SetButtonStats();
 
@@ -1407,9 +1405,7 @@ namespace TorraLor
 
 			try
 			{
-				string iniPath = System.IO.Path.Combine(
-					System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase),
-					"host.ini");
+				string iniPath = System.IO.Path.Combine(m_ProgPath, "host.ini");
 				m_Ini = new CalbeDor.INIFile(iniPath);
 				if (m_Ini != null)
 				{
