@@ -209,7 +209,9 @@ namespace CalbeDor
             try
             {
                 TcpRequest request = new TcpRequest(id, command, parameters, waitForSend);
-                RequestsRunning.Add(request);
+                // The worker removes answered requests from the same list: both sides lock it.
+                lock (RequestsRunning)
+                    RequestsRunning.Add(request);
                 // Yields the rest of the time slice between registering and enqueueing the
                 // request.
                 System.Threading.Thread.Sleep(0);
@@ -322,6 +324,7 @@ namespace CalbeDor
             {
                 try
                 {
+                    lock (RequestsRunning)
                     foreach (TcpRequest request in RequestsRunning)
                     {
                         if (!request.Send)

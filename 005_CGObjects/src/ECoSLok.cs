@@ -337,13 +337,15 @@ namespace CGObjects
 								if (m_OnLokStartStop != null)
 									m_OnLokStartStop(messageID, true);
 							}
-							if (value != m_Speed)
-							{
-								if (m_OnLokSpeedChanged != null)
-									m_OnLokSpeedChanged(messageID, m_Speed, value);
-							}
+							int speedOld = m_Speed;
 							m_SpeedLastSet = DateTime.Now;
 							m_Speed = value;
+							// Raised once the new speed is stored, so a handler reading Speed sees it.
+							if (value != speedOld)
+							{
+								if (m_OnLokSpeedChanged != null)
+									m_OnLokSpeedChanged(messageID, speedOld, value);
+							}
 							ResumeWorkerThread();
 							// -999 marks SpeedReal as unknown; the first received speed then seeds
 							// it directly, signed by direction, instead of ramping from it.

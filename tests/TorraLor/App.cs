@@ -195,14 +195,20 @@ namespace TorraLor.Tests.Forms
 
 		public void Dispose()
 		{
-			if ((bool)Call("ECOS_Connected"))
+			try
 			{
-				Settle();
-				Call("ECOS_Deinit");
+				if ((bool)Call("ECOS_Connected"))
+				{
+					Settle();
+					Call("ECOS_Deinit");
+				}
+				Main.Dispose();
 			}
-			Main.Dispose();
-			m_BoxTimer.Dispose();
-			Station.Stop();
+			finally
+			{
+				m_BoxTimer.Dispose();
+				Station.Stop();
+			}
 		}
 	}
 }
