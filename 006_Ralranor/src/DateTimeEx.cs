@@ -1,4 +1,5 @@
 using System;
+using Ralranor.Localization;
 
 namespace Ralranor
 {

@@ -42,7 +42,7 @@ namespace Ralranor.Io
 			get
 			{
 				// Zustand aktualisieren
-				Refresh(false);
+				Refresh(true);
 
 				// Daten gültig?
 				if (!AttributeDataValid)

@@ -1,0 +1,12 @@
+namespace Ralranor.Io
+{
+	/// <summary>
+	/// Das detailierte Ergebnis eines Inhaltsvergleichs.
+	/// </summary>
+	public enum CompareContentResultDetails
+	{
+		Ok,
+		FirstSourceNotReadable,
+		SecondSourceNotReadable
+	}
+}

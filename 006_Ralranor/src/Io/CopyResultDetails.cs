@@ -1,0 +1,12 @@
+namespace Ralranor.Io
+{
+	/// <summary>
+	/// Das detailierte Ergebnis einer Kopie.
+	/// </summary>
+	public enum CopyResultDetails
+	{
+		Ok,
+		SourceNotReadable,
+		DestinationNotWritable
+	}
+}

@@ -1,0 +1,14 @@
+namespace Ralranor.Io
+{
+	/// <summary>
+	/// Das detailierte Ergebnis eines Merges (siehe DirectoryHelper.Merge).
+	/// </summary>
+	public enum MergeResultDetails
+	{
+		Ok,
+		FirstSourceDirectoryNotReadable,
+		SecondSourceDirectoryNotReadable,
+		DestinationDirectoryNotWritable,
+		Conflict
+	}
+}
