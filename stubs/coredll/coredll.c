@@ -41,8 +41,34 @@
  *   WIN32_FILE_ATTRIBUTE_DATA, 36 bytes: 0 attributes, 4 creation, 12 last access, 20 last write,
  *     28 size high, 32 size low.
  *
- * Not here (the CE platform calls of a later issue): DeviceIoControl, FindWindow, SetWindowPos,
- * SystemParametersInfo and the service calls.
+ * Devices (CreateFile of a CE device name, three letters, a digit and a colon; DeviceIoControl):
+ * - "PMX0:", the power-manager driver. It keeps what the set calls send and returns it on the get
+ *   calls (permit power-off, permit auto power-off, device lock, configuration; idle timeout and
+ *   enable are kept only). Its first open creates the service's named events
+ *   POWER_WATCHER_EVENT_INACTIVITY, _POWER_ON and _POWER_DOWN (manual reset, never signalled by
+ *   the stand-in except _POWER_DOWN: IOCTL_PMX_POWER_OFF pulses it, which releases every thread
+ *   waiting on it at that moment). A registered power-off notification gets an event of its own,
+ *   POWER_WATCHER_EVENT_POWER_DOWN_HANDLED_<n>, whose name goes back in the notification block;
+ *   deregistering closes it. Requests are: 12-byte header (size, access handle, process id), then
+ *   the request's block; access handles are counted up and not checked.
+ * - "COMn:", the serial port /dev/ttyS<n-1>; a path to a terminal (e.g. a pseudo-terminal) is a
+ *   serial port as well. SetCommState (Win32 DCB) sets termios; ClearCommError gives the queue
+ *   counts; GetCommModemStatus and EscapeCommFunction (DTR, RTS) work where the device has modem
+ *   lines (a pseudo-terminal has none: ERROR_NOT_SUPPORTED). DeviceIoControl takes the port's OEM
+ *   supply code CTL_CODE(FILE_DEVICE_SERIAL_PORT, 0x800, 0, 0): one input byte switches the supply
+ *   on (1) or off (0); an output buffer of at least one byte gets the present state (the supply is
+ *   kept per device, beyond the handle). CTL_CODE(0x8000, 0x800, 0, 0) (power-off allowed
+ *   explicitly) is kept per device too.
+ * Shell windows: FindWindow knows the task bar "HHTaskBar" and the desktop "DesktopExplorerWindow"
+ *   (by class name; both visible at start), SetWindowPos moves, sizes, shows and hides them,
+ *   IsWindowVisible tells, SystemParametersInfo keeps the work area (SPI_SETWORKAREA /
+ *   SPI_GETWORKAREA; empty until set).
+ * Services: RegisterService(type, index, dll, info) registers the service "<type><index>:", started
+ *   unless info holds SERVICE_INIT_STOPPED (1); GetServiceHandle finds it by that name (and gives
+ *   the dll name, UTF-16), ServiceIoControl starts, stops and tells its state (IOCTL_SERVICE_START,
+ *   _STOP, _STATUS), DeregisterService removes it, ActivateService(type) starts the service
+ *   registered with that type. ServiceManager.cs imports these without CharSet, so Mono hands their
+ *   strings over as UTF-8 (char *), unlike the rest of this file.
  */
 #define _GNU_SOURCE
 #include <dirent.h>
@@ -54,9 +80,11 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/ioctl.h>
 #include <sys/stat.h>
 #include <sys/statvfs.h>
 #include <sys/xattr.h>
+#include <termios.h>
 #include <time.h>
 #include <unistd.h>
 
@@ -77,6 +105,9 @@ typedef void *HANDLE;
 #define ERROR_PATH_NOT_FOUND 3
 #define ERROR_ACCESS_DENIED 5
 #define ERROR_INVALID_HANDLE 6
+#define ERROR_NOT_SUPPORTED 50
+#define ERROR_INSUFFICIENT_BUFFER 122
+#define ERROR_INVALID_WINDOW_HANDLE 1400
 #define ERROR_NOT_ENOUGH_MEMORY 8
 #define ERROR_WRITE_PROTECT 19
 #define ERROR_NOT_SAME_DEVICE 17
@@ -109,6 +140,7 @@ typedef void *HANDLE;
 #define FILE_ATTRIBUTE_DIRECTORY 0x10u
 #define FILE_ATTRIBUTE_NORMAL 0x80u
 
+#define EVENT_PULSE 1
 #define EVENT_RESET 2
 #define EVENT_SET 3
 #define MOD_KEYUP 0x1000u
@@ -124,13 +156,14 @@ typedef void *HANDLE;
 /* ---------------------------------------------------------------------------------------------- */
 /* handle table                                                                                   */
 
-enum kind { H_FREE, H_EVENT, H_SEMAPHORE, H_FILE, H_FIND };
+enum kind { H_FREE, H_EVENT, H_SEMAPHORE, H_FILE, H_FIND, H_DEVICE };   /* H_DEVICE: "PMX0:" */
 
 struct kobj {                 /* event or semaphore */
 	enum kind type;
 	int refs;                 /* handles plus running waits */
 	char *name;               /* NULL when unnamed */
 	int manual, signaled;     /* event */
+	unsigned long pulses;     /* event: counts EVENT_PULSE, which releases the waits running then */
 	long count, max;          /* semaphore */
 	struct kobj *next;        /* list of named objects */
 };
@@ -229,6 +262,8 @@ static void release_obj(struct kobj *o)
 	free(o);
 }
 
+static HANDLE pmx_open(void);
+
 /* ---------------------------------------------------------------------------------------------- */
 /* strings and errors                                                                             */
 
@@ -273,6 +308,26 @@ static int path_arg(const WCHAR *w, char *path)
 {
 	int err = to_utf8(w, path, PATH_MAX, 1);
 	return err ? err : (*path ? 0 : ERROR_PATH_NOT_FOUND);
+}
+
+/* Whether w is a CE device name: three letters, a digit and a colon ("COM1:"). Gives the letters
+ * upper case and the digit. */
+static int device_name(const WCHAR *w, char *prefix, int *index)
+{
+	int i;
+	if (!w)
+		return 0;
+	for (i = 0; i < 3; ++i) {
+		WCHAR c = w[i];
+		if (!((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z')))
+			return 0;
+		prefix[i] = (char)((c >= 'a') ? c - 32 : c);
+	}
+	if (w[3] < '0' || w[3] > '9' || w[4] != ':' || w[5] != 0)
+		return 0;
+	prefix[3] = 0;
+	*index = w[3] - '0';
+	return 1;
 }
 
 /* UTF-8 to at most max-1 UTF-16 units, 0-terminated, written little endian at out. */
@@ -333,6 +388,7 @@ static int win32_error(int e, const char *path)
 	case EBADF: return ERROR_INVALID_HANDLE;
 	case ENOMEM: return ERROR_NOT_ENOUGH_MEMORY;
 	case EBUSY: case ETXTBSY: return ERROR_SHARING_VIOLATION;
+	case ENOTTY: return ERROR_NOT_SUPPORTED;
 	default: return ERROR_IO_DEVICE;
 	}
 }
@@ -419,17 +475,21 @@ API HANDLE OpenEventW(DWORD access, BOOL inherit, const WCHAR *wname)
 	FAIL(h ? 0 : ERROR_NOT_ENOUGH_MEMORY, h);
 }
 
-/* SetEvent and ResetEvent are macros on CE: EventModify(h, EVENT_SET) and (h, EVENT_RESET). */
+/* SetEvent, ResetEvent and PulseEvent are macros on CE: EventModify(h, EVENT_SET), (h, EVENT_RESET)
+ * and (h, EVENT_PULSE). A pulse releases every wait running at that moment and leaves the event
+ * reset. */
 API BOOL EventModify(HANDLE h, DWORD func)
 {
 	lock();
 	struct slot *s = slot_of(h, H_EVENT);
-	if (!s || (func != EVENT_SET && func != EVENT_RESET)) {
+	if (!s || (func != EVENT_SET && func != EVENT_RESET && func != EVENT_PULSE)) {
 		unlock();
 		FAIL(s ? ERROR_INVALID_PARAMETER : ERROR_INVALID_HANDLE, 0);
 	}
 	s->u.obj->signaled = (func == EVENT_SET);
-	if (func == EVENT_SET)
+	if (func == EVENT_PULSE)
+		++s->u.obj->pulses;
+	if (func != EVENT_RESET)
 		pthread_cond_broadcast(&g_cond);
 	unlock();
 	FAIL(0, 1);
@@ -480,6 +540,7 @@ static void consume(struct kobj *o)
 API DWORD WaitForMultipleObjects(DWORD count, const HANDLE *handles, BOOL waitAll, DWORD milliseconds)
 {
 	struct kobj *objs[MAXIMUM_WAIT_OBJECTS];
+	unsigned long pulses[MAXIMUM_WAIT_OBJECTS];
 	struct timespec deadline;
 	DWORD i, result = WAIT_TIMEOUT;
 	int timed_out = 0;
@@ -495,6 +556,7 @@ API DWORD WaitForMultipleObjects(DWORD count, const HANDLE *handles, BOOL waitAl
 			FAIL(ERROR_INVALID_HANDLE, WAIT_FAILED);
 		}
 		objs[i] = s->u.obj;
+		pulses[i] = objs[i]->pulses;
 		++objs[i]->refs;      /* keeps the object while a handle to it is closed during the wait */
 	}
 	if (milliseconds != INFINITE) {
@@ -517,10 +579,11 @@ API DWORD WaitForMultipleObjects(DWORD count, const HANDLE *handles, BOOL waitAl
 				break;
 			}
 		} else {
-			for (i = 0; i < count && !is_signaled(objs[i]); ++i)
+			for (i = 0; i < count && !is_signaled(objs[i]) && objs[i]->pulses == pulses[i]; ++i)
 				;
 			if (i < count) {
-				consume(objs[i]);
+				if (is_signaled(objs[i]))
+					consume(objs[i]);
 				result = i;
 				break;
 			}
@@ -639,8 +702,15 @@ API HANDLE CreateFileW(const WCHAR *wname, DWORD access, DWORD share, void *secu
 	char path[PATH_MAX];
 	struct stat st;
 	struct slot *s;
-	int err, flags, fd;
-	if ((err = path_arg(wname, path)) != 0)
+	char prefix[4];
+	int err, flags, fd, index;
+	if (device_name(wname, prefix, &index)) {
+		if (strcmp(prefix, "PMX") == 0 && index == 0)
+			return pmx_open();
+		if (strcmp(prefix, "COM") != 0 || index == 0)
+			FAIL(ERROR_FILE_NOT_FOUND, INVALID_HANDLE);
+		snprintf(path, sizeof path, "/dev/ttyS%d", index - 1);
+	} else if ((err = path_arg(wname, path)) != 0)
 		FAIL(err, INVALID_HANDLE);
 	flags = ((access & GENERIC_READ) && (access & GENERIC_WRITE)) ? O_RDWR
 		: (access & GENERIC_WRITE) ? O_WRONLY : O_RDONLY;
@@ -668,7 +738,13 @@ API HANDLE CreateFileW(const WCHAR *wname, DWORD access, DWORD share, void *secu
 		unlock();
 		FAIL(ERROR_SHARING_VIOLATION, INVALID_HANDLE);
 	}
+	/* A terminal (serial port) opens without becoming the controlling one and without waiting for
+	 * the carrier. */
+	if (existed && S_ISCHR(st.st_mode))
+		flags |= O_NOCTTY | O_NONBLOCK;
 	fd = open(path, flags | O_CLOEXEC, (attributes & FILE_ATTRIBUTE_READONLY) ? 0444 : 0666);
+	if (fd >= 0 && (flags & O_NONBLOCK))
+		fcntl(fd, F_SETFL, fcntl(fd, F_GETFL) & ~O_NONBLOCK);
 	if (fd < 0 || fstat(fd, &st) != 0) {
 		err = win32_error(errno, path);
 		if (fd >= 0)
@@ -834,7 +910,7 @@ API BOOL SetFileTime(HANDLE h, const int64_t *creation, const int64_t *lastAcces
 	FAIL(0, 1);
 }
 
-/* Events, semaphores and files; a find search is ended by FindClose. */
+/* Events, semaphores, files and devices; a find search is ended by FindClose. */
 API BOOL CloseHandle(HANDLE h)
 {
 	lock();
@@ -845,7 +921,7 @@ API BOOL CloseHandle(HANDLE h)
 	}
 	if (s->kind == H_FILE)
 		close(s->u.file.fd);
-	else
+	else if (s->kind != H_DEVICE)
 		release_obj(s->u.obj);
 	s->kind = H_FREE;
 	unlock();
@@ -1172,4 +1248,620 @@ API int StubFindHotKey(void *hwnd, unsigned vk, unsigned modifiers, int *id, uns
 	}
 	pthread_mutex_unlock(&g_hotkey_lock);
 	return found;
+}
+
+/* ---------------------------------------------------------------------------------------------- */
+/* devices: the power manager "PMX0:" and the serial ports                                       */
+
+static uint32_t get32(const unsigned char *p)
+{
+	return (uint32_t)p[0] | ((uint32_t)p[1] << 8) | ((uint32_t)p[2] << 16) | ((uint32_t)p[3] << 24);
+}
+
+/* A named event, created (or opened, if it exists) with a handle that its creator keeps. */
+static HANDLE named_event(const char *name, int manual)
+{
+	WCHAR wname[80];
+	to_utf16(name, (unsigned char *)wname, sizeof wname / sizeof *wname);
+	return CreateEventW(NULL, manual, 0, wname);
+}
+
+#define PMX_HEADER 12             /* size, access handle, process id */
+#define PMX_NOTIFICATION 0x216    /* size, process id, timeout, event name (260 UTF-16 units) */
+#define PMX_CONFIG 60
+#define PMX_NAME_UNITS 260
+
+enum pmx_function {
+	PMX_ENABLE = 0x802, PMX_DISABLE, PMX_SET_IDLE_TIMEOUT, PMX_RESET_IDLE_TIMEOUT, PMX_POWER_OFF,
+	PMX_DISPOSE, PMX_SET_CONFIGURATION, PMX_GET_CONFIGURATION, PMX_GET_PERMIT_POWER_OFF,
+	PMX_SET_PERMIT_POWER_OFF, PMX_FORCE_PERMIT_POWER_OFF, PMX_REGISTER_NOTIFICATION,
+	PMX_DEREGISTER_NOTIFICATION, PMX_REGISTER_APPLICATION, PMX_DEREGISTER_APPLICATION,
+	PMX_SET_DEVICELOCK_STATE, PMX_GET_DEVICELOCK_STATE, PMX_SET_PERMIT_AUTO_POWER_OFF,
+	PMX_GET_PERMIT_AUTO_POWER_OFF, PMX_FORCE_PERMIT_AUTO_POWER_OFF
+};
+
+struct pmx_notification {
+	char name[64];
+	HANDLE handled;               /* the driver's handle to the notification's event */
+	struct pmx_notification *next;
+};
+
+static pthread_mutex_t g_pmx_lock = PTHREAD_MUTEX_INITIALIZER;
+static HANDLE g_pmx_inactivity, g_pmx_power_on, g_pmx_power_down;
+static uint32_t g_pmx_next_id;
+static int g_pmx_enabled, g_pmx_permit = 1, g_pmx_auto_permit = 1, g_pmx_lock_enabled, g_pmx_lock_visible;
+static int32_t g_pmx_idle_timeout;
+static unsigned char g_pmx_config[PMX_CONFIG];
+static struct pmx_notification *g_pmx_notifications;
+
+/* The first open loads the driver: it creates the service's events and keeps them open. */
+static HANDLE pmx_open(void)
+{
+	struct slot *s;
+	pthread_mutex_lock(&g_pmx_lock);
+	if (!g_pmx_inactivity)
+		g_pmx_inactivity = named_event("POWER_WATCHER_EVENT_INACTIVITY", 1);
+	if (!g_pmx_power_on)
+		g_pmx_power_on = named_event("POWER_WATCHER_EVENT_POWER_ON", 1);
+	if (!g_pmx_power_down)
+		g_pmx_power_down = named_event("POWER_WATCHER_EVENT_POWER_DOWN", 1);
+	int loaded = g_pmx_inactivity && g_pmx_power_on && g_pmx_power_down;
+	pthread_mutex_unlock(&g_pmx_lock);
+	if (!loaded)
+		return INVALID_HANDLE;
+	lock();
+	HANDLE h = add_handle(H_DEVICE, &s);
+	unlock();
+	FAIL(h ? 0 : ERROR_NOT_ENOUGH_MEMORY, h ? h : INVALID_HANDLE);
+}
+
+/* Writes the 8-byte answer {size, flag} of the permit queries. */
+static void put_flag(unsigned char *out, int flag)
+{
+	put32(out, 8);
+	put32(out + 4, flag != 0);
+}
+
+static BOOL pmx_ioctl(DWORD code, const unsigned char *in, DWORD inSize, unsigned char *out, DWORD outSize,
+	DWORD *returned)
+{
+	const unsigned char *request = in ? in + PMX_HEADER : NULL;
+	DWORD length = 0;
+	int err = 0;
+	if ((code & 0xFFFFC003u) != 0x80000000u)
+		FAIL(ERROR_NOT_SUPPORTED, 0);
+	if (!in || inSize < PMX_HEADER)
+		FAIL(ERROR_INVALID_PARAMETER, 0);
+#define NEED_IN(n) if (inSize < PMX_HEADER + (n)) { err = ERROR_INVALID_PARAMETER; break; }
+#define NEED_OUT(n) if (!out || outSize < (n)) { err = ERROR_INSUFFICIENT_BUFFER; break; }
+	pthread_mutex_lock(&g_pmx_lock);
+	switch ((code >> 2) & 0xFFF) {
+	case PMX_REGISTER_APPLICATION:
+		NEED_OUT(PMX_HEADER);
+		put32(out, PMX_HEADER);
+		put32(out + 4, ++g_pmx_next_id);
+		put32(out + 8, get32(in + 8));
+		length = PMX_HEADER;
+		break;
+	case PMX_DEREGISTER_APPLICATION:
+	case PMX_DISPOSE:
+	case PMX_RESET_IDLE_TIMEOUT:
+		break;
+	case PMX_ENABLE:
+	case PMX_DISABLE:
+		g_pmx_enabled = ((code >> 2) & 0xFFF) == PMX_ENABLE;
+		break;
+	case PMX_SET_IDLE_TIMEOUT:
+		NEED_IN(8);
+		g_pmx_idle_timeout = (int32_t)get32(request + 4);
+		break;
+	case PMX_POWER_OFF:
+		EventModify(g_pmx_power_down, EVENT_PULSE);
+		break;
+	case PMX_SET_CONFIGURATION:
+		NEED_IN(PMX_CONFIG);
+		memcpy(g_pmx_config, request, PMX_CONFIG);
+		break;
+	case PMX_GET_CONFIGURATION:
+		NEED_OUT(PMX_CONFIG);
+		memcpy(out, g_pmx_config, PMX_CONFIG);
+		put32(out, PMX_CONFIG);
+		length = PMX_CONFIG;
+		break;
+	case PMX_SET_PERMIT_POWER_OFF:
+	case PMX_SET_PERMIT_AUTO_POWER_OFF:
+		NEED_IN(8);
+		*(((code >> 2) & 0xFFF) == PMX_SET_PERMIT_POWER_OFF ? &g_pmx_permit : &g_pmx_auto_permit)
+			= get32(request + 4) != 0;
+		break;
+	case PMX_FORCE_PERMIT_POWER_OFF:
+		g_pmx_permit = 1;
+		break;
+	case PMX_FORCE_PERMIT_AUTO_POWER_OFF:
+		g_pmx_auto_permit = 1;
+		break;
+	case PMX_GET_PERMIT_POWER_OFF:
+	case PMX_GET_PERMIT_AUTO_POWER_OFF:
+		NEED_OUT(8);
+		put_flag(out, ((code >> 2) & 0xFFF) == PMX_GET_PERMIT_POWER_OFF ? g_pmx_permit : g_pmx_auto_permit);
+		length = 8;
+		break;
+	case PMX_SET_DEVICELOCK_STATE:    /* size, which to change (1 enabled, 2 visible), enabled, visible */
+		NEED_IN(16);
+		if (get32(request + 4) & 1)
+			g_pmx_lock_enabled = get32(request + 8) != 0;
+		if (get32(request + 4) & 2)
+			g_pmx_lock_visible = get32(request + 12) != 0;
+		break;
+	case PMX_GET_DEVICELOCK_STATE:
+		NEED_OUT(16);
+		put32(out, 16);
+		put32(out + 4, 0);
+		put32(out + 8, g_pmx_lock_enabled);
+		put32(out + 12, g_pmx_lock_visible);
+		length = 16;
+		break;
+	case PMX_REGISTER_NOTIFICATION: {
+		NEED_IN(PMX_NOTIFICATION);
+		NEED_OUT(PMX_NOTIFICATION);
+		struct pmx_notification *n = calloc(1, sizeof *n);
+		if (!n) {
+			err = ERROR_NOT_ENOUGH_MEMORY;
+			break;
+		}
+		snprintf(n->name, sizeof n->name, "POWER_WATCHER_EVENT_POWER_DOWN_HANDLED_%u", (unsigned)++g_pmx_next_id);
+		n->handled = named_event(n->name, 0);
+		if (!n->handled) {
+			free(n);
+			err = ERROR_NOT_ENOUGH_MEMORY;
+			break;
+		}
+		n->next = g_pmx_notifications;
+		g_pmx_notifications = n;
+		memcpy(out, request, PMX_NOTIFICATION);
+		to_utf16(n->name, out + 12, PMX_NAME_UNITS);
+		length = PMX_NOTIFICATION;
+		break;
+	}
+	case PMX_DEREGISTER_NOTIFICATION: {
+		WCHAR wname[PMX_NAME_UNITS + 1];
+		char name[4 * PMX_NAME_UNITS];
+		struct pmx_notification **p = &g_pmx_notifications;
+		NEED_IN(PMX_NOTIFICATION);
+		memcpy(wname, request + 12, 2 * PMX_NAME_UNITS);
+		wname[PMX_NAME_UNITS] = 0;
+		if (to_utf8(wname, name, sizeof name, 0) != 0) {
+			err = ERROR_INVALID_PARAMETER;
+			break;
+		}
+		while (*p && strcmp((*p)->name, name) != 0)
+			p = &(*p)->next;
+		if (!*p) {
+			err = ERROR_FILE_NOT_FOUND;
+			break;
+		}
+		struct pmx_notification *n = *p;
+		*p = n->next;
+		CloseHandle(n->handled);
+		free(n);
+		break;
+	}
+	default:
+		err = ERROR_NOT_SUPPORTED;
+		break;
+	}
+#undef NEED_IN
+#undef NEED_OUT
+	pthread_mutex_unlock(&g_pmx_lock);
+	if (err)
+		FAIL(err, 0);
+	if (returned)
+		*returned = length;
+	FAIL(0, 1);
+}
+
+#define IOCTL_SERIAL_SUPPLY 0x001B2000u          /* CTL_CODE(FILE_DEVICE_SERIAL_PORT, 0x800, 0, 0) */
+#define IOCTL_SERIAL_ALLOW_POWER_OFF 0x80002000u /* CTL_CODE(0x8000, 0x800, 0, 0) */
+
+struct serial_line {
+	dev_t rdev;
+	int supply, allow_power_off;
+	struct serial_line *next;
+};
+
+static pthread_mutex_t g_serial_lock = PTHREAD_MUTEX_INITIALIZER;
+static struct serial_line *g_serial_lines;
+
+static BOOL serial_ioctl(int fd, DWORD code, const unsigned char *in, DWORD inSize, unsigned char *out,
+	DWORD outSize, DWORD *returned)
+{
+	struct stat st;
+	struct serial_line *l;
+	if (fstat(fd, &st) != 0)
+		FAIL(win32_error(errno, NULL), 0);
+	if (code != IOCTL_SERIAL_SUPPLY && code != IOCTL_SERIAL_ALLOW_POWER_OFF)
+		FAIL(ERROR_NOT_SUPPORTED, 0);
+	if (code == IOCTL_SERIAL_SUPPLY && (!in || inSize < 1) && (!out || outSize < 1))
+		FAIL(ERROR_INVALID_PARAMETER, 0);
+	pthread_mutex_lock(&g_serial_lock);
+	for (l = g_serial_lines; l && l->rdev != st.st_rdev; l = l->next)
+		;
+	if (!l && (l = calloc(1, sizeof *l)) != NULL) {
+		l->rdev = st.st_rdev;
+		l->next = g_serial_lines;
+		g_serial_lines = l;
+	}
+	if (!l) {
+		pthread_mutex_unlock(&g_serial_lock);
+		FAIL(ERROR_NOT_ENOUGH_MEMORY, 0);
+	}
+	if (code == IOCTL_SERIAL_ALLOW_POWER_OFF) {
+		l->allow_power_off = 1;
+	} else {
+		if (in && inSize >= 1)
+			l->supply = in[0] != 0;
+		if (out && outSize >= 1) {
+			out[0] = (unsigned char)l->supply;
+			if (returned)
+				*returned = 1;
+		}
+	}
+	pthread_mutex_unlock(&g_serial_lock);
+	FAIL(0, 1);
+}
+
+API BOOL DeviceIoControl(HANDLE h, DWORD code, const unsigned char *in, DWORD inSize, unsigned char *out,
+	DWORD outSize, DWORD *returned, void *overlapped)
+{
+	lock();
+	struct slot *s = any_slot(h);
+	enum kind kind = s ? s->kind : H_FREE;
+	int fd = (kind == H_FILE) ? s->u.file.fd : -1;
+	unlock();
+	if (returned)
+		*returned = 0;
+	if (kind == H_DEVICE)
+		return pmx_ioctl(code, in, inSize, out, outSize, returned);
+	if (kind == H_FILE && isatty(fd))
+		return serial_ioctl(fd, code, in, inSize, out, outSize, returned);
+	FAIL((kind == H_FILE) ? ERROR_NOT_SUPPORTED : ERROR_INVALID_HANDLE, 0);
+}
+
+/* ---------------------------------------------------------------------------------------------- */
+/* serial ports                                                                                   */
+
+/* The descriptor of a file handle that is a terminal, or -1 (errno set). */
+static int tty_fd(HANDLE h)
+{
+	int fd = file_fd(h, 0);
+	if (fd >= 0 && !isatty(fd))
+		FAIL(ERROR_INVALID_HANDLE, -1);
+	return fd;
+}
+
+static speed_t to_speed(uint32_t baud)
+{
+	switch (baud) {
+	case 110: return B110;
+	case 300: return B300;
+	case 600: return B600;
+	case 1200: return B1200;
+	case 2400: return B2400;
+	case 4800: return B4800;
+	case 9600: return B9600;
+	case 19200: return B19200;
+	case 38400: return B38400;
+	case 57600: return B57600;
+	case 115200: return B115200;
+	case 230400: return B230400;
+	default: return (speed_t)-1;
+	}
+}
+
+/* The Win32 DCB (28 bytes): 4 BaudRate, 8 flag bits (1 fParity, 2 fOutxCtsFlow, 4-5 fDtrControl,
+ * 8 fOutX, 9 fInX, 12-13 fRtsControl), 18 ByteSize, 19 Parity, 20 StopBits, 21 XonChar,
+ * 22 XoffChar. The port becomes raw; DTR and RTS follow fDtrControl and fRtsControl where the
+ * device has them. */
+API BOOL SetCommState(HANDLE h, const unsigned char *dcb)
+{
+	static const tcflag_t sizes[] = { CS5, CS6, CS7, CS8 };
+	static const tcflag_t parities[] = { 0, PARENB | PARODD, PARENB, PARENB | PARODD | CMSPAR, PARENB | CMSPAR };
+	struct termios t;
+	int fd = tty_fd(h);
+	if (fd < 0)
+		return 0;
+	uint32_t flags = dcb ? get32(dcb + 8) : 0;
+	speed_t speed = dcb ? to_speed(get32(dcb + 4)) : (speed_t)-1;
+	if (!dcb || speed == (speed_t)-1 || dcb[18] < 5 || dcb[18] > 8 || dcb[19] > 4 || dcb[20] > 2)
+		FAIL(ERROR_INVALID_PARAMETER, 0);
+	if (tcgetattr(fd, &t) != 0)
+		FAIL(win32_error(errno, NULL), 0);
+	cfmakeraw(&t);
+	t.c_cflag &= ~(tcflag_t)(CSIZE | PARENB | PARODD | CMSPAR | CSTOPB | CRTSCTS);
+	t.c_cflag |= CLOCAL | CREAD | sizes[dcb[18] - 5] | parities[dcb[19]] | (dcb[20] ? CSTOPB : 0);
+	if ((flags & (1u << 2)) || ((flags >> 12) & 3) == 2)
+		t.c_cflag |= CRTSCTS;
+	t.c_iflag |= ((flags & 2) ? INPCK : 0) | ((flags & (1u << 8)) ? IXON : 0) | ((flags & (1u << 9)) ? IXOFF : 0);
+	t.c_cc[VSTART] = dcb[21];
+	t.c_cc[VSTOP] = dcb[22];
+	t.c_cc[VMIN] = 1;
+	t.c_cc[VTIME] = 0;
+	cfsetispeed(&t, speed);
+	cfsetospeed(&t, speed);
+	if (tcsetattr(fd, TCSANOW, &t) != 0)
+		FAIL(win32_error(errno, NULL), 0);
+	int dtr = TIOCM_DTR, rts = TIOCM_RTS;
+	if (((flags >> 4) & 3) != 2)
+		ioctl(fd, ((flags >> 4) & 3) ? TIOCMBIS : TIOCMBIC, &dtr);
+	if (((flags >> 12) & 3) < 2)
+		ioctl(fd, ((flags >> 12) & 3) ? TIOCMBIS : TIOCMBIC, &rts);
+	FAIL(0, 1);
+}
+
+/* No line errors are seen here (*errors = 0). COMSTAT (12 bytes): 0 flags, 4 cbInQue, 8 cbOutQue. */
+API BOOL ClearCommError(HANDLE h, DWORD *errors, unsigned char *comstat)
+{
+	int in = 0, out = 0;
+	int fd = tty_fd(h);
+	if (fd < 0)
+		return 0;
+	if (ioctl(fd, FIONREAD, &in) != 0 || ioctl(fd, TIOCOUTQ, &out) != 0)
+		FAIL(win32_error(errno, NULL), 0);
+	if (errors)
+		*errors = 0;
+	if (comstat) {
+		put32(comstat, 0);
+		put32(comstat + 4, (uint32_t)in);
+		put32(comstat + 8, (uint32_t)out);
+	}
+	FAIL(0, 1);
+}
+
+/* MS_CTS_ON 0x10, MS_DSR_ON 0x20, MS_RING_ON 0x40, MS_RLSD_ON 0x80. */
+API BOOL GetCommModemStatus(HANDLE h, DWORD *status)
+{
+	int lines;
+	int fd = tty_fd(h);
+	if (fd < 0)
+		return 0;
+	if (ioctl(fd, TIOCMGET, &lines) != 0)
+		FAIL(win32_error(errno, NULL), 0);
+	*status = ((lines & TIOCM_CTS) ? 0x10 : 0) | ((lines & TIOCM_DSR) ? 0x20 : 0)
+		| ((lines & TIOCM_RNG) ? 0x40 : 0) | ((lines & TIOCM_CAR) ? 0x80 : 0);
+	FAIL(0, 1);
+}
+
+/* SETRTS 3, CLRRTS 4, SETDTR 5, CLRDTR 6. */
+API BOOL EscapeCommFunction(HANDLE h, DWORD func)
+{
+	int fd = tty_fd(h);
+	if (fd < 0)
+		return 0;
+	if (func < 3 || func > 6)
+		FAIL(ERROR_INVALID_PARAMETER, 0);
+	int line = (func <= 4) ? TIOCM_RTS : TIOCM_DTR;
+	if (ioctl(fd, (func & 1) ? TIOCMBIS : TIOCMBIC, &line) != 0)
+		FAIL(win32_error(errno, NULL), 0);
+	FAIL(0, 1);
+}
+
+/* ---------------------------------------------------------------------------------------------- */
+/* shell windows                                                                                  */
+
+#define SWP_NOSIZE 0x01
+#define SWP_NOMOVE 0x02
+#define SWP_SHOWWINDOW 0x40
+#define SWP_HIDEWINDOW 0x80
+#define SPI_SETWORKAREA 47
+#define SPI_GETWORKAREA 48
+#define WINDOW_HANDLE_BASE 0x7E000000
+
+struct window { const char *name; int32_t x, y, cx, cy; int visible; };
+
+static pthread_mutex_t g_window_lock = PTHREAD_MUTEX_INITIALIZER;
+static struct window g_windows[] = { { "HHTaskBar", 0, 0, 0, 0, 1 }, { "DesktopExplorerWindow", 0, 0, 0, 0, 1 } };
+static int32_t g_work_area[4];   /* left, top, right, bottom */
+
+static struct window *window_of(HANDLE hwnd)
+{
+	intptr_t i = ((intptr_t)hwnd - WINDOW_HANDLE_BASE) / 4;
+	if ((intptr_t)hwnd < WINDOW_HANDLE_BASE || ((intptr_t)hwnd & 3) || i >= (intptr_t)(sizeof g_windows / sizeof *g_windows))
+		return NULL;
+	return &g_windows[i];
+}
+
+/* Finds a shell window by its class name; the window name is not looked at. */
+API HANDLE FindWindowW(const WCHAR *wclass, const WCHAR *wname)
+{
+	char name[64];
+	if (!wclass || to_utf8(wclass, name, sizeof name, 0) != 0)
+		FAIL(ERROR_INVALID_PARAMETER, NULL);
+	for (size_t i = 0; i < sizeof g_windows / sizeof *g_windows; ++i)
+		if (strcasecmp(g_windows[i].name, name) == 0)
+			FAIL(0, (HANDLE)(intptr_t)(WINDOW_HANDLE_BASE + 4 * i));
+	FAIL(ERROR_FILE_NOT_FOUND, NULL);
+}
+
+API BOOL SetWindowPos(HANDLE hwnd, HANDLE after, int32_t x, int32_t y, int32_t cx, int32_t cy, DWORD flags)
+{
+	struct window *w = window_of(hwnd);
+	if (!w)
+		FAIL(ERROR_INVALID_WINDOW_HANDLE, 0);
+	pthread_mutex_lock(&g_window_lock);
+	if (!(flags & SWP_NOMOVE)) {
+		w->x = x;
+		w->y = y;
+	}
+	if (!(flags & SWP_NOSIZE)) {
+		w->cx = cx;
+		w->cy = cy;
+	}
+	if (flags & SWP_SHOWWINDOW)
+		w->visible = 1;
+	if (flags & SWP_HIDEWINDOW)
+		w->visible = 0;
+	pthread_mutex_unlock(&g_window_lock);
+	FAIL(0, 1);
+}
+
+API BOOL IsWindowVisible(HANDLE hwnd)
+{
+	struct window *w = window_of(hwnd);
+	if (!w)
+		FAIL(ERROR_INVALID_WINDOW_HANDLE, 0);
+	pthread_mutex_lock(&g_window_lock);
+	int visible = w->visible;
+	pthread_mutex_unlock(&g_window_lock);
+	FAIL(0, visible);
+}
+
+/* The work area is a RECT (16 bytes: left, top, right, bottom). */
+API BOOL SystemParametersInfoW(DWORD action, DWORD param, void *data, DWORD winIni)
+{
+	if ((action != SPI_SETWORKAREA && action != SPI_GETWORKAREA) || !data)
+		FAIL(ERROR_INVALID_PARAMETER, 0);
+	pthread_mutex_lock(&g_window_lock);
+	if (action == SPI_SETWORKAREA)
+		memcpy(g_work_area, data, sizeof g_work_area);
+	else
+		memcpy(data, g_work_area, sizeof g_work_area);
+	pthread_mutex_unlock(&g_window_lock);
+	FAIL(0, 1);
+}
+
+/* ---------------------------------------------------------------------------------------------- */
+/* services (strings are UTF-8: see the top of this file)                                         */
+
+#define SERVICE_HANDLE_BASE 0x5E000000
+#define SERVICE_INIT_STOPPED 1
+#define SERVICE_STATE_OFF 0
+#define SERVICE_STATE_ON 1
+#define IOCTL_SERVICE_START 0x01040004u   /* CTL_CODE(FILE_DEVICE_SERVICE 260, 1, 0, 0) */
+#define IOCTL_SERVICE_STOP 0x01040008u
+#define IOCTL_SERVICE_STATUS 0x01040020u
+
+struct service {
+	char name[40];                /* "<type><index>:" */
+	char *type, *dll;
+	int state;
+	intptr_t handle;
+	struct service *next;
+};
+
+static pthread_mutex_t g_service_lock = PTHREAD_MUTEX_INITIALIZER;
+static struct service *g_services;
+static intptr_t g_service_count;
+
+/* Call with g_service_lock held. */
+static struct service *service_by_handle(HANDLE h)
+{
+	struct service *v;
+	for (v = g_services; v && v->handle != (intptr_t)h; v = v->next)
+		;
+	return v;
+}
+
+API HANDLE RegisterService(const char *type, DWORD index, const char *dll, DWORD info)
+{
+	struct service *v;
+	char name[40];
+	if (!type || !*type || !dll || snprintf(name, sizeof name, "%s%u:", type, (unsigned)index) >= (int)sizeof name)
+		FAIL(ERROR_INVALID_PARAMETER, NULL);
+	pthread_mutex_lock(&g_service_lock);
+	for (v = g_services; v && strcasecmp(v->name, name) != 0; v = v->next)
+		;
+	if (v) {
+		pthread_mutex_unlock(&g_service_lock);
+		FAIL(ERROR_ALREADY_EXISTS, NULL);
+	}
+	v = calloc(1, sizeof *v);
+	if (!v || !(v->type = strdup(type)) || !(v->dll = strdup(dll))) {
+		if (v)
+			free(v->type);
+		free(v);
+		pthread_mutex_unlock(&g_service_lock);
+		FAIL(ERROR_NOT_ENOUGH_MEMORY, NULL);
+	}
+	strcpy(v->name, name);
+	v->state = (info & SERVICE_INIT_STOPPED) ? SERVICE_STATE_OFF : SERVICE_STATE_ON;
+	v->handle = SERVICE_HANDLE_BASE + 4 * ++g_service_count;
+	v->next = g_services;
+	g_services = v;
+	pthread_mutex_unlock(&g_service_lock);
+	FAIL(0, (HANDLE)v->handle);
+}
+
+API intptr_t DeregisterService(HANDLE h)
+{
+	struct service **p;
+	pthread_mutex_lock(&g_service_lock);
+	for (p = &g_services; *p && (*p)->handle != (intptr_t)h; p = &(*p)->next)
+		;
+	struct service *v = *p;
+	if (v)
+		*p = v->next;
+	pthread_mutex_unlock(&g_service_lock);
+	if (!v)
+		FAIL(ERROR_INVALID_HANDLE, 0);
+	free(v->type);
+	free(v->dll);
+	free(v);
+	FAIL(0, 1);
+}
+
+/* name: "<type><index>:". The dll name goes to dllName as UTF-16, at most *dllChars units. */
+API HANDLE GetServiceHandle(const char *name, unsigned char *dllName, DWORD *dllChars)
+{
+	struct service *v;
+	if (!name)
+		FAIL(ERROR_INVALID_PARAMETER, INVALID_HANDLE);
+	pthread_mutex_lock(&g_service_lock);
+	for (v = g_services; v && strcasecmp(v->name, name) != 0; v = v->next)
+		;
+	HANDLE h = v ? (HANDLE)v->handle : INVALID_HANDLE;
+	if (v && dllName && dllChars && *dllChars > 0)
+		to_utf16(v->dll, dllName, *dllChars);
+	pthread_mutex_unlock(&g_service_lock);
+	FAIL(v ? 0 : ERROR_FILE_NOT_FOUND, h);
+}
+
+/* Starts the service registered with that type; there is no registry to load one from. */
+API HANDLE ActivateService(const char *type, DWORD clientInfo)
+{
+	struct service *v;
+	if (!type)
+		FAIL(ERROR_INVALID_PARAMETER, NULL);
+	pthread_mutex_lock(&g_service_lock);
+	for (v = g_services; v && strcasecmp(v->type, type) != 0; v = v->next)
+		;
+	if (v)
+		v->state = SERVICE_STATE_ON;
+	HANDLE h = v ? (HANDLE)v->handle : NULL;
+	pthread_mutex_unlock(&g_service_lock);
+	FAIL(v ? 0 : ERROR_FILE_NOT_FOUND, h);
+}
+
+API intptr_t ServiceIoControl(HANDLE h, DWORD code, const void *in, DWORD inSize, unsigned char *out, DWORD outSize,
+	DWORD *returned, void *overlapped)
+{
+	int err = 0;
+	pthread_mutex_lock(&g_service_lock);
+	struct service *v = service_by_handle(h);
+	if (returned)
+		*returned = 0;
+	if (!v)
+		err = ERROR_INVALID_HANDLE;
+	else if (code == IOCTL_SERVICE_START || code == IOCTL_SERVICE_STOP)
+		v->state = (code == IOCTL_SERVICE_START) ? SERVICE_STATE_ON : SERVICE_STATE_OFF;
+	else if (code != IOCTL_SERVICE_STATUS)
+		err = ERROR_NOT_SUPPORTED;
+	else if (!out || outSize < 4)
+		err = ERROR_INSUFFICIENT_BUFFER;
+	else {
+		put32(out, (uint32_t)v->state);
+		if (returned)
+			*returned = 4;
+	}
+	pthread_mutex_unlock(&g_service_lock);
+	FAIL(err, !err);
 }

@@ -667,7 +667,7 @@ namespace Ralranor.PowerManagement
                     // load
                     if(bResult)
                     {
-                        PowerManagerConfiguration temp;
+                        PowerManagerConfiguration temp = null;
                         bResult = bResult && InternalGetConfiguration(m_AccessHandle, out temp);
                         if(bResult)
                         {

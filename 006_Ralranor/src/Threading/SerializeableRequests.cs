@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Threading;
-using OpenNETCF.Threading;
 
 #endregion
 

@@ -1,0 +1,12 @@
+namespace Ralranor.Io.Serial
+{
+
+/// <summary>
+/// Erzeugt gerätespezifische serielle Datenverbindungen.
+/// </summary>
+public interface ISerialConnectionFactory
+{
+	ISerialConnection Create ();
+}
+
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Ralranor.PowerManagement
+{
+	/// <summary>
+	/// Das Gerät wurde eingeschaltet.
+	/// </summary>
+	public delegate void PowerOnEventHandler(object sender, EventArgs e);
+}
