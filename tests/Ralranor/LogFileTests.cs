@@ -98,5 +98,18 @@ namespace TorraLor.Tests.Ralranor
 			Assert.EndsWith("\"tag 3\"", lines[0]);
 			Assert.EndsWith("\"später\"", lines[1]);
 		}
+
+		[Fact]
+		public void RollingFileStoreBuffersLowerMessagesUntilTheMinimumIsReached()
+		{
+			LogRollingFileStore log = new LogRollingFileStore(m_Temp["store.txt"], LogLevel.Warning, 10, 2);
+			log.Add(LogLevel.Debug, "vorher", "R");
+			log.Add(LogLevel.Error, "fehler", "R");
+
+			string[] lines = Lines(Path.GetFileName(Directory.GetFiles(m_Temp.Path)[0]));
+			Assert.Equal(4, lines.Length);
+			Assert.EndsWith("\"vorher\"", lines[1]);
+			Assert.EndsWith("\"fehler\"", lines[3]);
+		}
 	}
 }

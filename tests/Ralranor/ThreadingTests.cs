@@ -135,5 +135,37 @@ namespace TorraLor.Tests.Ralranor
 			Assert.True(sum.AsyncWaitHandle.WaitOne());
 			Assert.Throws<InvalidOperationException>(() => sum.End());
 		}
+			class Append : AsyncRequest
+		{
+			readonly ArrayList m_Order;
+			readonly int m_Value;
+
+			public Append(ArrayList order, int value) : base(new LogNull()) { m_Order = order; m_Value = value; }
+
+			public override void DoAsyncRequest()
+			{
+				Thread.Sleep(m_Value == 1 ? 50 : 0);
+				m_Order.Add(m_Value);
+			}
+		}
+
+		[Fact]
+		public void SerializeableRequestsRunInOrderAndRejectARequestQueuedTwice()
+		{
+			ArrayList order = ArrayList.Synchronized(new ArrayList());
+			SerializeableRequests requests = new SerializeableRequests(new LogNull());
+			CountdownEvent done = new CountdownEvent(3);
+			SerializeableRequest[] all = new SerializeableRequest[3];
+			for (int i = 0; i < 3; i++)
+			{
+				all[i] = new SerializeableRequest(new Append(order, i + 1), r => done.Signal(), null);
+				Assert.Same(all[i], requests.Begin(all[i]));
+			}
+			Assert.Null(requests.Begin(all[2]));
+
+			Assert.True(done.Wait(2000));
+			Assert.Equal(new object[] { 1, 2, 3 }, order.ToArray());
+			Assert.Null(requests.Begin(all[0]));
+		}
 	}
 }

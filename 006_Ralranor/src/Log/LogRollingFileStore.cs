@@ -29,6 +29,14 @@ namespace Ralranor.Log
         }
 
         /// <summary>
+        /// Gibt alle Meldungen an den Buffered Logger weiter, der die niedrigeren selbst speichert.
+        /// </summary>
+        protected override bool PassThrough
+        {
+            get { return true; }
+        }
+
+        /// <summary>
         /// Erzeugt das Log-Objekt.
         /// </summary>
         /// <param name="filename">Dateiname.</param>
