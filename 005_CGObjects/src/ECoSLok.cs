@@ -95,6 +95,7 @@ namespace CGObjects
 			m_ECoSCom.AddRequest(ID, "get", "dir");
 			m_ECoSCom.AddRequest(ID, "get", "addr");
 			m_ECoSCom.AddRequest(ID, "get", "speed");
+			StartWorkerThread();
 		}
 
 		/// <summary>
@@ -583,6 +584,8 @@ namespace CGObjects
 				if (m_SpeedSet != value)
 				{
 					m_SpeedSet = value;
+					// The ramp measures its first step from this change.
+					m_SpeedLastSet = DateTime.Now;
 					ResumeWorkerThread();
 				}
 			}
@@ -1020,11 +1023,11 @@ namespace CGObjects
 									}
 									else
 									{
-										int dir = (SpeedReal > 0 ? 0 : 1);
+										int dir = (SpeedReal < 0 ? 1 : 0);
 										// Acceleration is the time in seconds to go from 0 to 126,
 										// so the step is speed units per second; the entry is
 										// picked by the sign of SpeedReal, index 0 for forward and
-										// 1 for backward.
+										// standstill, as checked above, and 1 for backward.
 										double speedStep = 126.0 / m_Acceleration[dir];
 										if (speedTarget < SpeedReal)
 											speedStep *= -1;
@@ -1053,14 +1056,15 @@ namespace CGObjects
 											// Only whole-step changes are pushed to the command
 											// station when speed calculation is on, so fractional
 											// progress does not flood the connection with
-											// identical speed requests.
+											// identical speed requests. The station takes the speed
+											// without the sign that marks backward travel.
 											if ((int)SpeedReal != (int)speedNew)
 											{
 												if (m_SpeedCalculation)
 												{
-													if ((int)SpeedDirect != (int)speedNew)
+													if ((int)SpeedDirect != Math.Abs((int)speedNew))
 													{
-														SpeedDirect = (int)speedNew;
+														SpeedDirect = Math.Abs((int)speedNew);
 													}
 												}
 											}

@@ -84,6 +84,7 @@ namespace CGObjects
             m_ECoSCom.AddRequest(ID, "request", "view");
             m_ECoSCom.AddRequest(ID, "get", "ports");
             m_ECoSCom.AddRequest(ID, "get", "state");
+            StartWorkerThread();
         }
 
 

@@ -732,6 +732,7 @@ namespace CGObjects
             m_ECoSCom.AddRequest(ID, "get", new string[] { "type" });
             m_ECoSCom.AddRequest(ID, "get", new string[] { "duration" });
             m_ECoSCom.AddRequest(ID, "get", new string[] { "symbol" });
+            StartWorkerThread();
         }
 
         public void Dispose()
