@@ -298,8 +298,8 @@ namespace ECoS
 				case "queryObjects":
 					if (args.Count > 0)
 						return UnknownOption;
-					// A manager lists its objects, one id a line; the stand-in has no
-					// multi-tractions, so any other object lists none.
+					// A manager lists its objects, one id a line; a multi-traction lists its
+					// members (layout: "members[1000 1001]"), any other object none.
 					if (manager)
 					{
 						foreach (EcosObject o in m_Layout.Objects)
@@ -308,6 +308,8 @@ namespace ECoS
 								lines.Add(o.ID.ToString());
 						}
 					}
+					else if (obj.Has("members"))
+						lines.AddRange(obj.Get("members").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 					return null;
 
 				case "request":
