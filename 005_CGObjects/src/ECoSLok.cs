@@ -1019,6 +1019,9 @@ namespace CGObjects
 									int speed = m_Acceleration[(SpeedReal < 0 ? 1 : 0)];
 									if (speed == 0)
 									{
+										// No acceleration: the target is sent at once.
+										if (m_SpeedCalculation)
+											SpeedDirect = Math.Abs(speedTarget);
 										this.SpeedReal = speedTarget;
 									}
 									else

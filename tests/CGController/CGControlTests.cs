@@ -177,6 +177,19 @@ namespace TorraLor.Tests.CGController
 		}
 
 		[Fact]
+		public void SpeedWithoutAccelerationIsSentAtOnce()
+		{
+			// BR 89.ini has no backward acceleration: backwards the target is sent at once.
+			ECoSLok lok = Lok(1001);
+			lok.DirectionBackwards = true;
+			Assert.True(WaitFor(() => m_Ecos.Server.GetValue(1001, "dir") == "1"));
+
+			lok.Speed = 30;
+
+			Assert.True(WaitFor(() => lok.SpeedReal == -30 && m_Ecos.Server.GetValue(1001, "speed") == "30"));
+		}
+
+		[Fact]
 		public void BlinkWithBlinkArgumentsToInit()
 		{
 			// Init got 1 s blink time and 100 ms blink frequency.
