@@ -71,6 +71,7 @@ namespace TorraLor.Tests.Ralranor
 			Assert.Throws<DirectoryNotFoundException>(() => FileEx.GetAttributes(m_Temp["none/x.txt"]));
 			Assert.Throws<FileNotFoundException>(() => new FileInfoEx(missing).Length);
 			Assert.Throws<FileNotFoundException>(() => FileEx.OpenRead(missing));
+			FileEx.Delete(missing);	// a missing file counts as deleted
 			Assert.Throws<IOException>(() => FileEx.Copy(a, a));
 			Assert.Throws<IOException>(() => FileEx.Move(a, a));
 			using (FileEx.Open(a, FileMode.Open))

@@ -178,12 +178,10 @@ namespace Ralranor.Io
 		/// <param name="path">Dateiname</param>
 		public static void Delete( string path )
 		{
-			// The directory check comes before the existence check, so GetAttributes throws on a
-			// missing file before the delete is tried.
 			CheckFilename( path );
 
 			// check if we have a file
-			if ( (GetAttributes(path) & FileAttributes.Directory) == FileAttributes.Directory )
+			if ( DirectoryEx.Exists(path) )
 				throw new ArgumentException( string.Format(
 					"<{0}> ist ein Verzeichnis!", path ) );
 

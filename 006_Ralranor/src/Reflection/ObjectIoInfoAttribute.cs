@@ -123,7 +123,8 @@ namespace Ralranor.Reflection
 		{
 			Yes,
 			No,
-			Forbidden
+			Forbidden,
+			Allowde = Yes	// the name ObjectIo reads for Yes
 		}
 
 		#endregion
