@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.IO;
+using Ralranor.Configuration;
 using Ralranor.Log;
+using Ralranor.Reflection;
 using Ralranor.Security.Cryptography;
 using Ralranor.Text.Html;
 
@@ -24,6 +26,26 @@ namespace RalranorExample
 			}
 		}
 
+		/// <summary>A configuration with one plain and one encrypted value.</summary>
+		public class ExampleConfig : ConfigBase
+		{
+			private string m_Station = "";
+			private string m_Secret = "";
+
+			[ObjectIoInfo("Station")]
+			public string Station { get { return m_Station; } set { m_Station = value; } }
+
+			[ObjectIoInfo("Secret", ObjectIoInfoAttribute.EncryptObject.Yes)]
+			public string Secret { get { return m_Secret; } set { m_Secret = value; } }
+
+			public override int Version { get { return 1; } }
+			public override string Name { get { return "Example"; } }
+			public override string ReadableName { get { return "Example configuration"; } }
+			protected override string Filename { get { return "example.config.xml"; } }
+			public override void Invalidate() { }
+			protected override bool OnConfigurationFileNotExisting() { return true; }
+		}
+
 		static void Main(string[] args)
 		{
 			string folder = Path.GetFullPath(args.Length > 0 ? args[0] : "example-output");
@@ -42,6 +64,16 @@ namespace RalranorExample
 				Console.WriteLine("SHA-256 of data.txt: " + hash);
 				log.AddFormat(LogLevel.Info, "SHA-256 of {0}: {1}", "RalranorExample", file, hash);
 			}
+
+			// An encrypted configuration: saved, then loaded again.
+			string configFile = Path.Combine(folder, "example.config.xml");
+			ExampleConfig config = new ExampleConfig();
+			config.Station = "127.0.0.1";
+			config.Secret = "Stellwerk";
+			config.Save(configFile);
+			ExampleConfig loaded = (ExampleConfig)new ExampleConfig().Load(configFile);
+			Console.WriteLine("Configuration: station {0}, secret {1} ({2} on disk)", loaded.Station, loaded.Secret,
+				File.ReadAllText(configFile).Contains("Stellwerk") ? "plain" : "encrypted");
 
 			// A small HTML table.
 			HtmlDataTable table = new HtmlDataTable();
