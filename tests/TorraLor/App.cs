@@ -129,9 +129,9 @@ namespace TorraLor.Tests.Forms
 			Get<Button>(button).PerformClick();
 		}
 
-		public CGObjects.ECoSLok Lok
+		public global::CGObjects.ECoSLok Lok
 		{
-			get { return Get<CGObjects.ECoSLok>("m_Lok"); }
+			get { return Get<global::CGObjects.ECoSLok>("m_Lok"); }
 		}
 
 		/// <summary>Clicks Init and waits for the lists.</summary>
@@ -161,7 +161,7 @@ namespace TorraLor.Tests.Forms
 		/// </summary>
 		public void Settle()
 		{
-			CGController.CGControl control = Get<CGController.CGControl>("m_ECoSControl");
+			global::CGController.CGControl control = Get<global::CGController.CGControl>("m_ECoSControl");
 			PumpUntil(() => control == null || control.CGCom == null || control.CGCom.Idle, "idle");
 			DateTime end = DateTime.UtcNow.AddMilliseconds(150);
 			while (DateTime.UtcNow < end)

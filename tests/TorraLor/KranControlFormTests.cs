@@ -23,9 +23,9 @@ namespace TorraLor.Tests.Forms
 			return (T)typeof(KranControlForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 		}
 
-		private static KranControlForm Show(App app, CalbeDor.INIFile ini)
+		private static KranControlForm Show(App app, global::CalbeDor.INIFile ini)
 		{
-			KranControlForm form = new KranControlForm(ini, app.Get<CGController.CGControl>("m_ECoSControl"));
+			KranControlForm form = new KranControlForm(ini, app.Get<global::CGController.CGControl>("m_ECoSControl"));
 			form.Show();
 			app.Settle();
 			return form;
@@ -39,7 +39,7 @@ namespace TorraLor.Tests.Forms
 				using (App app = new App())
 				{
 					app.Init();
-					using (KranControlForm form = Show(app, app.Get<CalbeDor.INIFile>("m_Ini")))
+					using (KranControlForm form = Show(app, app.Get<global::CalbeDor.INIFile>("m_Ini")))
 					{
 						ComboBox kran = Get<ComboBox>(form, "m_ComboBox_Kran");
 						Assert.Equal(new[] { "Drehkran", "KRAN 2", "KRAN 3", "KRAN 4", "KRAN 5" }, kran.Items.Cast<string>());
@@ -91,7 +91,7 @@ namespace TorraLor.Tests.Forms
 					using (App app = new App())
 					{
 						app.Init();
-						using (KranControlForm form = Show(app, new CalbeDor.INIFile(path)))
+						using (KranControlForm form = Show(app, new global::CalbeDor.INIFile(path)))
 						{
 							Get<ComboBox>(form, "m_ComboBox_Kran").SelectedIndex = 1;
 							Get<TrackBar>(form, "m_TrackBar1").Value = 5;

@@ -48,9 +48,9 @@ namespace TorraLor.Tests.Forms
 					app.Init();
 					ComboBox loks = app.Get<ComboBox>("m_ComboBox_Lok");
 					ComboBox schalt = app.Get<ComboBox>("m_ComboBox_Schalt");
-					Assert.Equal(new[] { "BR 218 (18)", "BR 89 (24)", "Köf II (3)" }, loks.Items.Cast<object>().Select(loks.GetItemText));
+					Assert.Equal(new[] { "BR 218 (18)", "BR 89 (24)", "Köf II (3)", "BR 218 + BR 89 (0)" }, loks.Items.Cast<object>().Select(loks.GetItemText));
 					Assert.Equal(5, schalt.Items.Count);
-					Assert.Equal(3, schalt.Items.OfType<CGObjects.ECoSSchaltartikel>().Count());
+					Assert.Equal(3, schalt.Items.OfType<global::CGObjects.ECoSSchaltartikel>().Count());
 					Assert.True(app.Get<Button>("m_Button_Kran").Enabled);
 					Assert.Empty(app.Boxes);
 				}
@@ -343,7 +343,7 @@ namespace TorraLor.Tests.Forms
 				{
 					app.Init();
 					// Object 999 is not in the layout: the station answers <END 15 (unknown object)>.
-					app.Get<CGController.CGControl>("m_ECoSControl").CGCom.AddRequest(999, "get", "name");
+					app.Get<global::CGController.CGControl>("m_ECoSControl").CGCom.AddRequest(999, "get", "name");
 					app.PumpUntil(() => app.Boxes.Count == 1, "error box");
 					Assert.Contains("Error-Nr: 15", app.Boxes[0]);
 					Assert.Contains("Command: get", app.Boxes[0]);
