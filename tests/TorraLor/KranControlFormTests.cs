@@ -44,6 +44,8 @@ namespace TorraLor.Tests.Forms
 						ComboBox kran = Get<ComboBox>(form, "m_ComboBox_Kran");
 						Assert.Equal(new[] { "Drehkran", "KRAN 2", "KRAN 3", "KRAN 4", "KRAN 5" }, kran.Items.Cast<string>());
 						Assert.Equal("Fahrwerk", Get<Label>(form, "m_Label1").Text);
+						// The axes of host.ini show their labels as the dialog opens.
+						Assert.All(new[] { "m_Label1", "m_Label2", "m_Label3", "m_Label4" }, label => Assert.True(Get<Label>(form, label).Visible, label));
 
 						// AchseX1=B1: BR 218 forwards, function 1 alone of 1-4.
 						Get<TrackBar>(form, "m_TrackBar1").Value = 5;

@@ -112,16 +112,16 @@ namespace TorraLor
 			// An axis with no decoder identifier is hidden along with its label, so its
 			// ValueChanged cannot fire with an empty identifier.
 			m_TrackBar1.Visible = m_LokAchseX1 != "";
-			m_Label1.Visible = m_TrackBar1.Visible;
+			m_Label1.Visible = m_LokAchseX1 != "";
 			m_LokAchseY1 = m_Ini.GetKey(String.Format("Kran_{0}", index+1), "AchseY1", "");
 			m_TrackBar2.Visible = m_LokAchseY1 != "";
-			m_Label2.Visible = m_TrackBar2.Visible;
+			m_Label2.Visible = m_LokAchseY1 != "";
 			m_LokAchseX2 = m_Ini.GetKey(String.Format("Kran_{0}", index+1), "AchseX2", "");
 			m_TrackBar3.Visible = m_LokAchseX2 != "";
-			m_Label3.Visible = m_TrackBar3.Visible;
+			m_Label3.Visible = m_LokAchseX2 != "";
 			m_LokAchseY2 = m_Ini.GetKey(String.Format("Kran_{0}", index+1), "AchseY2", "");
 			m_TrackBar4.Visible = m_LokAchseY2 != "";
-			m_Label4.Visible = m_TrackBar4.Visible;
+			m_Label4.Visible = m_LokAchseY2 != "";
 			m_LokFunktion = m_Ini.GetKey(String.Format("Kran_{0}", index+1), "Funktion", "");
 			m_Button_Funktion.Visible = m_LokFunktion != "";
 
