@@ -71,6 +71,9 @@ namespace TorraLor.Tests.Forms
 					app.PumpUntilStation(Br218, "speed", "8");
 					Press(app, 0xFF51);	// Left
 					app.PumpUntilStation(Br218, "dir", "1");
+					// The loco sends a direction only when it differs from the one the station last
+					// reported: Right before that report arrives would be lost.
+					app.PumpUntil(() => app.Lok.DirectionBackwards, "backwards known");
 					Press(app, 0xFF53);	// Right
 					app.PumpUntilStation(Br218, "dir", "0");
 					Press(app, 0xFF0D);	// Return
