@@ -114,6 +114,24 @@ namespace TorraLor.Tests.Ralranor
 		}
 
 		[Fact]
+		public void FolderExistsIsRefusedByCopyAndMissingFolderGivesEmptyDates()
+		{
+			string folder = m_Temp["f"];
+			DirectoryEx.CreateDirectory(folder);
+			string a = m_Temp["a.txt"];
+			FileEx.Create(a).Close();
+			Assert.True(FileEx.Exists(folder));
+			Assert.Contains("ist ein Verzeichnis", Assert.Throws<ArgumentException>(() => FileEx.Copy(folder, m_Temp["g"])).Message);
+			Assert.Contains("ist ein Verzeichnis", Assert.Throws<ArgumentException>(() => FileEx.Copy(a, folder, true)).Message);
+
+			string missing = m_Temp["missing"];
+			DateTime empty = DateTime.FromFileTime(0);
+			Assert.Equal(empty, DirectoryEx.GetCreationTime(missing));
+			Assert.Equal(empty, DirectoryEx.GetLastAccessTime(missing));
+			Assert.Equal(empty, DirectoryEx.GetLastWriteTime(missing));
+		}
+
+		[Fact]
 		public void FileMaskMatchesWildcardsWithAndWithoutFolders()
 		{
 			FileMask mask;

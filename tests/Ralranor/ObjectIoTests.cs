@@ -139,6 +139,39 @@ namespace TorraLor.Tests.Ralranor
 			Assert.Throws<ObjectIoException>(() => io.Import(typeof(Lok), "Zug"));
 		}
 
+		[Fact]
+		public void EnumRootNullArrayElementAndMissingNodeComeBackAsExported()
+		{
+			XmlDocument doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("Root");
+			doc.AppendChild(root);
+			AssertComeBack(new ObjectIo(new XmlExporter(doc, root), RC4Transform.CreateEncryptor("k")),
+				new ObjectIo(new XmlImporter(root), RC4Transform.CreateDecryptor("k")));
+
+			string key = @"Software\TorraLorTests-" + Guid.NewGuid().ToString("N");
+			try
+			{
+				AssertComeBack(new ObjectIo(new RegistryExporter(key), RC4Transform.CreateEncryptor("k")),
+					new ObjectIo(new RegistryImporter(key), RC4Transform.CreateDecryptor("k")));
+			}
+			finally
+			{
+				Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(key, false);
+			}
+		}
+
+		static void AssertComeBack(ObjectIo exporter, ObjectIo importer)
+		{
+			exporter.Export(Richtung.Zurueck, "Richtung");
+			exporter.Export(new[] { new Lok { Name = "a" }, null }, new ObjectIoInfoAttribute("Loks", typeof(Lok)));
+
+			Assert.Equal(Richtung.Zurueck, importer.Import(typeof(Richtung), "Richtung"));
+			Lok[] loks = (Lok[])importer.Import(typeof(Lok[]), new ObjectIoInfoAttribute("Loks", typeof(Lok)));
+			Assert.Equal("a", loks[0].Name);
+			Assert.Null(loks[1]);
+			Assert.Null(importer.Import(typeof(Lok), "Fehlt"));
+		}
+
 		static string[] Sorted(string[] names)
 		{
 			Array.Sort(names);

@@ -196,9 +196,8 @@ namespace Ralranor.Io
 		/// </returns>
 		public static DateTime GetCreationTime (string path)
 		{
-			// Folder dates go through the file routine; the summary says a missing folder gives an
-			// empty date.
-			return FileEx.GetCreationTime (path);
+			int errorCode;
+			return FileIo.GetCreationTime (path, out errorCode);
 		}
 
 		#endregion GetCreationTime
@@ -215,7 +214,8 @@ namespace Ralranor.Io
 		/// </returns>
 		public static DateTime GetLastAccessTime (string path)
 		{
-			return FileEx.GetLastAccessTime (path);
+			int errorCode;
+			return FileIo.GetLastAccessTime (path, out errorCode);
 		}
 
 		#endregion GetLastAccessTime
@@ -232,7 +232,8 @@ namespace Ralranor.Io
 		/// </returns>
 		public static DateTime GetLastWriteTime (string path)
 		{
-			return FileEx.GetLastWriteTime (path);
+			int errorCode;
+			return FileIo.GetLastWriteTime (path, out errorCode);
 		}
 
 		#endregion GetLastWriteTime

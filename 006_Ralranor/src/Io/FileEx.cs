@@ -223,9 +223,7 @@ namespace Ralranor.Io
 			// Unlike the other members, Exists returns false instead of throwing for null, blank
 			// or invalid names.
 			int win32Error;
-			// Despite the summary, a true result here comes from ExistsFile; whether directories
-			// count depends on FileIo.
-			bool ok = FileIo.ExistsFile( path, out win32Error );
+			bool ok = FileIo.Exists( path, out win32Error );
 			// Fehler, die ignoriert werden
 			switch ( win32Error )
 			{
@@ -236,7 +234,7 @@ namespace Ralranor.Io
 				case 3: break; // DirectoryNotFound
 				default: throw FileIo.GetException( path, win32Error, "FileEx.Exists" );
 			}
-			// After a tolerated error code the result of ExistsFile is returned unchanged.
+			// After a tolerated error code the result of Exists is returned unchanged.
 			return ok;
 		}
 	

@@ -790,11 +790,11 @@ namespace Ralranor.Reflection
 					case ObjectHelper.ObjectClass.Decimal:
 					case ObjectHelper.ObjectClass.DateTime:
 					case ObjectHelper.ObjectClass.TimeSpan:
-					// Enum-converter roots go through ImportSimple, which has no IEnumConverter
-					// case and therefore returns null.
-					case ObjectHelper.ObjectClass.IEnumConverter:
 					case ObjectHelper.ObjectClass.IConvertible:
 						retValue = ImportSimple(objClass,objType,m_Importer.GetAttribute(objIoInfo.Name));
+						break;
+					case ObjectHelper.ObjectClass.IEnumConverter:
+						retValue = ImportIEnumConverter(objType,null,m_Importer.GetAttribute(objIoInfo.Name),false);
 						break;
 					case ObjectHelper.ObjectClass.Array:
 						retValue = ImportArray(objIoInfo,false);

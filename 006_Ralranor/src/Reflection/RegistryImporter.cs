@@ -40,11 +40,14 @@ namespace Ralranor.Reflection
 		}
 
 		/// <summary>
-		/// Always returns true without checking the key, so a missing node only shows up as empty
-		/// results from the Get methods.
+		/// Returns false for a missing key; then nothing is pushed, so CloseNode must not be called.
 		/// </summary>
 		public override bool EnterNode( string nodeName )
 		{		
+			RegistryKey registryKey = Registry.LocalMachine.OpenSubKey( Path.Combine( GetCurrentNode(), nodeName ), false );
+			if( registryKey == null )
+				return false;
+			registryKey.Close();
 			AddNode( Path.Combine( GetCurrentNode(), nodeName ) );				
 			return true;
 		}
@@ -156,7 +159,7 @@ namespace Ralranor.Reflection
 		}
 
 		/// <summary>
-		/// Must pair with each EnterNode, because EnterNode always pushes.
+		/// Must pair with each successful EnterNode.
 		/// </summary>
 		public override void CloseNode()
 		{
