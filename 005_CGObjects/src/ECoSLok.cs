@@ -548,16 +548,15 @@ namespace CGObjects
 			get { return m_Speed; }
 			set
 			{
-				// The range is clamped to 0..126 first and then to SpeedMax, but the SpeedMax
-				// limit applies only when the value was not already clamped by the first two
-				// tests.
+				// The range is clamped to 0..126 first and then to the percentage of SpeedMax
+				// allowed in the direction of travel.
 				if (value > 126)
 					value = 126;
 				else if (value < 0)
 					value = 0;
-				else if (value > SpeedMax)
-					value = SpeedMax;
-				if (m_Speed != value)
+				if (value > SpeedMax * m_SpeedPercent[m_DirectionBackwards ? 1 : 0] / 100)
+					value = SpeedMax * m_SpeedPercent[m_DirectionBackwards ? 1 : 0] / 100;
+				if ((m_SpeedCalculation ? m_SpeedSet : m_Speed) != value)
 				{
 					// berechnung?
 					if (m_SpeedCalculation)
@@ -761,6 +760,9 @@ namespace CGObjects
 			if (!this.HasControl)
 				this.HasControl = true;
 			m_ECoSCom.AddRequest(this.ID, "set", "stop");
+			// The loco stands: the next speed ramps from 0.
+			m_SpeedSet = 0;
+			SpeedReal = 0;
 			this.HasControl = false;
 		}
 
@@ -1018,7 +1020,7 @@ namespace CGObjects
 								if (speedTarget != SpeedReal && m_SpeedLastSet != DateTime.MinValue)
 								{
 									DateTime timeNow = DateTime.Now;
-									int speed = m_Acceleration[(SpeedReal < 0 ? 1 : 0)];
+									int speed = m_Acceleration[(SpeedReal < 0 || SpeedReal == 0 && speedTarget < 0 ? 1 : 0)];
 									if (speed == 0)
 									{
 										// No acceleration: the target is sent at once.
@@ -1028,11 +1030,12 @@ namespace CGObjects
 									}
 									else
 									{
-										int dir = (SpeedReal < 0 ? 1 : 0);
+										int dir = (SpeedReal < 0 || SpeedReal == 0 && speedTarget < 0 ? 1 : 0);
 										// Acceleration is the time in seconds to go from 0 to 126,
 										// so the step is speed units per second; the entry is
-										// picked by the sign of SpeedReal, index 0 for forward and
-										// standstill, as checked above, and 1 for backward.
+										// picked by the sign of SpeedReal, at standstill by the sign
+										// of the target, as checked above: index 0 for forward and
+										// 1 for backward.
 										double speedStep = 126.0 / m_Acceleration[dir];
 										if (speedTarget < SpeedReal)
 											speedStep *= -1;

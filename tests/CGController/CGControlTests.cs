@@ -177,6 +177,50 @@ namespace TorraLor.Tests.CGController
 		}
 
 		[Fact]
+		public void SpeedRampDirectionTimesLimitsChangesAndStop()
+		{
+			// Köf II.ini: backwards (as it runs) 2 s from 0 to 126, forwards no acceleration and
+			// 50 % of MaximalGeschwindigkeit=80.
+			ECoSLok lok = Lok(1002);
+			List<double> real = new List<double>();
+			lok.OnLokSpeedRealChanged += (id, speedOld, speedNew) => { lock (real) real.Add(speedNew); };
+			lok.Speed = 0;
+			Assert.True(WaitFor(() => lok.SpeedReal == 0 && m_Ecos.Server.GetValue(1002, "speed") == "0"));
+
+			// A change back at once is the new target.
+			lok.Speed = 63;
+			lok.Speed = 0;
+			System.Threading.Thread.Sleep(300);
+			Assert.True(WaitFor(() => lok.SpeedReal == 0 && m_Ecos.Server.GetValue(1002, "speed") == "0"));
+
+			// From standstill backwards the backward time applies.
+			Stopwatch watch = Stopwatch.StartNew();
+			lok.Speed = 40;
+			Assert.True(WaitFor(() => lok.SpeedReal == -40 && m_Ecos.Server.GetValue(1002, "speed") == "40"));
+			Assert.True(watch.ElapsedMilliseconds >= 400, watch.ElapsedMilliseconds.ToString());
+
+			// After Stop a new speed ramps from 0.
+			lok.Stop();
+			Assert.True(WaitFor(() => lok.Speed == 0 && Control.CGCom.Idle));
+			lock (real) real.Clear();
+			lok.Speed = 30;
+			Assert.True(WaitFor(() => lok.SpeedReal == -30 && m_Ecos.Server.GetValue(1002, "speed") == "30"));
+			lock (real)
+				Assert.True(real.Count > 10 && real[0] > -10, string.Join(" ", real));
+
+			// Forwards the limit is 50 % of 80, also above 126.
+			lok.Stop();
+			lok.DirectionBackwards = false;
+			Assert.True(WaitFor(() => !lok.DirectionBackwards));
+			lok.Speed = 127;
+			Assert.Equal(40, lok.SpeedSet);
+			Assert.True(WaitFor(() => m_Ecos.Server.GetValue(1002, "speed") == "40"));
+			lok.Stop();
+			lok.DirectionBackwards = true;
+			Assert.True(WaitFor(() => lok.DirectionBackwards && Control.CGCom.Idle));
+		}
+
+		[Fact]
 		public void SpeedWithoutAccelerationIsSentAtOnce()
 		{
 			// BR 89.ini has no backward acceleration: backwards the target is sent at once.

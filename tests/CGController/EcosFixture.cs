@@ -12,12 +12,14 @@ namespace TorraLor.Tests.CGController
 	/// The command-station stand-in on a free port and one CGControl connected to it the way
 	/// MainForm.ECOS_Init does, with two local switches and blink arguments (1 s, 100 ms). Before
 	/// Init it writes the loco .ini files the speed ramp reads from the working directory:
-	/// "BR 89.ini" (1001, forwards, no backward acceleration) and "Köf II.ini" (1002, backwards).
+	/// "BR 89.ini" (1001, forwards, no backward acceleration) and "Köf II.ini" (1002, backwards, no
+	/// forward acceleration, 2 s backwards, forwards 50 % of the maximum).
 	/// </summary>
 	public sealed class EcosFixture : IDisposable
 	{
 		public static readonly string[] IniFiles = { "BR 89.ini", "Köf II.ini" };
-		private static readonly string[] BackwardAcceleration = { "0", "1" };
+		private static readonly string[] Acceleration = { "Vorwaerts=1\r\nBeschleunigungszeit_Rueckwaerts=0",
+			"Vorwaerts=0\r\nBeschleunigungszeit_Rueckwaerts=2\r\nMaximalgeschwindigkeit_Vorwaerts=50" };
 
 		public readonly EcosServer Server = new EcosServer();
 		public readonly CGControl Control;
@@ -28,8 +30,8 @@ namespace TorraLor.Tests.CGController
 		{
 			for (int i = 0; i < IniFiles.Length; i++)
 			{
-				File.WriteAllText(IniFiles[i], "[Allgemein]\r\nGeschwindigkeitssteuerung=1\r\nBeschleunigungszeit_Vorwaerts=1\r\n" +
-					"Beschleunigungszeit_Rueckwaerts=" + BackwardAcceleration[i] + "\r\nMaximalGeschwindigkeit=80\r\n");
+				File.WriteAllText(IniFiles[i], "[Allgemein]\r\nGeschwindigkeitssteuerung=1\r\nBeschleunigungszeit_" +
+					Acceleration[i] + "\r\nMaximalGeschwindigkeit=80\r\n");
 			}
 			Server.Start(0);
 			Control = Connect(Server.Port, 2, 1, 1, 100);
