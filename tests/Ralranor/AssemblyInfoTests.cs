@@ -16,6 +16,7 @@ namespace TorraLor.Tests.Ralranor
 			Assert.False(info.IsNative);
 			Assert.NotNull(info.FileNativeVersionInfo);
 			Assert.Equal("9888R", AssemblyInfo.GetAssemblyInfo(typeof(AssemblyInfo).Assembly).ToString());
+			Assert.NotNull(AssemblyInfo.GetAssemblyInfo(typeof(AssemblyInfo).Assembly).FileNativeVersionInfo);
 
 			// An assembly without Ralranor.AssemblyVersionInfo has no revision; a file that is no
 			// assembly is native.

@@ -28,6 +28,21 @@ namespace TorraLor.Tests.Ralranor
 			}
 		}
 
+		private sealed class DatedRollingFileStore : LogRollingFileStore
+		{
+			public DateTime Date;
+
+			public DatedRollingFileStore(string fileNameBase)
+				: base(fileNameBase, LogLevel.Warning, 10, 2)
+			{
+			}
+
+			protected override DateTime GetCurrentDate()
+			{
+				return Date;
+			}
+		}
+
 		private readonly TempFolder m_Temp = new TempFolder();
 
 		public void Dispose()
@@ -102,11 +117,18 @@ namespace TorraLor.Tests.Ralranor
 		[Fact]
 		public void RollingFileStoreBuffersLowerMessagesUntilTheMinimumIsReached()
 		{
-			LogRollingFileStore log = new LogRollingFileStore(m_Temp["store.txt"], LogLevel.Warning, 10, 2);
-			log.Add(LogLevel.Debug, "vorher", "R");
-			log.Add(LogLevel.Error, "fehler", "R");
+			DatedRollingFileStore log = new DatedRollingFileStore(m_Temp["store.txt"]);
+			for (int day = 1; day <= 3; ++day)
+			{
+				log.Date = new DateTime(2021, 3, day);
+				log.Add(LogLevel.Debug, "vorher", "R");
+				log.Add(LogLevel.Error, "fehler", "R");
+			}
 
-			string[] lines = Lines(Path.GetFileName(Directory.GetFiles(m_Temp.Path)[0]));
+			// Each day's first message is only buffered, yet no more than the maximum of files remain.
+			Assert.Equal(new[] { "store-2021-03-02.txt", "store-2021-03-03.txt" },
+				Directory.GetFiles(m_Temp.Path).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+			string[] lines = Lines("store-2021-03-03.txt");
 			Assert.Equal(4, lines.Length);
 			Assert.EndsWith("\"vorher\"", lines[1]);
 			Assert.EndsWith("\"fehler\"", lines[3]);

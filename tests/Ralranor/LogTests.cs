@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading;
 using Ralranor.ExceptionBase;
 using Ralranor.Log;
 using Xunit;
@@ -60,6 +61,31 @@ namespace TorraLor.Tests.Ralranor
 			Assert.Equal(2, debug.LogMessages.Count);
 			Assert.Equal(1, errors.LogMessages.Count);
 			Assert.Equal("error", errors.LogMessages[0].Text);
+		}
+
+		/// <summary>While a message is written, has another thread add and remove a logger of the multicast.</summary>
+		class ChangingLogger : LoggerSkeleton
+		{
+			public LogMulticast Multicast;
+
+			protected override void OnWrite(LogLevel level, bool forced, string message, string source, DateTime time)
+			{
+				Thread changer = new Thread(() => { LogNull other = new LogNull(); Multicast.Add(other); Multicast.Remove(other); });
+				changer.Start();
+				changer.Join(500);
+			}
+		}
+
+		[Fact]
+		public void MulticastLosesNoMessageWhileAnotherThreadChangesItsLoggers()
+		{
+			ChangingLogger changing = new ChangingLogger();
+			LogMessageStore store = new LogMessageStore();
+			changing.Multicast = new LogMulticast(changing, store);
+
+			changing.Multicast.Add(LogLevel.Info, "kept", "M");
+
+			Assert.Equal(1, store.LogMessages.Count);
 		}
 
 		class Upper : ILogMessageFilter

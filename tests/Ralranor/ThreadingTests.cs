@@ -1,9 +1,13 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections;
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Ralranor.Collections;
 using Ralranor.Log;
 using Ralranor.Threading;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace TorraLor.Tests.Ralranor
@@ -91,6 +95,30 @@ namespace TorraLor.Tests.Ralranor
 			Assert.False(worker.IsRunning);
 		}
 
+		[Fact]
+		public void StopWithATimeoutAbortsAStuckWorkerAndTheProcessGoesOn()
+		{
+			// In a program of its own: the test host lives on whatever a worker thread throws.
+			using (TempFolder temp = new TempFolder())
+			{
+				string bin = Path.GetDirectoryName(typeof(ThreadBase).Assembly.Location);
+				CompilerParameters options = new CompilerParameters(new[] { Path.Combine(bin, "Ralranor.dll") }, temp["Stuck.exe"]) { GenerateExecutable = true };
+				CompilerResults program = new CSharpCodeProvider().CompileAssemblyFromSource(options,
+					"using System; using System.Threading; class Stuck : Ralranor.Threading.ThreadBase {\n" +
+					"protected override void ThreadMethod() { try { Thread.Sleep(-1); } finally { Thread.Sleep(100); } }\n" +
+					"static void Main() { Stuck s = new Stuck(); s.Start(); s.Stop(TimeSpan.FromMilliseconds(100)); Thread.Sleep(500); Console.Write(\"goes on\"); } }");
+				Assert.Empty(program.Errors);
+				ProcessStartInfo start = new ProcessStartInfo("mono", program.PathToAssembly) { UseShellExecute = false, RedirectStandardOutput = true };
+				start.EnvironmentVariables["MONO_PATH"] = bin;
+				using (Process stuck = Process.Start(start))
+				{
+					Assert.Equal("goes on", stuck.StandardOutput.ReadToEnd());
+					stuck.WaitForExit();
+					Assert.Equal(0, stuck.ExitCode);
+				}
+			}
+		}
+
 		class Sum : AsyncRequest
 		{
 			public int Result;
@@ -158,10 +186,15 @@ namespace TorraLor.Tests.Ralranor
 			SerializeableRequest[] all = new SerializeableRequest[3];
 			for (int i = 0; i < 3; i++)
 			{
-				all[i] = new SerializeableRequest(new Append(order, i + 1), r => done.Signal(), null);
+				all[i] = new SerializeableRequest(new Append(order, i + 1), r => done.Signal(), "job " + i);
 				Assert.Same(all[i], requests.Begin(all[i]));
 			}
 			Assert.Null(requests.Begin(all[2]));
+
+			// A job still waiting its turn has its state and a handle to wait on.
+			Assert.Equal("job 2", all[2].AsyncState);
+			Assert.True(all[2].AsyncWaitHandle.WaitOne(1000));
+			Assert.True(all[2].AsyncWaitHandle.WaitOne(TimeSpan.Zero));
 
 			Assert.True(done.Wait(2000));
 			Assert.Equal(new object[] { 1, 2, 3 }, order.ToArray());

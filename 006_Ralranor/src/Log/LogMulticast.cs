@@ -15,9 +15,9 @@ namespace Ralranor.Log
 		private ArrayList m_Logger;
 
 		/// <summary>
-		/// InstanceLock.
+		/// Der InstanceLock der Basisklasse, unter dem auch OnWrite und OnClose laufen.
 		/// </summary>
-		private object m_InstanceLock = new object();
+		private object m_InstanceLock;
 
 		/// <summary>
 		/// Initialisiert eine neue Instanz der Klasse LogMulticast.
@@ -27,6 +27,7 @@ namespace Ralranor.Log
 			// The parameterless base constructor sets MinimumLevel to Debug, so every message
 			// reaches OnWrite and each target applies its own minimum.
 			m_Logger = new ArrayList();
+			m_InstanceLock = InstanceLock;
 		}
 
 		/// <summary>

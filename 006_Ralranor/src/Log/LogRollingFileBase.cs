@@ -94,8 +94,8 @@ namespace Ralranor.Log
             // forced is passed on so the day logger honours it against its own minimum.
             m_LastLogger.Add(level, message, source, forced);
 
-            // Cleanup runs after the write, so the new day file exists and counts toward the
-            // maximum.
+            // Cleanup runs after the write; the new day file counts toward the maximum even while
+            // it is not written yet (a store buffers messages below its minimum).
             if (rolled)
             {
                 RemoveOutdatedFiles();
@@ -139,7 +139,7 @@ namespace Ralranor.Log
                 // Deletes from the oldest until only the maximum remains. Example: 7 files with
                 // maximum 5 deletes indices 0 and 1. Failed deletions are ignored and are tried
                 // again on the next roll.
-                for (int i = 0; i + m_MaximumFileCount < files.Length; i++)
+                for (int i = 0; i + m_MaximumFileCount < files.Length + (Array.IndexOf(dates, m_LastAccess.Date) < 0 ? 1 : 0); i++)
                 {
                     try
                     {

@@ -83,7 +83,7 @@ namespace Ralranor.Reflection
         /// <returns>AssemblyInfo</returns>
         public static AssemblyInfo GetAssemblyInfo(Assembly assembly)
         {
-            return new AssemblyInfo(assembly.GetName().CodeBase, assembly);
+            return new AssemblyInfo(new Uri(assembly.GetName().CodeBase).LocalPath, assembly);
         }
 
 		/// <summary>

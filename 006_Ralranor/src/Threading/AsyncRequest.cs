@@ -390,7 +390,7 @@ namespace Ralranor.Threading
         /// </summary>
         public System.Threading.WaitHandle AsyncWaitHandle
         {
-            get { return m_CompletedEvent; }
+            get { Init(); return m_CompletedEvent; }
         }
 
         /// <summary>

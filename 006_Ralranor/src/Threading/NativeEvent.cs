@@ -95,12 +95,20 @@ namespace Ralranor.Threading
         /// </summary>
         /// <param name="timeout">Timeout.</param>
         /// <returns>true, wenn Ende, nicht wenn Unterbrechung.</returns>
-        public bool WaitOne(TimeSpan timeout)
+        public override bool WaitOne(TimeSpan timeout)
         {
             return (Handle != IntPtr.Zero)
                 && (WinApi.WaitForSingleObject(Handle,
                 TimeSpanToMilliseconds(timeout)) == (int)WinApi.WAIT_CONSTS.WAIT_OBJECT_0);
         }
+
+        /// <summary>
+        /// Event für Ende(WaitHandle) bzw. Unterbrechung.
+        /// </summary>
+        /// <param name="millisecondsTimeout">Timeout in Millisekunden.</param>
+        /// <returns>true, wenn Ende, nicht wenn Unterbrechung.</returns>
+        public override bool WaitOne(int millisecondsTimeout)
+        { return WaitOne(TimeSpan.FromMilliseconds(millisecondsTimeout)); }
 
         /// <summary>
         /// Warten auf mehrere Events.

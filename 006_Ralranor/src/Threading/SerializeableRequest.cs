@@ -51,7 +51,7 @@ namespace Ralranor.Threading
         /// Zugriff auf Anwenderobjektreferenz.
         /// </summary>
         public object AsyncState
-        { get { return Request.AsyncState; } }
+        { get { return m_state; } }
 
         /// <summary>
         /// Zugriff auf Flagge, ob der Vorgang synchron ausgeführt wurde.

@@ -336,6 +336,8 @@ namespace Ralranor.Threading
 		/// </summary>
 		private void ThreadMethodInternal()
 		{
+			// Taken before the work: Stop closes and clears the field right after an abort.
+			NativeEvent abortedEvent = m_ThreadAbortedEvent;
 			try
 			{
 				// Released first so Start can return; exceptions from ThreadMethod are swallowed
@@ -349,7 +351,7 @@ namespace Ralranor.Threading
 			}
 			finally
 			{
-				m_ThreadAbortedEvent.Set();
+				abortedEvent.Set();
 				m_ThreadFinished = true;
 			}
 		}
