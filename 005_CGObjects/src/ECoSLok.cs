@@ -554,8 +554,9 @@ namespace CGObjects
 					value = 126;
 				else if (value < 0)
 					value = 0;
-				if (value > SpeedMax * m_SpeedPercent[m_DirectionBackwards ? 1 : 0] / 100)
-					value = SpeedMax * m_SpeedPercent[m_DirectionBackwards ? 1 : 0] / 100;
+				int limit = SpeedMax * m_SpeedPercent[m_DirectionBackwards ? 1 : 0] / 100;
+				if (value > limit)
+					value = limit;
 				if ((m_SpeedCalculation ? m_SpeedSet : m_Speed) != value)
 				{
 					// berechnung?

@@ -138,8 +138,9 @@ namespace Ralranor.Log
 
                 // Deletes from the oldest until only the maximum remains. Example: 7 files with
                 // maximum 5 deletes indices 0 and 1. Failed deletions are ignored and are tried
-                // again on the next roll.
-                for (int i = 0; i + m_MaximumFileCount < files.Length + (Array.IndexOf(dates, m_LastAccess.Date) < 0 ? 1 : 0); i++)
+                // again on the next roll. Today's file counts even while it is not written yet.
+                int count = files.Length + (Array.IndexOf(dates, m_LastAccess.Date) < 0 ? 1 : 0);
+                for (int i = 0; i + m_MaximumFileCount < count; i++)
                 {
                     try
                     {
