@@ -83,5 +83,30 @@ namespace TorraLor.Tests.Forms
 				}
 			});
 		}
+
+		[Fact]
+		public void ADownHandlerOutlivesTheUpHandlerOfItsKey()
+		{
+			UiThread.Run(() =>
+			{
+				using (App app = new App())
+				{
+					global::MsgWnd.MessageWindow window = new global::MsgWnd.MessageWindow();
+					int downs = 0;
+					try
+					{
+						Assert.True(window.RegisterHotKeyUp(Keys.Up, (s, e) => { }));
+						Assert.True(window.RegisterHotKeyDown(Keys.Up, (s, e) => downs++));
+						Assert.True(window.UnregisterHotKeyUpDown(Keys.Up));
+						Press(app, 0xFF52);	// Up
+						app.PumpUntil(() => downs == 1, "down handler");
+					}
+					finally
+					{
+						window.UnregisterHotKey();
+					}
+				}
+			});
+		}
 	}
 }

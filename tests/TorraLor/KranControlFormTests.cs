@@ -82,7 +82,7 @@ namespace TorraLor.Tests.Forms
 		}
 
 		[Fact]
-		public void ACraneWithoutLoksDrivesNoneOfThePreviousOnes()
+		public void ACraneWithoutLoksOrAxesDrivesNoneOfThePreviousOnes()
 		{
 			string path = Path.GetTempFileName();
 			File.WriteAllText(path, "[KRAN_1]\r\nNAME=Eins\r\nLokB=BR 218\r\nAchseX1=B1\r\n[KRAN_2]\r\nNAME=Zwei\r\nAchseX1=B1\r\n");
@@ -99,6 +99,11 @@ namespace TorraLor.Tests.Forms
 							Get<TrackBar>(form, "m_TrackBar1").Value = 5;
 							app.Settle();
 							Assert.Equal("0", app.Station.GetValue(Br218, "speed"));
+							// KRAN 3 has no axes: Stop resets the hidden slider without a message.
+							Get<ComboBox>(form, "m_ComboBox_Kran").SelectedIndex = 2;
+							Get<Button>(form, "m_Button_Stop").PerformClick();
+							app.Settle();
+							Assert.Empty(app.Boxes);
 						}
 					}
 				});

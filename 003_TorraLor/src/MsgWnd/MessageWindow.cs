@@ -165,9 +165,10 @@ namespace MsgWnd
     {
       lock (m_HotKeys)
       {
-        // The system call is made only for keys this table holds. If it fails, the entry stays and
-        // false is returned.
-        if (m_HotKeys.ContainsKey((int)key) && CalbeDor.WinApi.UnregisterHotKey(Hwnd, (int)key))
+        // The system call is made only for keys this table holds, and only when no up or down
+        // handler of the key still needs the shared registration. If it fails, the entry stays
+        // and false is returned.
+        if (m_HotKeys.ContainsKey((int)key) && (m_HotKeysUp.ContainsKey((int)key) || m_HotKeysDown.ContainsKey((int)key) || CalbeDor.WinApi.UnregisterHotKey(Hwnd, (int)key)))
         {
           m_HotKeys.Remove((int)key);
           return true;
@@ -184,7 +185,7 @@ namespace MsgWnd
     {
       lock (m_HotKeysUp)
       {
-        if (m_HotKeysUp.ContainsKey((int)key) && CalbeDor.WinApi.UnregisterHotKey(Hwnd, (int)key))
+        if (m_HotKeysUp.ContainsKey((int)key) && (m_HotKeys.ContainsKey((int)key) || m_HotKeysDown.ContainsKey((int)key) || CalbeDor.WinApi.UnregisterHotKey(Hwnd, (int)key)))
         {
           m_HotKeysUp.Remove((int)key);
           return true;
@@ -201,7 +202,7 @@ namespace MsgWnd
     {
       lock (m_HotKeysDown)
       {
-        if (m_HotKeysDown.ContainsKey((int)key) && CalbeDor.WinApi.UnregisterHotKey(Hwnd, (int)key))
+        if (m_HotKeysDown.ContainsKey((int)key) && (m_HotKeys.ContainsKey((int)key) || m_HotKeysUp.ContainsKey((int)key) || CalbeDor.WinApi.UnregisterHotKey(Hwnd, (int)key)))
         {
           m_HotKeysDown.Remove((int)key);
           return true;

@@ -109,8 +109,8 @@ namespace TorraLor
 
 			//	Achsen initialisieren
 			m_LokAchseX1 = m_Ini.GetKey(String.Format("Kran_{0}", index+1), "AchseX1", "");
-			// An axis with no decoder identifier is hidden along with its label, so its
-			// ValueChanged cannot fire with an empty identifier.
+			// An axis with no decoder identifier is hidden along with its label; its ValueChanged
+			// (Stop resets every slider) then sends nothing, see ChangeSetting.
 			m_TrackBar1.Visible = m_LokAchseX1 != "";
 			m_Label1.Visible = m_LokAchseX1 != "";
 			m_LokAchseY1 = m_Ini.GetKey(String.Format("Kran_{0}", index+1), "AchseY1", "");
@@ -382,8 +382,11 @@ namespace TorraLor
 		//	Funktion/Achseseinstellung ändern
 		private void ChangeSetting(string identifier, object sender, bool function)
 		{
-			// An empty identifier makes identifier[0] throw; the catch turns that, and a non-digit
-			// second char, into a message box instead of a crash.
+			// An empty identifier names no axis: nothing is sent. A malformed one ("B", "Bx") makes
+			// Substring or the parse throw; the catch turns that into a message box instead of a
+			// crash.
+			if (identifier == "")
+				return;
 			try
 			{
 				// Identifier format: first char 'B' selects m_LokB, anything else m_LokH; second

@@ -581,8 +581,9 @@ namespace TorraLor
 					if (!ECoSControl.Init(out errMsg, false, 0, 0, 0, 0))
 					{
 						MessageBox.Show(errMsg, "Fehler");
-						// Clearing the instance makes ECOS_Connected false, so the next Init click
-						// starts over.
+						// Releasing the hotkeys and clearing the instance makes ECOS_Connected
+						// false, so the next Init click starts over with a new window.
+						m_MsgWindow.UnregisterHotKey();
 						m_ECoSControl = null;
 						return false;
 					}
@@ -967,6 +968,8 @@ namespace TorraLor
 					{
 						if (m_FuncButtons[i] is PictureBox) 
 						{
+							// The previous image is released once the new one is shown.
+							Image old = ((PictureBox)m_FuncButtons[i]).Image;
 							if (System.IO.File.Exists(
 								System.IO.Path.Combine(m_ProgPath, 
 								string.Format(
@@ -991,6 +994,8 @@ namespace TorraLor
 									m_Lok.Functions[m_FunctionId[i]].Symbol)));	
 								((PictureBox)m_FuncButtons[i]).BackColor = m_Lok.Functions[m_FunctionId[i]].Setting ? Color.LightGreen : Color.LightGray;
 							}
+							if (old != null)
+								old.Dispose();
 						}
 						else
 						{
