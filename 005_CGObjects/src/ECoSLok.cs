@@ -137,8 +137,10 @@ namespace CGObjects
 				}
 				StopWorkerThread();
 
+				// Sent directly: with speed calculation Speed only sets the target of the stopped
+				// worker.
 				if (m_StopOnExit)
-					this.Speed = 0;
+					this.SpeedDirect = 0;
 
 				// Unhooking last keeps replies to the final requests from reaching a disposed
 				// object.
@@ -220,8 +222,6 @@ namespace CGObjects
 			{
 				try
 				{
-					functionChange = false;
-
 					if (messageResponse2.Command.IndexOf("control") > -1)
 					{
 						// A control response from a reply means control was gained, unless the
@@ -439,8 +439,7 @@ namespace CGObjects
 				{
 				}
 			}
-			// functionChange reflects only the last response in the loop, since it is reset at the
-			// start of every iteration.
+			// functionChange is set by a protocol response anywhere in the message.
 			if (functionChange)
 			{
 				if (m_OnFunctionAdd != null)
@@ -533,12 +532,14 @@ namespace CGObjects
 				if (m_DirectionBackwards != value)
 				{
 					// die Lok muss uns gehören ...
-					if (!this.HasControl)
+					bool control = this.HasControl;
+					if (!control)
 						this.HasControl = true;
 					m_ECoSCom.AddRequest(ID, "set", string.Format("dir[{0}]", value == true ? "1" : "0"));
 					// hier muss anschließend noch die Geschwindigkeit neu gesetzt werden!!
 					m_ECoSCom.AddRequest(ID, "set", string.Format("speed[{0}]", Speed.ToString()));
-					this.HasControl = false;
+					if (!control)
+						this.HasControl = false;
 				}
 			}
 		}
@@ -567,12 +568,15 @@ namespace CGObjects
 					else
 					{
 						// die Lok muss uns gehören ...
-						if (!this.HasControl)
+						bool control = this.HasControl;
+						if (!control)
 							this.HasControl = true;
 						// Each command is wrapped in request control (forced) and release, so the
-						// loco is taken over just for this request and handed back afterwards.
+						// loco is taken over just for this request and handed back afterwards; a
+						// control held before stays held.
 						m_ECoSCom.AddRequest(ID, "set", new string[] { string.Format("speed[{0}]", value.ToString()) }, TimeSpan.FromMilliseconds(100));
-						this.HasControl = false;
+						if (!control)
+							this.HasControl = false;
 					}
 				}
 			}
@@ -633,10 +637,12 @@ namespace CGObjects
 				if (m_Speed != value)
 				{
 					// die Lok muss uns gehören ...
-					if (!this.HasControl)
+					bool control = this.HasControl;
+					if (!control)
 						this.HasControl = true;
 					m_ECoSCom.AddRequest(ID, "set", new string[] { string.Format("speed[{0}]", value.ToString()) }, TimeSpan.FromMilliseconds(100));
-					this.HasControl = false;
+					if (!control)
+						this.HasControl = false;
 				}
 			}
 		}
@@ -682,10 +688,12 @@ namespace CGObjects
 					else
 					{
 						// die Lok muss uns gehören ...
-						if (!this.HasControl)
+						bool control = this.HasControl;
+						if (!control)
 							this.HasControl = true;
 						m_ECoSCom.AddRequest(ID, "set", new string[] { string.Format("speedstep[{0}]", value.ToString()) }, TimeSpan.FromMilliseconds(100));
-						this.HasControl = false;
+						if (!control)
+							this.HasControl = false;
 					}
 				}
 			}
@@ -758,13 +766,15 @@ namespace CGObjects
 			// Lok stoppen
 
 			// die Lok muss uns gehören ...
-			if (!this.HasControl)
+			bool control = this.HasControl;
+			if (!control)
 				this.HasControl = true;
 			m_ECoSCom.AddRequest(this.ID, "set", "stop");
 			// The loco stands: the next speed ramps from 0.
 			m_SpeedSet = 0;
 			SpeedReal = 0;
-			this.HasControl = false;
+			if (!control)
+				this.HasControl = false;
 		}
 
 		/// <summary>
@@ -967,16 +977,18 @@ namespace CGObjects
 		{
 			if (WorkerThreadStarted && !WorkerThreadSuspended)
 			{
-				WinApi.ResetEvent(WorkerThreadResumeEvent);
+				// The resume event is not reset: a resume given after the worker's last check
+				// wakes it again at once.
 				WorkerThreadSuspended = true;
 			}
 		}
 
 		private void ResumeWorkerThread()
 		{
-			// Resume only acts when the thread is started and marked suspended, so repeated speed
-			// updates do not pile up signals.
-			if (WorkerThreadStarted && WorkerThreadSuspended)
+			// Resume signals whenever the thread is started, also while the worker is still
+			// between its check and its suspend; the auto-reset event holds one signal, so
+			// repeated speed updates do not pile up signals.
+			if (WorkerThreadStarted)
 			{
 				WorkerThreadSuspended = false;
 				WinApi.SetEvent(WorkerThreadResumeEvent);

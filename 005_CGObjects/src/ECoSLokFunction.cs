@@ -101,16 +101,20 @@ namespace CGObjects
             // the old value until SettingChanged reports the change back.
             set
             {
-                // The lok's control is taken for this one request and released right after, even
-                // if it was already held before.
-                if (!m_Lok.HasControl)
+                // The lok's control is taken for this one request and released right after; a
+                // control held before stays held.
+                bool control = m_Lok.HasControl;
+                if (!control)
                 {
                     m_Lok.HasControl = true;
                 }
 
                 m_ECoSCom.AddRequest(m_Lok.ID, "set", String.Format("func[{0},{1}]", ID, value ? "1" : "0"));
 
-                m_Lok.HasControl = false;
+                if (!control)
+                {
+                    m_Lok.HasControl = false;
+                }
             }
         }
 

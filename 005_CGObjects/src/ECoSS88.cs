@@ -552,15 +552,17 @@ namespace CGObjects
         {
             if (WorkerThreadStarted && !WorkerThreadSuspended)
             {
-                // The event is reset so the worker blocks on its next wait for resume.
-                WinApi.ResetEvent(WorkerThreadResumeEvent);
+                // The resume event is not reset: a resume given after the worker's last check
+                // wakes it again at once.
                 WorkerThreadSuspended = true;
             }
         }
 
         private void ResumeWorkerThread()
         {
-            if (WorkerThreadStarted && WorkerThreadSuspended)
+            // Resume signals whenever the thread is started, also while the worker is still
+            // between its check and its suspend.
+            if (WorkerThreadStarted)
             {
                 // The flag is cleared before the event is set, so the woken worker does not
                 // suspend again at once.

@@ -313,7 +313,7 @@ namespace CGObjects
                                 // Clearing the switched time makes the worker's first blink check
                                 // toggle at once. Setting the changed time starts a blink period
                                 // of m_BlinkDauer seconds. ResumeWorkerThread does nothing unless
-                                // the worker is both started and suspended.
+                                // the worker is started.
                                 m_StateSwitchedTime = DateTime.MinValue;
                                 m_StateChangedTime = DateTime.Now;
                                 ResumeWorkerThread();
@@ -485,18 +485,16 @@ namespace CGObjects
                             m_HasControl = true;
                     }
                 }
-
-                // This runs inside the loop, once per response line. Events always raise
-                // OnValueChanged, and replies raise it only after a PULSE-mode state update.
-                // hasChanged and hasChanged2 are never reset, so once set they raise again for
-                // every later response in the same message.
-                if (obj.GetType() == typeof(CalbeDor.TcpMessageEvent) || hasChanged2 == true)
-                    if (OnValueChanged != null)
-                        OnValueChanged();
-                if (hasChanged == true)
-                    if (OnDefinitionChanged != null)
-                        OnDefinitionChanged();
             }
+
+            // Raised once per message, after all its response lines. Events always raise
+            // OnValueChanged, and replies raise it only after a PULSE-mode state update.
+            if (obj.GetType() == typeof(CalbeDor.TcpMessageEvent) || hasChanged2 == true)
+                if (OnValueChanged != null)
+                    OnValueChanged();
+            if (hasChanged == true)
+                if (OnDefinitionChanged != null)
+                    OnDefinitionChanged();
         }
 
         public int ID { get { return m_ID; } }
@@ -843,15 +841,16 @@ namespace CGObjects
         {
             if ((WorkerThreadStarted == true) && (WorkerThreadSuspended == false))
             {
-                // The resume event is reset before the flag is raised, so once the worker notices
-                // the flag it blocks until ResumeWorkerThread sets the event again.
-                CalbeDor.WinApi.ResetEvent(WorkerThreadResumeEvent);
+                // The resume event is not reset: a resume given after the worker's last check
+                // wakes it again at once; otherwise it blocks until ResumeWorkerThread sets it.
                 WorkerThreadSuspended = true;
             }
         }
         private void ResumeWorkerThread()
         {
-            if ((WorkerThreadStarted == true) && (WorkerThreadSuspended == true))
+            // Resume signals whenever the thread is started, also while the worker is still
+            // between its check and its suspend.
+            if (WorkerThreadStarted == true)
             {
                 WorkerThreadSuspended = false;
                 CalbeDor.WinApi.SetEvent(WorkerThreadResumeEvent);
