@@ -63,11 +63,17 @@ namespace Ralranor
 				result = result && array1.Length == array2.Length;
 				result = result && array1.Rank == array2.Rank;
 				result = result && array1.GetType().GetElementType().Equals(array2.GetType().GetElementType());
+				for (int d = 0; result && d < array1.Rank; d++)
+					result = array1.GetLength(d) == array2.GetLength(d);
 
+				System.Collections.IEnumerator e1 = array1.GetEnumerator();
+				System.Collections.IEnumerator e2 = array2.GetEnumerator();
 				for (int n = 0; result && n < array1.Length; n++)
 				{
-					object v1 = array1.GetValue(n);
-					object v2 = array2.GetValue(n);
+					e1.MoveNext();
+					e2.MoveNext();
+					object v1 = e1.Current;
+					object v2 = e2.Current;
 
 					result = !(v1 == null ^ v2 == null);
 					result = result && (v1 == null || v1.Equals(v2));

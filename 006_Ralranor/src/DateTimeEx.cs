@@ -33,15 +33,19 @@ namespace Ralranor
 					currentYear = currentYear.AddDays(-1);
 			}
 
-			// Days before the first Monday belong to the last week of the previous year. That week
-			// is always reported as 52, even in years that have a week 53.
+			// Days before the first Monday belong to the last week of the previous year, the week of
+			// its 31 December: 52, or 53 in years that have a week 53.
 			if (date < currentYear)
-				return 52;
+				return WeekOfYear(new DateTime(date.Year - 1, 12, 31));
+
+			// A week whose Thursday lies in the next year is week 1 of that year. Example: 29 Dec 2014
+			// is a Monday, and its Thursday is 1 Jan 2015.
+			if (date.AddDays(3 - ((int) date.DayOfWeek + 6) % 7).Year > date.Year)
+				return 1;
 
 			// The week number is the number of whole weeks since that Monday plus one. Example:
 			// 2015 starts on a Thursday, so week 1 begins on 29 Dec 2014, and 12 Jan 2015 lies 14
-			// days later, giving week 3. Late December can give 53 here instead of week 1 of the
-			// next year.
+			// days later, giving week 3.
 			return (((int) date.Subtract(currentYear).TotalDays / 7) + 1);
 		}
 

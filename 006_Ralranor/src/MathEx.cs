@@ -87,6 +87,12 @@ namespace Ralranor
 				decimalSeparatorIndex = -1;
 				return false;
 			}
+			catch (OverflowException)
+			{
+				value = 0;
+				decimalSeparatorIndex = -1;
+				return false;
+			}
 
 			decimalSeparatorIndex = text.IndexOf(culture.NumberFormat.NumberDecimalSeparator);
 			// More than two decimals is refused, but value is already filled in. Example: in

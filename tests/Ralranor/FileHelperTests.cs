@@ -28,6 +28,20 @@ namespace TorraLor.Tests.Ralranor
 			}
 		}
 
+		/// <summary>A write stream that fails to write its final data when closed.</summary>
+		private sealed class FailingClose : MemoryStream, ITransformingStreamFactory
+		{
+			public Stream Create(Stream stream)
+			{
+				return new FailingClose();
+			}
+
+			protected override void Dispose(bool disposing)
+			{
+				throw new IOException("final block");
+			}
+		}
+
 		private readonly TempFolder m_Temp = new TempFolder();
 		private readonly IFileFactory m_Files = new FileExFileAdapterFactory();
 		private readonly IDirectoryFactory m_Directories = new DirectoryExDirectoryAdapterFactory();
@@ -108,6 +122,11 @@ namespace TorraLor.Tests.Ralranor
 			Visitor throwing = new Visitor { Throw = true };
 			Assert.True(present.CopyTo(m_Files.Create(m_Temp["out.bin"]), throwing, out copyDetails));
 			Assert.Equal("x", File.ReadAllText(m_Temp["out.bin"]));
+
+			// A write stream failing on close leaves no incomplete copy behind.
+			Assert.False(FileHelper.CopyTo(null, present, m_Files.Create(m_Temp["lost.bin"]), null, new ITransformingStreamFactory[] { new FailingClose() }, null, out copyDetails));
+			Assert.Equal(CopyResultDetails.DestinationNotWritable, copyDetails);
+			Assert.False(File.Exists(m_Temp["lost.bin"]));
 		}
 
 		[Fact]

@@ -88,6 +88,23 @@ namespace TorraLor.Tests.Ralranor
 			Assert.Throws<UnauthorizedAccessException>(() => FileEx.Delete(a));
 			FileEx.SetAttributes(a, FileAttributes.Normal);
 			FileEx.SetAttributes(m_Temp["c.txt"], FileAttributes.Normal);
+
+			// A device keeps no creation time: the refusal is reported, not lost to the close.
+			Assert.Throws<UnauthorizedAccessException>(() => FileEx.SetCreationTime("/dev/null", DateTime.Now));
+		}
+
+		[Fact]
+		public void FileInfoExKeepsAFileCopiedOntoItselfAndSharesReading()
+		{
+			string a = m_Temp["a.txt"];
+			File.WriteAllText(a, "daten");
+			FileInfoEx file = new FileInfoEx(a);
+			Assert.Throws<IOException>(() => file.CopyTo(a, true));
+			Assert.Equal("daten", File.ReadAllText(a));
+
+			using (FileStreamEx first = file.OpenRead())
+			using (StreamReader second = file.OpenText())
+				Assert.Equal("daten", second.ReadToEnd());
 		}
 
 		[Fact]

@@ -14,8 +14,11 @@ namespace TorraLor.Tests.Ralranor
 		{
 			Assert.Equal(3, DateTimeEx.WeekOfYear(new DateTime(2015, 1, 12)));
 			Assert.Equal(1, DateTimeEx.WeekOfYear(new DateTime(2015, 1, 1)));
-			// 1 Jan 2016 is a Friday: it still belongs to the previous year's last week.
-			Assert.Equal(52, DateTimeEx.WeekOfYear(new DateTime(2016, 1, 1)));
+			// 1 Jan 2016 is a Friday: it still belongs to the previous year's last week, 2015's week 53.
+			Assert.Equal(53, DateTimeEx.WeekOfYear(new DateTime(2016, 1, 1)));
+			Assert.Equal(52, DateTimeEx.WeekOfYear(new DateTime(2017, 1, 1)));
+			// 29 Dec 2014 is the Monday of 2015's week 1.
+			Assert.Equal(1, DateTimeEx.WeekOfYear(new DateTime(2014, 12, 29)));
 			Assert.Equal(new DateTime(2015, 1, 18), DateTimeEx.EndDateOfWeek(new DateTime(2015, 1, 14)));
 			Assert.Equal(new DateTime(2012, 2, 29), DateTimeEx.EndDateOfMonth(new DateTime(2012, 2, 3)));
 			Assert.Equal(new DateTime(2015, 1, 14, 10, 20, 0), DateTimeEx.RemoveSeconds(new DateTime(2015, 1, 14, 10, 20, 33)));
@@ -28,6 +31,15 @@ namespace TorraLor.Tests.Ralranor
 			Assert.True(ok);
 			Assert.Equal(DateTime.MinValue, DateTimeEx.Parse("2014-12-31", "dd.MM.yyyy", out ok));
 			Assert.False(ok);
+		}
+
+		[Fact]
+		public void ArrayExComparesArraysOfAnyRank()
+		{
+			Assert.True(ArrayEx.Compare(new int[,] { { 1, 2 }, { 3, 4 } }, new int[,] { { 1, 2 }, { 3, 4 } }));
+			Assert.False(ArrayEx.Compare(new int[,] { { 1, 2 }, { 3, 4 } }, new int[,] { { 1, 2 }, { 3, 5 } }));
+			Assert.False(ArrayEx.Compare(new int[,] { { 1, 2, 3 }, { 4, 5, 6 } }, new int[,] { { 1, 2 }, { 3, 4 }, { 5, 6 } }));
+			Assert.True(ArrayEx.Compare((Array)new string[] { "a", null }, new string[] { "a", null }));
 		}
 
 		[Fact]

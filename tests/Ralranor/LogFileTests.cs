@@ -115,6 +115,27 @@ namespace TorraLor.Tests.Ralranor
 		}
 
 		[Fact]
+		public void RollingFileWithABareNameRollsInTheWorkingDirectory()
+		{
+			string name = "roll-" + Guid.NewGuid().ToString("N");
+			try
+			{
+				DatedRollingFile log = new DatedRollingFile(name + ".txt", 1);
+				for (int day = 1; day <= 2; ++day)
+				{
+					log.Date = new DateTime(2021, 3, day);
+					log.Add(LogLevel.Info, "tag " + day, "R");
+				}
+				Assert.Equal(new[] { name + "-2021-03-02.txt" }, Directory.GetFiles(".", name + "*").Select(Path.GetFileName).ToArray());
+			}
+			finally
+			{
+				foreach (string file in Directory.GetFiles(".", name + "*"))
+					File.Delete(file);
+			}
+		}
+
+		[Fact]
 		public void RollingFileStoreBuffersLowerMessagesUntilTheMinimumIsReached()
 		{
 			DatedRollingFileStore log = new DatedRollingFileStore(m_Temp["store.txt"]);

@@ -57,6 +57,21 @@ namespace TorraLor.Tests.Ralranor
 			Assert.False(worker.IsRunning);
 		}
 
+		[Fact]
+		public void QueueEventStaysSetWhileItemsRemain()
+		{
+			using (WaitableQueue queue = new WaitableQueue())
+			{
+				queue.Enqueue("a");
+				queue.Enqueue("b");
+				Assert.True(queue.EnqueuedEvent.WaitOne(0));
+				Assert.Equal("a", queue.Dequeue());
+				Assert.True(queue.EnqueuedEvent.WaitOne(0));
+				Assert.Equal("b", queue.Dequeue());
+				Assert.False(queue.EnqueuedEvent.WaitOne(0));
+			}
+		}
+
 		/// <summary>A worker as TcpCommunication's sender runs: CheckState tells which event woke it.</summary>
 		class IndexWorker : ThreadBase
 		{

@@ -34,7 +34,7 @@ public class WaitableQueue :  Queue, IDisposable
 	{
 		// The event is created once here and closed only in Dispose. Every member that touches it
 		// checks the disposed flag first, so it is never used after being set to null.
-		m_EnqueuedEvent = new NativeEvent(false, false, null);
+		m_EnqueuedEvent = new NativeEvent(true, false, null);
 	}
 	
 

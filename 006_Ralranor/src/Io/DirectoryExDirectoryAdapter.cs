@@ -74,8 +74,7 @@ namespace Ralranor.Io
 		#region Object Overrides
 
 		/// <summary>
-		/// Equality compares hash codes of the upper-cased names, so two different names with
-		/// colliding hashes would also count as equal.
+		/// Equality compares the names without regard to case.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
@@ -84,7 +83,7 @@ namespace Ralranor.Io
 				return false;
 			}
 
-			return (this.GetHashCode() == obj.GetHashCode());
+			return (String.Compare(m_Name, ((DirectoryExDirectoryAdapter)obj).m_Name, true) == 0);
 		}
 
 		public override int GetHashCode()

@@ -157,6 +157,8 @@ namespace Ralranor.Io
 			// Both ends are made absolute before the move so Move's equality check compares full
 			// paths.
 			DirectoryEx.Move(FullPath, Path.GetFullPath(destinationPath));
+			OriginalPath = destinationPath;
+			FullPath = Path.GetFullPath(destinationPath);
 		}
 
 		//

@@ -467,7 +467,7 @@ namespace Ralranor.Io
 						// The source is deleted only after a copy reports success, so a failed
 						// copy keeps the original.
 						if ( ok )
-							GetProxyImplementation().Delete();
+							ok = GetProxyImplementation().Delete();
 					}
 				}
 			}

@@ -174,8 +174,10 @@ namespace Ralranor.Io
 			catch (Exception ex)
 			{
 				operationResult = false;
-				// Exceptions from factories or stream creation are logged, but resultDetails keeps
-				// whatever value it had, possibly Ok, while the method returns false.
+				// Exceptions from factories or stream creation are logged and name the side that
+				// failed: the source until the destination is due, the destination from then on.
+				if (resultDetails == CopyResultDetails.Ok)
+					resultDetails = (writeStreams != null || (sourceStream != null && destinationStream == null)) ? CopyResultDetails.DestinationNotWritable : CopyResultDetails.SourceNotReadable;
 				if (logger != null) logger.AddFormat(LogLevel.Error, "{0}", "FileHelper.CopyTo", FormatException(ex));
 			}
 			finally
@@ -195,6 +197,12 @@ namespace Ralranor.Io
 						}
 						catch (Exception ex)
 						{
+							// A wrapper that cannot write its last data leaves an incomplete copy.
+							if (operationResult)
+							{
+								operationResult = false;
+								resultDetails = CopyResultDetails.DestinationNotWritable;
+							}
 							if (logger != null) logger.AddFormat(LogLevel.Error, "Ausnahme beim Schließen des Ziel-Streams <{0}>:\r\n{1}", "FileHelper.CopyTo", xStream != null ? xStream.ToString() : "null", FormatException(ex));
 						}
 					}

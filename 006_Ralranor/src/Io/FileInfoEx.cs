@@ -128,7 +128,7 @@ namespace Ralranor.Io
 		/// <returns>Ein neuer <see cref="StreamReader" />.</returns>
 		public StreamReader OpenText()
 		{
-			return new StreamReader(Open(FileMode.Open, FileAccess.Read));
+			return new StreamReader(Open(FileMode.Open, FileAccess.Read, FileShare.Read));
 		}
 
 		/// <summary>
@@ -201,7 +201,7 @@ namespace Ralranor.Io
 		/// <returns>Ein schreibgeschützter <see cref="FileStreamEx" />.</returns>
 		public FileStreamEx OpenRead()
 		{
-			return Open(FileMode.Open, FileAccess.Read);
+			return Open(FileMode.Open, FileAccess.Read, FileShare.Read);
 		}
 
 		/// <summary>
@@ -264,7 +264,7 @@ namespace Ralranor.Io
 			}
 
 			// Nichts zu tun?
-			if (destination == Name || destination == FullPath)
+			if (Path.GetFullPath(destination) == FullPath)
 			{
 				return;
 			}
@@ -283,6 +283,7 @@ namespace Ralranor.Io
 			FileEx.Move(FullPath, destination);
 
 			// Pfad aktualisieren
+			OriginalPath = destination;
 			FullPath = Path.GetFullPath(destination);
 		}
 
@@ -323,8 +324,9 @@ namespace Ralranor.Io
 		{
 			string destinationFullPath = Path.GetFullPath(destination);
 
-			// Without overwrite, an existing target is left for FileEx.Copy to handle.
-			if (overwrite && FileEx.Exists(destination))
+			// Without overwrite, an existing target is left for FileEx.Copy to handle; so is the
+			// file itself, which is never deleted as its own target.
+			if (overwrite && FileEx.Exists(destination) && String.Compare(destinationFullPath, FullPath, true) != 0)
 			{
 				FileEx.Delete(destination);
 			}

@@ -933,7 +933,9 @@ namespace Ralranor.Io
       success = success && FileIo.SetFileTime(handle, creationTime, DateTime.MinValue, DateTime.MinValue, out error);
       if (IsValidHandle(handle))
       {
-        FileIo.Close(handle, out error);
+        int tmp;
+        // The close result goes to tmp so error still reports why setting the time failed.
+        FileIo.Close(handle, out tmp);
       }
       return success;
     }
@@ -945,7 +947,8 @@ namespace Ralranor.Io
       success = success && FileIo.SetFileTime(handle, DateTime.MinValue, lastAccessTime, DateTime.MinValue, out error);
       if (IsValidHandle(handle))
       {
-        FileIo.Close(handle, out error);
+        int tmp;
+        FileIo.Close(handle, out tmp);
       }
       return success;
     }
@@ -957,7 +960,8 @@ namespace Ralranor.Io
       success = success && FileIo.SetFileTime(handle, DateTime.MinValue, DateTime.MinValue, lastWriteTime, out error);
       if (IsValidHandle(handle))
       {
-        FileIo.Close(handle, out error);
+        int tmp;
+        FileIo.Close(handle, out tmp);
       }
       return success;
     }

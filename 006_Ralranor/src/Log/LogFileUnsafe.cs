@@ -59,11 +59,11 @@ namespace Ralranor.Log
 		/// <param name="time">Der Zeitpunkt.</param>
 		protected override void OnWrite(LogLevel level, bool forced, string message, string source, DateTime time)
 		{
-			// Uses the standard FileStream instead of FileStreamEx, which is the only difference
-			// from LogFile. Like the base class, it opens and closes the file per message and
+			// Uses the standard FileStream, shared with other readers and writers, instead of
+			// FileStreamEx, which is the only difference from LogFile. Like the base class, it opens and closes the file per message and
 			// writes code page 1252. With append false, the LogFile constructors have already
 			// deleted an existing file.
-			using (StreamWriter stream = new StreamWriter(new FileStream(Filename, FileMode.Append), Encoding.GetEncoding(1252)))
+			using (StreamWriter stream = new StreamWriter(new FileStream(Filename, FileMode.Append, FileAccess.Write, FileShare.ReadWrite), Encoding.GetEncoding(1252)))
 			{
 				stream.WriteLine(LogUtilities.FormatMessage(level, message, source, time));
 			}

@@ -112,7 +112,8 @@ namespace Ralranor.Log
                 string directory = Path.GetDirectoryName(m_FileNameBase);
                 string prefix = Path.GetFileNameWithoutExtension(m_FileNameBase) + "-";
                 string extension = Path.GetExtension(m_FileNameBase);
-                string[] candidates = Directory.GetFiles(directory, String.Format("{0}*{1}", prefix, extension));
+                // A base name without a folder lies in the working directory.
+                string[] candidates = Directory.GetFiles(directory.Length > 0 ? directory : ".", String.Format("{0}*{1}", prefix, extension));
 
                 ArrayList fileList = new ArrayList();
                 ArrayList dateList = new ArrayList();

@@ -12,7 +12,7 @@ namespace Ralranor.Strings
 			string result = new string(charArray);
 			// Everything from the first NUL on is cut off; a string without a NUL is returned
 			// whole.
-			int there = result.IndexOf("\0");
+			int there = result.IndexOf('\0');
 			
 			if (there >= 0)
 			{
