@@ -19,6 +19,13 @@ namespace TorraLor.Tests.Ralranor
 			SHA256Algorithm sha = new SHA256Algorithm();
 			sha.ComputeHash(Ascii("abcdbcdecdefdefgefghfghighijhijkijkljklmklmnlmnomnopnopq"));
 			Assert.Equal("248d6a61d20638b8e5c026930c3e6039a33ce45964ff2167f6ecedd419db06c1", sha.HashText);
+			// After a finished hash, blocks start a new one, twice in a row.
+			for (int i = 0; i < 2; i++)
+			{
+				sha.TransformBlock(Ascii("abc"), 0, 3, new byte[3], 0);
+				sha.TransformFinalBlock();
+				Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", sha.HashText);
+			}
 
 			Assert.Equal(new byte[] { 0x11, 0xE6, 0x03, 0x98 }, new Adler32Algorithm().ComputeHash(Ascii("Wikipedia")));
 

@@ -118,6 +118,10 @@ namespace TorraLor.Tests.Ralranor
 				"<td bgcolor=\"#FFFFFF\"><font face=\"Arial\" size=\"2\" color=\"#000000\">c&gt;d</font></td></tr>" +
 				"</table>",
 				view.ToHtml(config));
+
+			TableViewRowEx row = new TableViewRowEx(false);
+			row.SetLineWithHyperlink("a<b & \"c\"", "Hilfe", "help.htm", 2, false, false);
+			Assert.Contains("<td align=\"left\" colspan=\"2\">a&lt;b &amp; &quot;c&quot;&nbsp<a href=\"help.htm\">", row.ToHtml(config));
 		}
 
 		[Fact]

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Globalization;
+using System.Threading;
 using System.Xml;
 using Ralranor.Reflection;
 using Ralranor.Security.Cryptography;
@@ -58,9 +60,45 @@ namespace TorraLor.Tests.Ralranor
 		}
 	}
 
-	[Collection("ObjectIo")]	// ObjectIo's shared map cache is not safe for two threads filling it
+	public class Messung
+	{
+		[ObjectIoInfo("Wert")] public double Wert { get; set; }
+		[ObjectIoInfo("Zeit")] public DateTime Zeit { get; set; }
+		[ObjectIoInfo("WertGeheim", ObjectIoInfoAttribute.EncryptObject.Yes)] public double WertGeheim { get; set; }
+		[ObjectIoInfo("ZeitGeheim", ObjectIoInfoAttribute.EncryptObject.Yes)] public DateTime ZeitGeheim { get; set; }
+	}
+
+	[Collection("ObjectIo")]
 	public class ObjectIoTests
 	{
+		[Fact]
+		public void ValuesWrittenUnderOneCultureAreReadUnderAnother()
+		{
+			DateTime zeit = new DateTime(2020, 1, 2, 3, 4, 5);
+			XmlDocument doc = new XmlDocument();
+			XmlElement root = doc.CreateElement("Root");
+			doc.AppendChild(root);
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				// fi-FI writes "1,5" and the time as 03.04.05.
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI");
+				new ObjectIo(new XmlExporter(doc, root), RC4Transform.CreateEncryptor("k")).Export(
+					new Messung { Wert = 1.5, Zeit = zeit, WertGeheim = 2.5, ZeitGeheim = zeit }, "Messung");
+
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+				Messung messung = (Messung)new ObjectIo(new XmlImporter(root), RC4Transform.CreateDecryptor("k")).Import(typeof(Messung), "Messung");
+				Assert.Equal(1.5, messung.Wert);
+				Assert.Equal(zeit, messung.Zeit);
+				Assert.Equal(2.5, messung.WertGeheim);
+				Assert.Equal(zeit, messung.ZeitGeheim);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
 		[Fact]
 		public void ExportAndImportXml()
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Ralranor.Log;
 using Ralranor.Native;
 using Ralranor.PowerManagement;
 using Xunit;
@@ -17,10 +18,32 @@ namespace TorraLor.Tests.Ralranor
 		private sealed class Notification : IPowerOffNotification
 		{
 			public readonly ManualResetEvent Called = new ManualResetEvent(false);
+			/// <summary>While reset, HandlePowerOff does not return.</summary>
+			public readonly ManualResetEvent Release = new ManualResetEvent(true);
 
 			public void HandlePowerOff()
 			{
 				Called.Set();
+				Release.WaitOne();
+			}
+		}
+
+		/// <summary>
+		/// Keeps the handled event's name the manager logs and tells when its worker thread ends.
+		/// </summary>
+		private sealed class Log : LoggerSkeleton
+		{
+			public string HandledEventName;
+			public readonly ManualResetEvent WorkerClosed = new ManualResetEvent(false);
+
+			public Log() : base(LogLevel.Trace) { }
+
+			protected override void OnWrite(LogLevel level, bool forced, string message, string source, DateTime time)
+			{
+				if (message.StartsWith("Native EventName: "))
+					HandledEventName = message.Substring("Native EventName: ".Length);
+				if (message == "Close WorkerThread")
+					WorkerClosed.Set();
 			}
 		}
 
@@ -97,11 +120,16 @@ namespace TorraLor.Tests.Ralranor
 		public void RegisteredNotificationIsCalledOnPowerOff()
 		{
 			Notification notification = new Notification();
+			Log log = new Log();
 			using (PowerOffManagerNetCF manager = new PowerOffManagerNetCF())
 			{
+				manager.Logger = log;
 				Assert.True(manager.Init());
 				Assert.True(manager.RegisterPowerOffNotification(notification, TimeSpan.FromMilliseconds(100)));
 				Assert.False(manager.RegisterPowerOffNotification(notification, TimeSpan.FromMilliseconds(100)));
+				IntPtr handled = WinApi.OpenEvent(Win32.EVENT_ALL_ACCESS, false, log.HandledEventName);
+				Assert.NotEqual(IntPtr.Zero, handled);
+				notification.Release.Reset();
 
 				// The driver pulses the power-down event: a watcher that is not waiting yet misses
 				// it, so power off again until the notification answers.
@@ -113,8 +141,24 @@ namespace TorraLor.Tests.Ralranor
 				while (!notification.Called.WaitOne(50) && ++tries < 100);
 				Assert.True(notification.Called.WaitOne(0));
 
+				// Deregistered while HandlePowerOff still runs (the stop times out): the service
+				// still learns when it is done.
 				Assert.True(manager.DeregisterPowerOffNotification(notification));
 				Assert.False(manager.DeregisterPowerOffNotification(notification));
+				notification.Release.Set();
+				Assert.Equal(0, WinApi.WaitForSingleObject(handled, (int)Wait.TotalMilliseconds));
+				WinApi.CloseHandle(handled);
+
+				// The same for the manager's worker: disposed while a PowerOn handler runs, it
+				// ends once the handler returns.
+				ManualResetEvent poweredOn = new ManualResetEvent(false);
+				ManualResetEvent release = new ManualResetEvent(false);
+				manager.PowerOn += delegate { poweredOn.Set(); release.WaitOne(); };
+				Signal("POWER_WATCHER_EVENT_POWER_ON");
+				Assert.True(poweredOn.WaitOne(Wait));
+				manager.Dispose();
+				release.Set();
+				Assert.True(log.WorkerClosed.WaitOne(Wait));
 			}
 		}
 	}

@@ -16,7 +16,7 @@ namespace Ralranor.PowerManagement
 		/// All state below is read and written under SyncLock, except m_Logger and m_Disposed.
 		/// Every operation only checks these flags and logs; none of them touches the device.
 		/// </summary>
-		private object m_SyncLock;
+		private object m_SyncLock = new object();
 		/// <summary>
 		/// Set by Init and cleared by Deinit. Every other operation succeeds only while this is
 		/// true.
@@ -67,8 +67,8 @@ namespace Ralranor.PowerManagement
 		{
 			get
 			{
-				// Created on first use. Every lock in this class goes through this property, so
-				// all operations share one monitor.
+				// Created with the instance, so two first calls at once share it. Every lock in
+				// this class goes through this property, so all operations share one monitor.
 				if(m_SyncLock == null)
 				{
 					m_SyncLock = new object();

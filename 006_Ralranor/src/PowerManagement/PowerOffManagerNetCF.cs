@@ -84,7 +84,7 @@ namespace Ralranor.PowerManagement
         /// including one whose start failed until it is removed again. Changed only under SyncLock.
         /// </summary>
         private ArrayList m_PowerOffNotificationProviderList;
-        private object m_SyncLock;
+        private object m_SyncLock = new object();
 
         private ILogger m_Logger;
 
@@ -548,7 +548,7 @@ namespace Ralranor.PowerManagement
                     if(bResult)
                     {
                         int accessHandle = 0;
-                        // If this fails, the event handles opened above stay open.
+                        // If this fails, the event handles opened above are closed again.
                         bResult = bResult && InternalRegisterApplication(out accessHandle);
                         if(bResult)
                         {
@@ -557,6 +557,10 @@ namespace Ralranor.PowerManagement
                         else
                         {
                             Logger.AddFormat(LogLevel.Error, "Die native Registrierung am Event ist gescheitert.", "PowerOffManager.Init");
+                            WinApi.CloseHandle(m_InactivityEvent);
+                            m_InactivityEvent = IntPtr.Zero;
+                            WinApi.CloseHandle(m_PowerOnEvent);
+                            m_PowerOnEvent = IntPtr.Zero;
                         }
                     }
                     // start thread to poll info from service
@@ -570,8 +574,17 @@ namespace Ralranor.PowerManagement
                         else
                         {
                             // Cleans up the thread events after a failed start. If the thread did
-                            // start but was slow, it is told to abort here.
+                            // start but was slow, it is told to abort here. The registration is
+                            // undone; the service events are closed once the thread has ended.
                             StopWorkerThreadMethode();
+                            InternalDeregisterApplication(m_AccessHandle);
+                            if(m_ThreadAbortEvent == IntPtr.Zero)
+                            {
+                                WinApi.CloseHandle(m_InactivityEvent);
+                                m_InactivityEvent = IntPtr.Zero;
+                                WinApi.CloseHandle(m_PowerOnEvent);
+                                m_PowerOnEvent = IntPtr.Zero;
+                            }
                         }
                     }
                 }
@@ -616,14 +629,16 @@ namespace Ralranor.PowerManagement
                     Logger.AddFormat(LogLevel.Debug, "Stop Observer Thread", "PowerOffManager.Deinit");
                     StopWorkerThreadMethode();
                     
-                    // clear
+                    // clear; the service events stay open while the thread, which waits on
+                    // them, has not confirmed its end (its thread events are then still open)
                     Logger.AddFormat(LogLevel.Debug, "Clear Resources", "PowerOffManager.Deinit");
-                    if(m_InactivityEvent != IntPtr.Zero)
+                    bool threadEnded = (m_ThreadAbortEvent == IntPtr.Zero);
+                    if(threadEnded && (m_InactivityEvent != IntPtr.Zero))
                     {
                         WinApi.CloseHandle(m_InactivityEvent);
                         m_InactivityEvent = IntPtr.Zero;
                     }
-                    if(m_PowerOnEvent != IntPtr.Zero)
+                    if(threadEnded && (m_PowerOnEvent != IntPtr.Zero))
                     {
                         WinApi.CloseHandle(m_PowerOnEvent);
                         m_PowerOnEvent = IntPtr.Zero;
@@ -2299,19 +2314,21 @@ namespace Ralranor.PowerManagement
                         // manual-reset service event would stay signalled and the loop would fire
                         // the same notification again and again.
                         WinApi.ResetEvent(m_InactivityEvent);
-                        // Reading the delegate and invoking it are two separate steps. An
-                        // unsubscribe on another thread between them is not guarded here.
-                        if(InactivityTimeReached != null)
+                        // The delegate is read once, so an unsubscribe on another thread cannot
+                        // empty it between the check and the call.
+                        InactivityTimeReachedEventHandler inactivityTimeReached = InactivityTimeReached;
+                        if(inactivityTimeReached != null)
                         {
-                            InactivityTimeReached(this, new EventArgs());
+                            inactivityTimeReached(this, new EventArgs());
                         }
                         break;
                     case Win32.WAIT_OBJECT_0 + 1:
                         Logger.AddFormat(LogLevel.Info, "Device PowerOn reached", "PowerOffManager.WorkerThreadMethode");
                         WinApi.ResetEvent(m_PowerOnEvent);
-                        if(PowerOn != null)
+                        PowerOnEventHandler powerOn = PowerOn;
+                        if(powerOn != null)
                         {
-                            PowerOn(this, new EventArgs());
+                            powerOn(this, new EventArgs());
                         }
                         break;
                     case Win32.WAIT_OBJECT_0 + 2:

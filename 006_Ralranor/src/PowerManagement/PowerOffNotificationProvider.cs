@@ -242,7 +242,7 @@ namespace Ralranor.PowerManagement
     }
     /// <summary>
     /// Stops the worker before closing the service events, because the worker still waits on the
-    /// power-down event.
+    /// power-down event; a worker that does not confirm its exit keeps them open.
     /// </summary>
     public void StopPowerOffNotification()
     {
@@ -257,17 +257,20 @@ namespace Ralranor.PowerManagement
           if (IsStarted)
           {
             StopPowerOffNotificationMethode();
-            if (InactivityEvent != IntPtr.Zero)
+            // The thread events are closed only once the worker confirmed its exit; until then it
+            // still waits on and signals the service events, so they stay open as well.
+            bool workerEnded = (ThreadAbortEvent == IntPtr.Zero);
+            if (workerEnded && (InactivityEvent != IntPtr.Zero))
             {
               WinApi.CloseHandle(InactivityEvent);
               InactivityEvent = IntPtr.Zero;
             }
-            if (PowerDownEvent != IntPtr.Zero)
+            if (workerEnded && (PowerDownEvent != IntPtr.Zero))
             {
               WinApi.CloseHandle(PowerDownEvent);
               PowerDownEvent = IntPtr.Zero;
             }
-            if (PowerDownHandledNotificationEvent != IntPtr.Zero)
+            if (workerEnded && (PowerDownHandledNotificationEvent != IntPtr.Zero))
             {
               WinApi.CloseHandle(PowerDownHandledNotificationEvent);
               PowerDownHandledNotificationEvent = IntPtr.Zero;

@@ -383,10 +383,9 @@ namespace Ralranor.Reflection
 				switch (objClass)
 				{
 					case ObjectHelper.ObjectClass.Primitive:
-						// Primitive ToString uses the current culture, while import parses with
-						// the current culture too; a double written under one culture can fail to
-						// read under another.
-						m_Exporter.AddAttribute(objName,obj.ToString());
+						// Written with the fixed en-US culture, as import parses a double or single,
+						// so for example 1.5 is always written as "1.5".
+						m_Exporter.AddAttribute(objName,Convert.ToString(obj,DefaultCulture));
 						break;
 					case ObjectHelper.ObjectClass.String:
 						m_Exporter.AddAttribute(objName,(string)obj);
@@ -403,7 +402,7 @@ namespace Ralranor.Reflection
 						// the attribute is then missing and the property keeps its constructor
 						// value.
 						if (dateTime != DateTime.MinValue)
-							m_Exporter.AddAttribute(objName,dateTime.ToString(DateTimeFormat));
+							m_Exporter.AddAttribute(objName,dateTime.ToString(DateTimeFormat,DefaultCulture));
 						break;
 					case ObjectHelper.ObjectClass.TimeSpan:
 						TimeSpan timeSpan;
@@ -450,7 +449,7 @@ namespace Ralranor.Reflection
 				switch (objClass)
 				{
 					case ObjectHelper.ObjectClass.Primitive:
-						m_Exporter.AddAttribute(objName,m_CryptoHelper.EncryptString(obj.ToString()));
+						m_Exporter.AddAttribute(objName,m_CryptoHelper.EncryptString(Convert.ToString(obj,DefaultCulture)));
 						break;
 					case ObjectHelper.ObjectClass.String:
 						m_Exporter.AddAttribute(objName,m_CryptoHelper.EncryptString((string)obj));
@@ -462,7 +461,7 @@ namespace Ralranor.Reflection
 						DateTime dateTime;
 						dateTime = (DateTime)obj;
 						if (dateTime != DateTime.MinValue)
-							m_Exporter.AddAttribute(objName,m_CryptoHelper.EncryptString(dateTime.ToString(DateTimeFormat)));
+							m_Exporter.AddAttribute(objName,m_CryptoHelper.EncryptString(dateTime.ToString(DateTimeFormat,DefaultCulture)));
 						break;
 					case ObjectHelper.ObjectClass.TimeSpan:
 						TimeSpan timeSpan;
@@ -848,7 +847,9 @@ namespace Ralranor.Reflection
 							else if (objType==typeof(System.UInt64))
 								retValue = UInt64.Parse(value);
 							else if (objType==typeof(System.Double))
-								retValue = Double.Parse(value);
+								// en-US as written; a value written before with the current culture
+								// (for example "1,5") is read with that culture.
+								retValue = Double.TryParse(value,NumberStyles.Float,DefaultCulture,out double d) ? d : Double.Parse(value);
 							else if (objType==typeof(System.Boolean))
 								retValue = Boolean.Parse(value);
 							else if (objType==typeof(System.Byte))
@@ -862,7 +863,7 @@ namespace Ralranor.Reflection
 							else if (objType==typeof(System.Char))
 								retValue = value[0];
 							else if (objType==typeof(System.Single))
-								retValue = Single.Parse(value);
+								retValue = Single.TryParse(value,NumberStyles.Float,DefaultCulture,out float f) ? f : Single.Parse(value);
 							else
 								retValue = null;
 							break;
@@ -929,7 +930,7 @@ namespace Ralranor.Reflection
 							else if (objType==typeof(System.UInt64))
 								retValue = UInt64.Parse(m_CryptoHelper.DecryptString(value));
 							else if (objType==typeof(System.Double))
-								retValue = Double.Parse(m_CryptoHelper.DecryptString(value));
+								retValue = Double.TryParse(m_CryptoHelper.DecryptString(value),NumberStyles.Float,DefaultCulture,out double d) ? d : Double.Parse(m_CryptoHelper.DecryptString(value));
 							else if (objType==typeof(System.Boolean))
 								retValue = Boolean.Parse(m_CryptoHelper.DecryptString(value));
 							else if (objType==typeof(System.Byte))
@@ -943,7 +944,7 @@ namespace Ralranor.Reflection
 							else if (objType==typeof(System.Char))
 								retValue = m_CryptoHelper.DecryptString(value)[0];
 							else if (objType==typeof(System.Single))
-								retValue = Single.Parse(m_CryptoHelper.DecryptString(value));
+								retValue = Single.TryParse(m_CryptoHelper.DecryptString(value),NumberStyles.Float,DefaultCulture,out float f) ? f : Single.Parse(m_CryptoHelper.DecryptString(value));
 							else
 								retValue = null;
 							break;
@@ -1266,8 +1267,8 @@ namespace Ralranor.Reflection
 		}
 
 		/// <summary>
-		/// Shared by all instances and threads without locking; two threads building the same
-		/// missing map at once can make Add throw on the duplicate key.
+		/// Shared by all instances and threads; looked up and filled under its own lock, so two
+		/// threads building the same missing map at once add it only once.
 		/// </summary>
 		private static Hashtable	m_HashedObjectMaps = new Hashtable();
 		private static ObjectMap GetObjectMap(Type type)
@@ -1277,11 +1278,14 @@ namespace Ralranor.Reflection
 				ObjectMap map;
 				// Keyed by the type's full name string rather than the Type itself, so two types
 				// with the same name from different assemblies would share one map.
-				map = m_HashedObjectMaps[type.ToString()] as ObjectMap;
-				if (map==null)
+				lock (m_HashedObjectMaps)
 				{
-					map = new ObjectMap(type);
-					m_HashedObjectMaps.Add(type.ToString(),map);
+					map = m_HashedObjectMaps[type.ToString()] as ObjectMap;
+					if (map==null)
+					{
+						map = new ObjectMap(type);
+						m_HashedObjectMaps.Add(type.ToString(),map);
+					}
 				}
 				return map;
 			}

@@ -137,10 +137,14 @@ namespace Ralranor.Resources
 		/// <remarks>This pulls the resource from a namespace called "Ralranor".</remarks>
 		public static void SaveAsFile(string filename, string name)
 		{
-			// If the resource is missing, resource is null and Read throws NullReferenceException
-			// after the target file has already been created.
+			// A missing resource throws before the target file is created.
 			using (Stream resource = GetStreamInternal(name, "Ralranor", Assembly.GetCallingAssembly()))
 			{
+				if (resource == null)
+				{
+					throw new FileNotFoundException("Resource not found.", name);
+				}
+
 				using (Io.FileStreamEx file = Io.FileEx.Create(filename))
 				{
 					// Copies in 4096-byte blocks until Read returns 0.
@@ -171,6 +175,11 @@ namespace Ralranor.Resources
 		{
 			using (Stream resource = GetStreamInternal(name, Namespace, Assembly.GetCallingAssembly()))
 			{
+				if (resource == null)
+				{
+					throw new FileNotFoundException("Resource not found.", name);
+				}
+
 				using (Io.FileStreamEx file = Io.FileEx.Create(filename))
 				{
 					byte[] buffer = new byte[4096];
@@ -221,13 +230,12 @@ namespace Ralranor.Resources
 		{
 			try
 			{
-				// The stream is disposed once the Bitmap is built, yet the Bitmap keeps a
-				// reference to that stream.
-				using (Stream stream = GetStreamInternal(name, Namespace, assembly))
-				{
-					// A missing resource and an undecodable image both return null.
-					return (stream != null) ? new System.Drawing.Bitmap(stream) : null;
-				}
+				// The stream is not disposed: the Bitmap keeps a reference to that stream and
+				// reads from it for its lifetime.
+				Stream stream = GetStreamInternal(name, Namespace, assembly);
+
+				// A missing resource and an undecodable image both return null.
+				return (stream != null) ? new System.Drawing.Bitmap(stream) : null;
 			}
 			catch
 			{

@@ -92,10 +92,10 @@ namespace Ralranor.WindowsCE
 			if ( !m_IsInit)
 			{
 				m_WorkingAreaRec = new NativeRect();
-				m_WorkingAreaRec.Left = 0;
-				m_WorkingAreaRec.Top = 0;
-				m_WorkingAreaRec.Right = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width;
-				m_WorkingAreaRec.Bottom = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height;
+				m_WorkingAreaRec.Left = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Left;
+				m_WorkingAreaRec.Top = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Top;
+				m_WorkingAreaRec.Right = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Right;
+				m_WorkingAreaRec.Bottom = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Bottom;
 			
 				m_FullScreenRec = new NativeRect();
 				m_FullScreenRec.Left = 0;
@@ -143,19 +143,19 @@ namespace Ralranor.WindowsCE
 					else
 					{
 						// Restoring runs in reverse order: work area first, then taskbar, then
-						// desktop size.
+						// desktop size; a failed step does not skip the later ones.
 						retValue = retValue && ( 0 != WinApi.SystemParametersInfo(SPI_SETWORKAREA, 0,  m_WorkingAreaRec.Buffer, 0x02));	// SPIF_SENDCHANGE
 
 						IntPtr hWnd2 = WinApi.FindWindow("HHTaskBar", null);
 						if( hWnd2 != IntPtr.Zero)
 						{
-							retValue = retValue && ( 0 != WinApi.SetWindowPos( hWnd2, IntPtr.Zero, 0, 0, 0, 0, SWP_SHOWWINDOW | SWP_NOACTIVATE | SWP_NOMOVE | SWP_NOSIZE));
+							retValue = ( 0 != WinApi.SetWindowPos( hWnd2, IntPtr.Zero, 0, 0, 0, 0, SWP_SHOWWINDOW | SWP_NOACTIVATE | SWP_NOMOVE | SWP_NOSIZE)) && retValue;
 						}
 
 						IntPtr hDesktopWind = WinApi.FindWindow("DesktopExplorerWindow", null);
 						if( hDesktopWind != IntPtr.Zero)
 						{
-							retValue = retValue && ( 0 != WinApi.SetWindowPos( hDesktopWind, IntPtr.Zero, 0, 0, m_WorkingAreaRec.Right, m_WorkingAreaRec.Bottom, SWP_NOACTIVATE | SWP_NOMOVE));
+							retValue = ( 0 != WinApi.SetWindowPos( hDesktopWind, IntPtr.Zero, 0, 0, m_WorkingAreaRec.Right - m_WorkingAreaRec.Left, m_WorkingAreaRec.Bottom - m_WorkingAreaRec.Top, SWP_NOACTIVATE | SWP_NOMOVE)) && retValue;
 						}
 					}
 				}

@@ -409,7 +409,7 @@ namespace Ralranor.Runtime.InteropServices
 		{
 			// Decodes one byte with the default encoding; a zero byte yields '\0'.
 			string strValue=null;
-			int retVal=FromByteArray(src, index, ref strValue, 1, true);
+			int retVal=FromByteArray(src, index, ref strValue, 1, false);
 			if((strValue!=null) && (strValue.Length>0))
 			{
 				value = strValue[0];

@@ -109,6 +109,8 @@ namespace Ralranor.Security.Cryptography
 		{
 			m_Hash = OnFinish();
 			m_Finished = true;
+			// The state starts afresh, so a following TransformBlock begins a new hash.
+			OnInit();
 		}
 		#endregion
 		#region implementation of ICryptorTransform

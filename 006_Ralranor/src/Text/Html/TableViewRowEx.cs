@@ -166,7 +166,7 @@ namespace Ralranor.Text.Html
                         builder.Append(
                             String.Format("{0}{1}{2}&nbsp",
                                           (bBold) ? "<b>" : "",
-                                          sTextBeforeHyperlink,
+                                          HtmlHelper.MaskReservedCharacters(sTextBeforeHyperlink,false),
                                           (bBold) ? "</b>" : ""));
 
                     // Link lines take no text colour; the colour argument is used only by plain
