@@ -349,51 +349,63 @@ namespace CGController
 		{
 			if (CGCom != null)
 			{
-				// This loop and the ones below expect Init and all three manager replies to have
-				// completed. They iterate the arrays directly, with no null check.
-				foreach (ECoSLok lok in ECoSLokList)
+				// The lists are null before the manager replies have arrived and after an earlier
+				// DeInit, so each one is checked first.
+				if (ECoSLokList != null)
 				{
-					lok.OnLokStartStop -= new ECoSLok.OnLokStartStopEvent(OnLokStartStop);
-					lok.OnLokSpeedChanged -= new ECoSLok.OnLokSpeedChangedEvent(OnLokSpeedChanged);
+					foreach (ECoSLok lok in ECoSLokList)
+					{
+						lok.OnLokStartStop -= new ECoSLok.OnLokStartStopEvent(OnLokStartStop);
+						lok.OnLokSpeedChanged -= new ECoSLok.OnLokSpeedChangedEvent(OnLokSpeedChanged);
 
-					// Control is handed back before Dispose, so the station sees the release while
-					// the object is still live.
-					if (lok.HasControl == true)
-						lok.HasControl = false;
+						// Control is handed back before Dispose, so the station sees the release while
+						// the object is still live.
+						if (lok.HasControl == true)
+							lok.HasControl = false;
 
-					lok.Dispose();
+						lok.Dispose();
+					}
 				}
 
 				m_ECoSLokList = null;
 
-				foreach (ECoSSchaltartikel schaltartikel in ECoSSchaltartikelList)
+				if (ECoSSchaltartikelList != null)
 				{
-					schaltartikel.OnStateChanged -= new ECoSSchaltartikel.OnStateChangedEvent(OnSchaltartikelStateChanged);
-					
-					if (schaltartikel.HasControl == true)
-						schaltartikel.HasControl = false;
+					foreach (ECoSSchaltartikel schaltartikel in ECoSSchaltartikelList)
+					{
+						schaltartikel.OnStateChanged -= new ECoSSchaltartikel.OnStateChangedEvent(OnSchaltartikelStateChanged);
+						
+						if (schaltartikel.HasControl == true)
+							schaltartikel.HasControl = false;
 
-					schaltartikel.Dispose();
+						schaltartikel.Dispose();
+					}
 				}
 
 				m_ECoSSchaltartikelList = null;
 
-				foreach (ECoSS88 s88 in ECoSS88List)
+				if (ECoSS88List != null)
 				{
-					s88.OnStateChanged -= new ECoSS88.OnStateChangedEvent(OnS88StateChanged);
+					foreach (ECoSS88 s88 in ECoSS88List)
+					{
+						s88.OnStateChanged -= new ECoSS88.OnStateChangedEvent(OnS88StateChanged);
 
-					if (s88.HasControl == true)
-						s88.HasControl = false;
+						if (s88.HasControl == true)
+							s88.HasControl = false;
 
-					s88.Dispose();
+						s88.Dispose();
+					}
 				}
 
 				m_ECoSS88List = null;
 
-				foreach (ECoSSchalter schalter in ECoSSchalterList)
+				if (ECoSSchalterList != null)
 				{
-					schalter.OnStateChanged -= new ECoSSchalter.OnStateChangedEvent(OnSchalterStateChanged);
-					schalter.Dispose();
+					foreach (ECoSSchalter schalter in ECoSSchalterList)
+					{
+						schalter.OnStateChanged -= new ECoSSchalter.OnStateChangedEvent(OnSchalterStateChanged);
+						schalter.Dispose();
+					}
 				}
 
 				m_ECoSSchalterList = null;
@@ -512,8 +524,8 @@ namespace CGController
 					if (reply.Parameter == "")
 					{
 						// The array is sized to the full response count, but responses with an
-						// empty Command are skipped. Any slot that is never filled stays 0. For
-						// example, 3 responses with one empty Command give [id, id, 0].
+						// empty Command are skipped, so it is cut to the IDs parsed. For example,
+						// 3 responses with one empty Command give [id, id].
 						m_LokIDList = new int[reply.Responses.Count];
 
 						int i = 0;
@@ -532,8 +544,8 @@ namespace CGController
 
 						// When no ID was parsed, the list becomes zero-length, so the Init calls
 						// below build empty arrays.
-						if (i == 0)
-							m_LokIDList = new int[0];
+						if (i < m_LokIDList.Length)
+							Array.Resize(ref m_LokIDList, i);
 
 						// The ID list has to be stored before these queries go out, because the
 						// replies are sorted in OnLokInfo using IsLokID.
@@ -575,8 +587,8 @@ namespace CGController
 							}
 						}
 
-						if (i == 0)
-							m_SchaltartikelIDList = new int[0];
+						if (i < m_SchaltartikelIDList.Length)
+							Array.Resize(ref m_SchaltartikelIDList, i);
 
 						Init_MultiTraktionSchaltartikel(m_SchaltartikelIDList);
 						Init_Schaltartikel(m_SchaltartikelIDList);
@@ -616,8 +628,8 @@ namespace CGController
 							}
 						}
 
-						if (i == 0)
-							m_S88IDList = new int[0];
+						if (i < m_S88IDList.Length)
+							Array.Resize(ref m_S88IDList, i);
 
 						Init_S88(m_S88IDList);
 
@@ -631,8 +643,7 @@ namespace CGController
 		}
 
 		/// <summary>
-		/// This is a linear search. Because unfilled slots hold 0, an ID of 0 matches whenever the
-		/// list was only partly filled.
+		/// This is a linear search over the IDs the manager reply listed.
 		/// </summary>
 		bool IsLokID(int id)
 		{
@@ -682,6 +693,7 @@ namespace CGController
 
 				ArrayList responses = reply.Responses;
 				int id = reply.ID;
+				int member;
 
 				if (reply.Command == "queryObjects")
 				{
@@ -695,19 +707,25 @@ namespace CGController
 							// keeps its own members and does not share them with earlier entries.
 							LinkedObjectsLok = new ArrayList();
 
+							// An empty or non-numeric line names no member and is skipped; a
+							// plain locomotive lists none and gets no entry.
 							foreach (TcpMessageResponse response in responses)
-								LinkedObjectsLok.Add(int.Parse(response.Command));
+								if (int.TryParse(response.Command, out member))
+									LinkedObjectsLok.Add(member);
 
-							m_ECoSCom.MultiTraktionLok.Add(new MultiTraktion(id, LinkedObjectsLok));
+							if (LinkedObjectsLok.Count > 0)
+								m_ECoSCom.MultiTraktionLok.Add(new MultiTraktion(id, LinkedObjectsLok));
 						}
 						else if (IsSchaltartikelID(id) == true)
 						{
 							LinkedObjectsSchaltartikel = new ArrayList();
 
 							foreach (TcpMessageResponse response in responses)
-								LinkedObjectsSchaltartikel.Add(int.Parse(response.Command));
+								if (int.TryParse(response.Command, out member))
+									LinkedObjectsSchaltartikel.Add(member);
 
-							m_ECoSCom.MultiTraktionSchaltartikelChilds.Add(new MultiTraktion(id, LinkedObjectsSchaltartikel));
+							if (LinkedObjectsSchaltartikel.Count > 0)
+								m_ECoSCom.MultiTraktionSchaltartikelChilds.Add(new MultiTraktion(id, LinkedObjectsSchaltartikel));
 						}
 						else if (IsS88ID(id) == true)
 						{

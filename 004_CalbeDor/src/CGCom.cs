@@ -317,39 +317,38 @@ namespace CalbeDor
         // Private Methods
         //-----------------------------------------------------------------------------------------
 
+        /// <summary>
+        /// One pass over RequestsRunning: a reply that matches no sent request, e.g. one the
+        /// station sent unasked, has nothing to remove and is dispatched all the same.
+        /// </summary>
         private void NewReplyReceived(TcpMessageReply reply)
         {
-            bool found = false;
-            while (!found)
+            try
             {
-                try
+                lock (RequestsRunning)
+                foreach (TcpRequest request in RequestsRunning)
                 {
-                    lock (RequestsRunning)
-                    foreach (TcpRequest request in RequestsRunning)
+                    if (!request.Send)
+                        continue;
+
+                    // The reply's single parameter is turned into a key the same way the
+                    // request built its own, so the formats must stay in step with
+                    // RequestKey.GetKey.
+                    if (request.Key == RequestKey.GetKey(reply.ID, reply.Command, new string[] { reply.Parameter }))
                     {
-                        if (!request.Send)
-                            continue;
+                        RequestsRunning.Remove(request);
+                        TcpCommunication.TcpSendBufferUsedLength -= request.Length;
+                        // Resets the counter to zero once nothing is pending, so drift from
+                        // subtraction cannot accumulate.
+                        if (RequestsRunning.Count == 0)
+                            TcpCommunication.TcpSendBufferUsedLength = 0;
 
-                        // The reply's single parameter is turned into a key the same way the
-                        // request built its own, so the formats must stay in step with
-                        // RequestKey.GetKey.
-                        if (request.Key == RequestKey.GetKey(reply.ID, reply.Command, new string[] { reply.Parameter }))
-                        {
-                            RequestsRunning.Remove(request);
-                            TcpCommunication.TcpSendBufferUsedLength -= request.Length;
-                            // Resets the counter to zero once nothing is pending, so drift from
-                            // subtraction cannot accumulate.
-                            if (RequestsRunning.Count == 0)
-                                TcpCommunication.TcpSendBufferUsedLength = 0;
-
-                            found = true;
-                            break;
-                        }
+                        break;
                     }
                 }
-                catch (Exception)
-                {
-                }
+            }
+            catch (Exception)
+            {
             }
         }
 

@@ -243,8 +243,8 @@ namespace CalbeDor
 		}
 
 		/// <summary>
-		/// Replaces all sections. A bracketed line needs more than three characters, so a
-		/// one-character name such as "[A]" is not a section and is skipped. Keys before the first
+		/// Replaces all sections. A bracketed line needs a name of at least one character, such as
+		/// "[A]"; "[]" is not a section and is skipped. Keys before the first
 		/// section and lines with no name before "=" are dropped; only the first "=" splits, so
 		/// values may contain "=".
 		/// </summary>
@@ -264,7 +264,7 @@ namespace CalbeDor
 					//trim blanks from start and end
 					currentLine=currentLine.Trim();
 
-					if(currentLine.Length>3 && currentLine[0]=='[' 
+					if(currentLine.Length>2 && currentLine[0]=='[' 
 						&& currentLine[currentLine.Length-1]==']')
 					{
 						//it is a new section, so create it and add it

@@ -565,12 +565,14 @@ namespace CalbeDor
     public void TcpReadInternal(IAsyncResult state)
     {
       NetworkStream netStream = (NetworkStream) state.AsyncState;
+      // bleibt 0, wenn die Gegenstelle die Verbindung geschlossen hat oder das Lesen fehlschlägt
+      int bytesRead = 0;
 
       try 
       {
         if (netStream != null && netStream.CanRead) 
         {
-          int bytesRead = netStream.EndRead(state);
+          bytesRead = netStream.EndRead(state);
           if(m_OnDataReceive != null) 
           {
             // Decodes only the bytes just read, which start at the old used length inside the
@@ -594,8 +596,9 @@ namespace CalbeDor
       } 
       finally 
       {
-        // erneut versuchen, das Lesen zu starten
-        if (netStream != null && netStream.CanRead)
+        // erneut versuchen, das Lesen zu starten; nach 0 Bytes (Verbindung geschlossen) oder
+        // einem Lesefehler liefert der Strom nichts mehr, dann wird nicht erneut gelesen
+        if (netStream != null && netStream.CanRead && bytesRead > 0)
           netStream.BeginRead(this.m_TcpReadBuffer, this.m_TcpReadBufferUsedLength, 
                               this.m_TcpReadBuffer.Length - this.m_TcpReadBufferUsedLength, 
                               new AsyncCallback(TcpReadInternal), netStream);

@@ -129,10 +129,10 @@ namespace CalbeDor
 
 					// den Abschluss ">\r\n" des Endtags suchen
 					bool complete = false;
-					for (int i = pos; i < usedLength; i++) 
+					// The end tag is complete only when ">\r\n" lies within the used length; a cut-off
+					// last end tag leaves the search to the end tag before it.
+					for (int i = pos; i + 2 < usedLength; i++) 
 					{
-						// Reads i+1 and i+2 without a bounds check; an overrun throws, is caught
-						// below, and the buffer is left unchanged.
 						if (inBuffer[i] == '>' && inBuffer[i + 1] == '\r' && inBuffer[i + 2] == '\n') 
 						{
 							complete = true;

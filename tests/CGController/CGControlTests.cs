@@ -4,6 +4,7 @@ using System.Diagnostics;
 using CalbeDor;
 using CGController;
 using CGObjects;
+using TorraLor.Tests.CalbeDor;
 using Xunit;
 
 namespace TorraLor.Tests.CGController
@@ -69,6 +70,46 @@ namespace TorraLor.Tests.CGController
 				sent.FindAll(s => s.EndsWith(",view)")));
 			Assert.False(control.CGCom.Started);
 			Assert.Null(control.ECoSLokList);
+		}
+
+		[Fact]
+		public void DeInitBeforeTheManagerRepliesAndTwice()
+		{
+			// The station answers nothing, so no list is built.
+			using (TestStation station = new TestStation(request => null))
+			{
+				CGControl control = new CGControl("127.0.0.1", station.Port, false, false);
+				string error;
+				Assert.True(control.Init(out error, false, 0, 0, 0, 0), error);
+
+				control.DeInit(false);
+				control.DeInit(false);
+
+				Assert.True(station.Received("release(1,view)"));
+				Assert.False(control.CGCom.Started);
+			}
+		}
+
+		[Fact]
+		public void EmptyLinesInManagerAndMultiTractionRepliesAreSkipped()
+		{
+			// The loco manager lists 1000, an empty line and 1003; 1003 lists 1000, an empty line
+			// and 1001.
+			using (TestStation station = new TestStation(request => request == "queryObjects(10)" ? "1000\r\n\r\n1003\r\n" :
+				request == "queryObjects(1003)" ? "1000\r\n\r\n1001\r\n" : ""))
+			{
+				CGControl control = new CGControl("127.0.0.1", station.Port, false, false);
+				string error;
+				Assert.True(control.Init(out error, false, 0, 0, 0, 0), error);
+
+				Assert.True(WaitFor(() => control.ECoSLokList != null && control.CGCom.IsLokIsMultiTraktion(1003)));
+				Assert.Equal(new[] { 1000, 1003 }, Array.ConvertAll(control.ECoSLokList, l => l.ID));
+				Assert.True(control.CGCom.IsLokInMultiTraktion(1001));
+				Assert.True(WaitFor(() => control.ECoSS88List != null && control.CGCom.Idle));
+				lock (station.Requests)
+					Assert.DoesNotContain("queryObjects(0)", station.Requests);
+				control.DeInit(false);
+			}
 		}
 
 		[Fact]
