@@ -352,60 +352,52 @@ namespace CGController
 				// The lists are null before the manager replies have arrived and after an earlier
 				// DeInit, so each one is checked first.
 				if (ECoSLokList != null)
+				foreach (ECoSLok lok in ECoSLokList)
 				{
-					foreach (ECoSLok lok in ECoSLokList)
-					{
-						lok.OnLokStartStop -= new ECoSLok.OnLokStartStopEvent(OnLokStartStop);
-						lok.OnLokSpeedChanged -= new ECoSLok.OnLokSpeedChangedEvent(OnLokSpeedChanged);
+					lok.OnLokStartStop -= new ECoSLok.OnLokStartStopEvent(OnLokStartStop);
+					lok.OnLokSpeedChanged -= new ECoSLok.OnLokSpeedChangedEvent(OnLokSpeedChanged);
 
-						// Control is handed back before Dispose, so the station sees the release while
-						// the object is still live.
-						if (lok.HasControl == true)
-							lok.HasControl = false;
+					// Control is handed back before Dispose, so the station sees the release while
+					// the object is still live.
+					if (lok.HasControl == true)
+						lok.HasControl = false;
 
-						lok.Dispose();
-					}
+					lok.Dispose();
 				}
 
 				m_ECoSLokList = null;
 
 				if (ECoSSchaltartikelList != null)
+				foreach (ECoSSchaltartikel schaltartikel in ECoSSchaltartikelList)
 				{
-					foreach (ECoSSchaltartikel schaltartikel in ECoSSchaltartikelList)
-					{
-						schaltartikel.OnStateChanged -= new ECoSSchaltartikel.OnStateChangedEvent(OnSchaltartikelStateChanged);
-						
-						if (schaltartikel.HasControl == true)
-							schaltartikel.HasControl = false;
+					schaltartikel.OnStateChanged -= new ECoSSchaltartikel.OnStateChangedEvent(OnSchaltartikelStateChanged);
+					
+					if (schaltartikel.HasControl == true)
+						schaltartikel.HasControl = false;
 
-						schaltartikel.Dispose();
-					}
+					schaltartikel.Dispose();
 				}
 
 				m_ECoSSchaltartikelList = null;
 
 				if (ECoSS88List != null)
+				foreach (ECoSS88 s88 in ECoSS88List)
 				{
-					foreach (ECoSS88 s88 in ECoSS88List)
-					{
-						s88.OnStateChanged -= new ECoSS88.OnStateChangedEvent(OnS88StateChanged);
+					s88.OnStateChanged -= new ECoSS88.OnStateChangedEvent(OnS88StateChanged);
 
-						if (s88.HasControl == true)
-							s88.HasControl = false;
+					if (s88.HasControl == true)
+						s88.HasControl = false;
 
-						s88.Dispose();
-					}
+					s88.Dispose();
 				}
 
 				m_ECoSS88List = null;
 
 				if (ECoSSchalterList != null)
+				foreach (ECoSSchalter schalter in ECoSSchalterList)
 				{
-					foreach (ECoSSchalter schalter in ECoSSchalterList)
-					{
-						schalter.OnStateChanged -= new ECoSSchalter.OnStateChangedEvent(OnSchalterStateChanged);
-						schalter.Dispose();
-					}
+					schalter.OnStateChanged -= new ECoSSchalter.OnStateChangedEvent(OnSchalterStateChanged);
+					schalter.Dispose();
 				}
 
 				m_ECoSSchalterList = null;

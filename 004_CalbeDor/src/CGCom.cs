@@ -317,38 +317,42 @@ namespace CalbeDor
         // Private Methods
         //-----------------------------------------------------------------------------------------
 
-        /// <summary>
-        /// One pass over RequestsRunning: a reply that matches no sent request, e.g. one the
-        /// station sent unasked, has nothing to remove and is dispatched all the same.
-        /// </summary>
         private void NewReplyReceived(TcpMessageReply reply)
         {
-            try
+            bool found = false;
+            while (!found)
             {
-                lock (RequestsRunning)
-                foreach (TcpRequest request in RequestsRunning)
+                try
                 {
-                    if (!request.Send)
-                        continue;
-
-                    // The reply's single parameter is turned into a key the same way the
-                    // request built its own, so the formats must stay in step with
-                    // RequestKey.GetKey.
-                    if (request.Key == RequestKey.GetKey(reply.ID, reply.Command, new string[] { reply.Parameter }))
+                    lock (RequestsRunning)
+                    foreach (TcpRequest request in RequestsRunning)
                     {
-                        RequestsRunning.Remove(request);
-                        TcpCommunication.TcpSendBufferUsedLength -= request.Length;
-                        // Resets the counter to zero once nothing is pending, so drift from
-                        // subtraction cannot accumulate.
-                        if (RequestsRunning.Count == 0)
-                            TcpCommunication.TcpSendBufferUsedLength = 0;
+                        if (!request.Send)
+                            continue;
 
-                        break;
+                        // The reply's single parameter is turned into a key the same way the
+                        // request built its own, so the formats must stay in step with
+                        // RequestKey.GetKey.
+                        if (request.Key == RequestKey.GetKey(reply.ID, reply.Command, new string[] { reply.Parameter }))
+                        {
+                            RequestsRunning.Remove(request);
+                            TcpCommunication.TcpSendBufferUsedLength -= request.Length;
+                            // Resets the counter to zero once nothing is pending, so drift from
+                            // subtraction cannot accumulate.
+                            if (RequestsRunning.Count == 0)
+                                TcpCommunication.TcpSendBufferUsedLength = 0;
+
+                            found = true;
+                            break;
+                        }
                     }
+                    // One pass is enough: a reply that matches no sent request, e.g. one the
+                    // station sent unasked, has nothing to remove and is dispatched all the same.
+                    found = true;
                 }
-            }
-            catch (Exception)
-            {
+                catch (Exception)
+                {
+                }
             }
         }
 
