@@ -1,5 +1,5 @@
 // Stand-in for the .NET Compact Framework's Microsoft.WindowsCE.Forms.MessageWindow (not
-// Microsoft's code), written from its caller MsgWnd.MessageWindow (003_TorraLor): a hidden window
+// Microsoft's code), written from its caller MsgWnd.MessageWindow (TorraLor): a hidden window
 // whose messages reach the protected virtual WndProc.
 //
 // On the device the system sends WM_HOTKEY to the window a key was registered for with
