@@ -4,7 +4,7 @@
  * is written from what the callers need.
  *
  * Built by the normal `dotnet build` (stubs/coredll/coredll.targets, imported by
- * 006_Ralranor/Ralranor.csproj) with gcc into libcoredll.so, copied beside every assembly that uses
+ * Ralranor/Ralranor.csproj) with gcc into libcoredll.so, copied beside every assembly that uses
  * it, also as libCoredll.so for DllImport("Coredll.dll") (Mono matches library names
  * case-sensitively).
  *

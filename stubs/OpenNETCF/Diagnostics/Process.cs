@@ -1,5 +1,5 @@
 // Stand-in for OpenNETCF.Diagnostics.Process (OpenNETCF Smart Device Framework), written from its
-// callers in 006_Ralranor; hands on to System.Diagnostics.Process.
+// callers in Ralranor; hands on to System.Diagnostics.Process.
 namespace OpenNETCF.Diagnostics
 {
 	public sealed class Process

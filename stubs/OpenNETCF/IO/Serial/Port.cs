@@ -1,5 +1,5 @@
 // Stand-in for OpenNETCF.IO.Serial.Port (OpenNETCF Smart Device Framework), written from its callers
-// in 006_Ralranor. As on the device, the port is a file handle of coredll (here the stand-in
+// in Ralranor. As on the device, the port is a file handle of coredll (here the stand-in
 // stubs/coredll): CreateFile opens it ("COMn:" is /dev/ttyS<n-1> there, a path such as a
 // pseudo-terminal opens as given), SetCommState sets speed and frame, ReadFile and WriteFile move
 // the bytes, and Handle is that handle, for the caller's DeviceIoControl. It does not hand on to

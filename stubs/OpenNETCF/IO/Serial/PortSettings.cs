@@ -1,5 +1,5 @@
 // Stand-in for the port settings of OpenNETCF.IO.Serial (OpenNETCF Smart Device Framework), written
-// from their callers in 006_Ralranor. The enum values are those of the Win32 DCB fields they fill.
+// from their callers in Ralranor. The enum values are those of the Win32 DCB fields they fill.
 namespace OpenNETCF.IO.Serial
 {
 	/// <summary>

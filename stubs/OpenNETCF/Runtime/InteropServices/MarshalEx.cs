@@ -1,5 +1,5 @@
 // Stand-in for OpenNETCF.Runtime.InteropServices.MarshalEx (OpenNETCF Smart Device Framework),
-// written from its callers in 006_Ralranor; hands on to System.Runtime.InteropServices.Marshal.
+// written from its callers in Ralranor; hands on to System.Runtime.InteropServices.Marshal.
 using System;
 using System.Runtime.InteropServices;
 
