@@ -172,7 +172,7 @@ namespace CGController
 				// still return the old value.
 				if (value != m_Stopped)
 				{
-					CGCom.AddRequest(1, "set", value ? "stop" : "go");
+					CGCom.AddRequest(Const.ECoS_OBJ_Basis, "set", value ? "stop" : "go");
 				}
 			}
 		}
@@ -313,15 +313,15 @@ namespace CGController
 				// The view requests subscribe to events from the base object (1) and the managers
 				// (10, 11, 26). The queryObjects requests below ask each manager for its object
 				// list, which comes back through the matching manager handler.
-				CGCom.AddRequest(1, "request", "view");
-				CGCom.AddRequest(1, "get", "info");
-				CGCom.AddRequest(10, "request", "view");
-				CGCom.AddRequest(11, "request", "view");
-				CGCom.AddRequest(26, "request", "view");
+				CGCom.AddRequest(Const.ECoS_OBJ_Basis, "request", "view");
+				CGCom.AddRequest(Const.ECoS_OBJ_Basis, "get", "info");
+				CGCom.AddRequest(Const.ECoS_OBJ_LokManager, "request", "view");
+				CGCom.AddRequest(Const.ECoS_OBJ_SchaltartikelManager, "request", "view");
+				CGCom.AddRequest(Const.ECoS_OBJ_S88Manager, "request", "view");
 
-				CGCom.AddRequest(10, "queryObjects");
-				CGCom.AddRequest(11, "queryObjects");
-				CGCom.AddRequest(26, "queryObjects");
+				CGCom.AddRequest(Const.ECoS_OBJ_LokManager, "queryObjects");
+				CGCom.AddRequest(Const.ECoS_OBJ_SchaltartikelManager, "queryObjects");
+				CGCom.AddRequest(Const.ECoS_OBJ_S88Manager, "queryObjects");
 
 				// Switches get local IDs and are created right away, without waiting for any reply
 				// from the station.
@@ -403,10 +403,10 @@ namespace CGController
 				m_ECoSSchalterList = null;
 
 				// Views are released in the reverse order in which they were requested in Init.
-				CGCom.AddRequest(26, "release", "view");
-				CGCom.AddRequest(11, "release", "view");
-				CGCom.AddRequest(10, "release", "view");
-				CGCom.AddRequest(1, "release", "view");
+				CGCom.AddRequest(Const.ECoS_OBJ_S88Manager, "release", "view");
+				CGCom.AddRequest(Const.ECoS_OBJ_SchaltartikelManager, "release", "view");
+				CGCom.AddRequest(Const.ECoS_OBJ_LokManager, "release", "view");
+				CGCom.AddRequest(Const.ECoS_OBJ_Basis, "release", "view");
 
 				// The pause gives the queued release requests time to go out before the handlers
 				// are detached and the connection is stopped.
@@ -691,7 +691,7 @@ namespace CGController
 				{
 					// The manager IDs are left out because their queryObjects replies list all
 					// objects, not the members of one object.
-					if (id != 11 && id != 10 && id != 26)
+					if (id != Const.ECoS_OBJ_SchaltartikelManager && id != Const.ECoS_OBJ_LokManager && id != Const.ECoS_OBJ_S88Manager)
 					{
 						if (IsLokID(id) == true)
 						{
