@@ -165,17 +165,17 @@ namespace Ralranor.PowerManagement
       {
         try
         {
-          Logger.AddFormat(Ralranor.Log.LogLevel.Debug, "Enter StartPowerOffNotification", "PowerOffNotificationProvider.StartPowerOffNotification", (object[]) new string[0]);
+          Logger.AddFormat(Ralranor.Log.LogLevel.Debug, "Enter StartPowerOffNotification", "PowerOffNotificationProvider.StartPowerOffNotification");
           // Called while SyncLock is held; the lock is re-entrant on the same thread, so this
           // nested lock does not deadlock.
           if (!IsStarted)
           {
             //Service nutzt Kernel Event für Threaded Anwendungen, deshalb OpenEvent
-            InactivityEvent = WinApi.OpenEvent((uint) ((int) WinApi.EventAccessRights.EVENT_ALL_ACCESS), false,
+            InactivityEvent = WinApi.OpenEvent((uint) WinApi.EventAccessRights.EVENT_ALL_ACCESS, false,
                                                GLOBALSERVICE_INACTIVITY_EVENT_NAME);
-            PowerDownEvent = WinApi.OpenEvent((uint) ((int) WinApi.EventAccessRights.EVENT_ALL_ACCESS), false,
+            PowerDownEvent = WinApi.OpenEvent((uint) WinApi.EventAccessRights.EVENT_ALL_ACCESS, false,
                                               GLOBALSERVICE_POWER_DOWN_EVENT_NAME);
-            PowerDownHandledNotificationEvent = WinApi.OpenEvent((uint) ((int) WinApi.EventAccessRights.EVENT_ALL_ACCESS),
+            PowerDownHandledNotificationEvent = WinApi.OpenEvent((uint) WinApi.EventAccessRights.EVENT_ALL_ACCESS,
                                                                  false, PowerDownHandledNotificationEventName);
             if (returnValue)
             {
@@ -186,7 +186,7 @@ namespace Ralranor.PowerManagement
               if (!returnValue)
               {
                 Logger.AddFormat(Ralranor.Log.LogLevel.Error, "Die Abfrage der benötigten Service-Events ist gescheitert",
-                                 "PowerOffNotificationProvider.StartPowerOffNotification", (object[]) new string[0]);
+                                 "PowerOffNotificationProvider.StartPowerOffNotification");
                 if (InactivityEvent != IntPtr.Zero)
                 {
                   WinApi.CloseHandle(InactivityEvent);
@@ -223,7 +223,7 @@ namespace Ralranor.PowerManagement
           {
             Logger.AddFormat(Ralranor.Log.LogLevel.Warning,
                              "Überwachung zur Benachrichtigung vom PowerDownEvent ist bereits gestarted",
-                             "PowerOffNotificationProvider.StartPowerOffNotification", (object[]) new string[0]);
+                             "PowerOffNotificationProvider.StartPowerOffNotification");
           }
         }
         catch (Exception exc)
@@ -253,7 +253,7 @@ namespace Ralranor.PowerManagement
         try
         {
           Logger.AddFormat(Ralranor.Log.LogLevel.Debug, "Enter StopPowerOffNotification",
-                           "PowerOffNotificationProvider.StopPowerOffNotification", (object[]) new string[0]);
+                           "PowerOffNotificationProvider.StopPowerOffNotification");
           if (IsStarted)
           {
             StopPowerOffNotificationMethode();
@@ -281,7 +281,7 @@ namespace Ralranor.PowerManagement
           {
             Logger.AddFormat(Ralranor.Log.LogLevel.Warning,
                              "Überwachung zur Benachrichtigung vom PowerDownEvent ist bereits beendet",
-                             "PowerOffNotificationProvider.StartPowerOffNotification", (object[]) new string[0]);
+                             "PowerOffNotificationProvider.StartPowerOffNotification");
           }
         }
         catch (Exception exc)
@@ -309,7 +309,7 @@ namespace Ralranor.PowerManagement
       bool returnValue = true;
 
       Logger.AddFormat(Ralranor.Log.LogLevel.Info, "Enter StartPowerOffNotificationMethode",
-                       "PowerOffNotificationProvider.StartPowerOffNotificationMethode", (object[]) new string[0]);
+                       "PowerOffNotificationProvider.StartPowerOffNotificationMethode");
 
       ThreadStartedEvent = WinApi.CreateEvent(false, false, null);
       ThreadAbortEvent = WinApi.CreateEvent(false, false, null);
@@ -322,16 +322,16 @@ namespace Ralranor.PowerManagement
       Thread t = new Thread(new ThreadStart(PowerOffNotificationMethode));
       t.Start();
 
-      int num = WinApi.WaitForMultipleObjects(events, false, (int) THREAD_STARTING_STOPPING_TIMEOUT.TotalMilliseconds);
-      if (num == 0)
+      int waitResult = WinApi.WaitForMultipleObjects(events, false, (int) THREAD_STARTING_STOPPING_TIMEOUT.TotalMilliseconds);
+      if (waitResult == 0)
       {
         Logger.AddFormat(Ralranor.Log.LogLevel.Debug, "Notification Thread started",
-                         "PowerOffNotificationProvider.StartPowerOffNotification", (object[]) new string[0]);
+                         "PowerOffNotificationProvider.StartPowerOffNotification");
       }
       else
       {
         Logger.AddFormat(Ralranor.Log.LogLevel.Error, "Notification Thread starting failed",
-                         "PowerOffNotificationProvider.StartPowerOffNotification", (object[]) new string[0]);
+                         "PowerOffNotificationProvider.StartPowerOffNotification");
         returnValue = false;
       }
 
@@ -349,7 +349,7 @@ namespace Ralranor.PowerManagement
     private void StopPowerOffNotificationMethode()
     {
       Logger.AddFormat(Ralranor.Log.LogLevel.Info, "Enter StopPowerOffNotificationMethode",
-                       "PowerOffNotificationProvider.StopPowerOffNotificationMethode", (object[]) new string[0]);
+                       "PowerOffNotificationProvider.StopPowerOffNotificationMethode");
       bool returnValue = (ThreadAbortEvent == IntPtr.Zero);
       if (!returnValue)
       {
@@ -362,13 +362,13 @@ namespace Ralranor.PowerManagement
         if (num == 0)
         {
           Logger.AddFormat(Ralranor.Log.LogLevel.Debug, "Notification Thread finished",
-                           "PowerOffNotificationProvider.StopPowerOffNotification", (object[]) new string[0]);
+                           "PowerOffNotificationProvider.StopPowerOffNotification");
           returnValue = true;
         }
         else
         {
           Logger.AddFormat(Ralranor.Log.LogLevel.Error, "Notification Thread finished failed",
-                           "PowerOffNotificationProvider.StopPowerOffNotification", (object[]) new string[0]);
+                           "PowerOffNotificationProvider.StopPowerOffNotification");
           returnValue = false;
         }
         if (returnValue)
@@ -411,16 +411,16 @@ namespace Ralranor.PowerManagement
         //Thread gestartet -> Haupt-Thread informieren
         WinApi.SetEvent(ThreadStartedEvent);
         Logger.AddFormat(Ralranor.Log.LogLevel.Info, "PowerOffNotificationMethode started",
-                         "PowerOffNotificationProvider.PowerOffNotificationMethode", (object[]) new string[0]);
+                         "PowerOffNotificationProvider.PowerOffNotificationMethode");
 
         while (!isClosed)
         {
-          int response = WinApi.WaitForMultipleObjects(notifications, false, -1);
+          int response = WinApi.WaitForMultipleObjects(notifications, false, Win32.INFINITE);
           switch (response)
           {
             case (0):
               Logger.AddFormat(Ralranor.Log.LogLevel.Info, "Power Down Reached",
-                               "PowerOffNotificationProvider.PowerOffNotificationMethode", (object[]) new string[0]);
+                               "PowerOffNotificationProvider.PowerOffNotificationMethode");
               // The inactivity event is reset before handling so it does not stay signalled across
               // the power-down.
               WinApi.ResetEvent(InactivityEvent);
@@ -440,13 +440,13 @@ namespace Ralranor.PowerManagement
               break;
             case (1):
               Logger.AddFormat(Ralranor.Log.LogLevel.Info, "Close PowerOffNotificationMethode",
-                               "PowerOffNotificationProvider.PowerOffNotificationMethode", (object[]) new string[0]);
+                               "PowerOffNotificationProvider.PowerOffNotificationMethode");
               WinApi.ResetEvent(ThreadAbortEvent);
               isClosed = true;
               break;
             default:
               Logger.AddFormat(Ralranor.Log.LogLevel.Warning, "Unknown Notification",
-                               "PowerOffNotificationProvider.PowerOffNotificationMethode", (object[]) new string[0]);
+                               "PowerOffNotificationProvider.PowerOffNotificationMethode");
               break;
           }
         }
@@ -454,7 +454,7 @@ namespace Ralranor.PowerManagement
       else
       {
         Logger.AddFormat(Ralranor.Log.LogLevel.Error, "Notification nicht gesetzt",
-                         "PowerOffNotificationProvider.ApplicationNotificationMethode", (object[]) new string[0]);
+                         "PowerOffNotificationProvider.ApplicationNotificationMethode");
       }
       // Always signalled on exit, including when no notification is set, so the start and stop
       // waits return.
