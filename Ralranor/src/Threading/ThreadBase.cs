@@ -11,12 +11,6 @@ namespace Ralranor.Threading
 	{
 		#region Private Members
 
-		/// <summary>
-		/// WaitAny returns this value when the wait times out; it is compared after casting the
-		/// result to uint.
-		/// </summary>
-		private const uint WAIT_TIMEOUT = 258;
-
 		private object m_SyncLock = new object();
 
 		private Thread m_Thread;
@@ -293,7 +287,7 @@ namespace Ralranor.Threading
 			while( true)
 			{
 				int waitEvent = NativeEvent.WaitAny( waitEvents, stateChangeWaitTime);
-				if ( (uint)waitEvent == WAIT_TIMEOUT)
+				if ( waitEvent == NativeEvent.WaitTimeout)
 				{
 					return true;
 				}
