@@ -70,7 +70,7 @@ namespace Ralranor.WindowsCE
 			{
 				// Waits without limit, so the constructor blocks while another holder keeps the
 				// lock; only a WAIT_OBJECT_0 result counts as acquired.
-				m_Acquired = ( WinApi.WaitForSingleObject( m_Semaphore, -1) == 0);	// INFINITE, WAIT_OBJECT_0
+				m_Acquired = ( WinApi.WaitForSingleObject( m_Semaphore, Win32.INFINITE) == Win32.WAIT_OBJECT_0);
 			}
 
 			if ( m_Acquired)
@@ -102,8 +102,8 @@ namespace Ralranor.WindowsCE
 					if ( m_Acquired)
 					{
 						Logger.AddFormat( Ralranor.Log.LogLevel.Debug, "releasing ({0})", "PowerOffLock.Dispose", m_Caller);
-						int res = 0;
-						WinApi.ReleaseSemaphore( m_Semaphore, 1, ref res);
+						int previousCount = 0;
+						WinApi.ReleaseSemaphore( m_Semaphore, 1, ref previousCount);
 					}
 					WinApi.CloseHandle( m_Semaphore);
 				}
