@@ -150,16 +150,16 @@ namespace Ralranor.WindowsCE
 			{
 				// Eine kleine Pause damit der ServiceManager zu Atem kommt
 				Thread.Sleep(100);
-				byte[] nothingRead = new byte[100]; // Buffer
+				byte[] dllBuf = new byte[100];
 				// The size is passed in characters, half the byte length, since the buffer
 				// receives a wide-character string.
-				int sizeRead = nothingRead.Length / 2;
+				int dllBufSize = dllBuf.Length / 2;
 
 				// Only a service whose state can be queried is deregistered; an unknown one counts
 				// as already removed.
 				if(GetServiceDeviceState(serviceName)!= ServiceDeviceState.SERVICE_STATE_UNKNOWN)
 				{
-					if(DeregisterService(GetServiceHandle(serviceName, nothingRead, ref sizeRead)) != IntPtr.Zero)
+					if(DeregisterService(GetServiceHandle(serviceName, dllBuf, ref dllBufSize)) != IntPtr.Zero)
 					{
 						return true;
 					}
@@ -269,10 +269,10 @@ namespace Ralranor.WindowsCE
 		/// </summary>
 		private ServiceDeviceState GetServiceDeviceState(string serviceName)
 		{
-			byte[] serviceState = new byte[4];
-			byte[] bytesReturned = new byte[4];
+			byte[] inBuf = new byte[4];
+			byte[] outBuf = new byte[4];
 			byte[] dllBuf = new byte[100];
-			int returnedSize = 0;
+			int bytesReturned = 0;
 			int dllBufferSize = dllBuf.Length / 2;
 
 			int intServiceState;
@@ -282,9 +282,9 @@ namespace Ralranor.WindowsCE
 			{
 				// The status is read from the output buffer as a 4-byte little-endian integer; a
 				// failed call maps to UNKNOWN.
-				if(ServiceIoControl(GetServiceHandle(serviceName, dllBuf, ref dllBufferSize), IOCTL_SERVICE_STATUS, serviceState, 0, bytesReturned, (uint)bytesReturned.Length, ref returnedSize, (System.IntPtr)0)!= System.IntPtr.Zero)
+				if(ServiceIoControl(GetServiceHandle(serviceName, dllBuf, ref dllBufferSize), IOCTL_SERVICE_STATUS, inBuf, 0, outBuf, (uint)outBuf.Length, ref bytesReturned, (System.IntPtr)0)!= System.IntPtr.Zero)
 				{
-					intServiceState = BitConverterEx.ToInt32(bytesReturned, 0, BitConverterEndiness.Little);
+					intServiceState = BitConverterEx.ToInt32(outBuf, 0, BitConverterEndiness.Little);
 
 					switch(intServiceState)
 					{
