@@ -146,10 +146,10 @@ namespace Ralranor.WindowsCE
 						// desktop size; a failed step does not skip the later ones.
 						retValue = retValue && ( 0 != WinApi.SystemParametersInfo(SPI_SETWORKAREA, 0,  m_WorkingAreaRec.Buffer, 0x02));	// SPIF_SENDCHANGE
 
-						IntPtr hWnd2 = WinApi.FindWindow("HHTaskBar", null);
-						if( hWnd2 != IntPtr.Zero)
+						IntPtr hTaskBarWind = WinApi.FindWindow("HHTaskBar", null);
+						if( hTaskBarWind != IntPtr.Zero)
 						{
-							retValue = ( 0 != WinApi.SetWindowPos( hWnd2, IntPtr.Zero, 0, 0, 0, 0, SWP_SHOWWINDOW | SWP_NOACTIVATE | SWP_NOMOVE | SWP_NOSIZE)) && retValue;
+							retValue = ( 0 != WinApi.SetWindowPos( hTaskBarWind, IntPtr.Zero, 0, 0, 0, 0, SWP_SHOWWINDOW | SWP_NOACTIVATE | SWP_NOMOVE | SWP_NOSIZE)) && retValue;
 						}
 
 						IntPtr hDesktopWind = WinApi.FindWindow("DesktopExplorerWindow", null);
