@@ -1097,7 +1097,7 @@ namespace Ralranor.PowerManagement
         {
             // result
             bool bResult = true;
-            PowerOffNotificationProvider temp = null;
+            PowerOffNotificationProvider provider = null;
 
             lock(SyncLock)
             {
@@ -1119,31 +1119,31 @@ namespace Ralranor.PowerManagement
                         bResult = bResult && (notification != null);
                         if(bResult)
                         {
-                            temp = new PowerOffNotificationProvider(notification);
+                            provider = new PowerOffNotificationProvider(notification);
                         }
                     }
                     if(bResult)
                     {
                         int index = -1;
-                        bResult = bResult && ((index = m_PowerOffNotificationProviderList.IndexOf(temp)) != -1);
+                        bResult = bResult && ((index = m_PowerOffNotificationProviderList.IndexOf(provider)) != -1);
                         if(bResult)
                         {
                             // The stored instance is needed because it holds the
                             // NativeNotification the driver returned at registration.
-                            temp = (PowerOffNotificationProvider) m_PowerOffNotificationProviderList[index];
+                            provider = (PowerOffNotificationProvider) m_PowerOffNotificationProviderList[index];
                         }
                     }
                     // internal deregister
                     if(bResult)
                     {
-                        bResult = bResult && InternalDeregisterPowerOffNotification(m_AccessHandle, temp);
+                        bResult = bResult && InternalDeregisterPowerOffNotification(m_AccessHandle, provider);
                     }
                     // clear ressources
                     if(bResult)
                     {
-                        temp.StopPowerOffNotification();
-                        m_PowerOffNotificationProviderList.Remove(temp);
-                        temp.Dispose();
+                        provider.StopPowerOffNotification();
+                        m_PowerOffNotificationProviderList.Remove(provider);
+                        provider.Dispose();
                     }
                 }
                 catch(Exception exc)
