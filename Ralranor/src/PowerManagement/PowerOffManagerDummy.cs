@@ -237,11 +237,11 @@ namespace Ralranor.PowerManagement
 		}
 
 		/// <summary>
-		/// Die Methode setzt die Idle BeitsOut Zeit neu.
+		/// Die Methode setzt die Idle Timeout Zeit neu.
 		/// </summary>
 		/// <returns>
 		/// <para>
-		/// true  Idle BeitsOut Zeit wurden erfolgreich neu gesetzt.
+		/// true  Idle Timeout Zeit wurden erfolgreich neu gesetzt.
 		/// </para>
 		/// <para>
 		/// false Fehler beim neu setzen der Idle Time Zeit. In diesem Fall sollte diese Instanz nicht
@@ -273,11 +273,11 @@ namespace Ralranor.PowerManagement
 		}
 
 		/// <summary>
-		/// Die Methode setzt die Idle BeitsOut Zeit neu.
+		/// Die Methode setzt die Idle Timeout Zeit neu.
 		/// </summary>
 		/// <returns>
 		/// <para>
-		/// true  Idle BeitsOut Zeit wurden erfolgreich neu gesetzt.
+		/// true  Idle Timeout Zeit wurden erfolgreich neu gesetzt.
 		/// </para>
 		/// <para>
 		/// false Fehler beim neu setzen der Idle Time Zeit. In diesem Fall sollte diese Instanz nicht
