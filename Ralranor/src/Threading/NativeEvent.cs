@@ -18,7 +18,7 @@ namespace Ralranor.Threading
         /// <summary>
         /// Wert für Rückgabe einer Wait-Routine bei Timeout.
         /// </summary>
-        public const int WaitTimeout = 258; /*WAIT_TIMEOUT*/
+        public const int WaitTimeout = Win32.WAIT_TIMEOUT;
         /// <summary>
         /// Wert für Rückgabe einer Wait-Routine im Fehlerfall.
         /// </summary>
