@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using Ralranor.Native;
 
 namespace Ralranor.Io
 {
@@ -53,7 +54,7 @@ namespace Ralranor.Io
 			{
 				// Error 2 is mapped to DirectoryNotFoundException so callers see the same type as
 				// for a missing folder elsewhere.
-				if (errorCode == 2) // Datei nicht gefunden
+				if (errorCode == WinApi.ERROR_FILE_NOT_FOUND)
 				{
 					throw new DirectoryNotFoundException (string.Format ("Verzeichnis <{0}> existiert nicht", path));
 				}
@@ -176,7 +177,7 @@ namespace Ralranor.Io
 			switch (errorCode)
 			{
 				case 0: // Ok
-				case 3: // Pfad nicht gefunden
+				case WinApi.ERROR_PATH_NOT_FOUND:
 					return exists;
 			}
 			throw FileIo.GetException (path, errorCode, "DirectoryEx.Exists");
@@ -254,7 +255,7 @@ namespace Ralranor.Io
 		public static void Copy (string sourcePath, string destinationPath)
 		{
 			// Default copy block size is 8192 bytes.
-			Copy (sourcePath, destinationPath, 8192);
+			Copy (sourcePath, destinationPath, FileEx.DefaultBufferSize);
 		}
 
 		/// <summary>
@@ -600,10 +601,10 @@ namespace Ralranor.Io
 			{
 				switch (errorCode)
 				{
-					case 3: // Pfad nicht gefunden
+					case WinApi.ERROR_PATH_NOT_FOUND:
 						throw new DirectoryNotFoundException (
 							string.Format ("Das Verzeichnis <{0}> existiert nicht!", directory));
-					case 2:  // Datei nicht gefunden
+					case WinApi.ERROR_FILE_NOT_FOUND:
 					case 18: // Keine weiteren Dateien
 						return new string[0];
 					default:

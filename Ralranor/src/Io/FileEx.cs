@@ -230,8 +230,8 @@ namespace Ralranor.Io
 				// Not found and missing directory both mean false; any other error, such as access
 				// denied, throws.
 				case 0: break; // NoError
-				case 2: break; // FileNotFound
-				case 3: break; // DirectoryNotFound
+				case Native.WinApi.ERROR_FILE_NOT_FOUND: break;
+				case Native.WinApi.ERROR_PATH_NOT_FOUND: break;
 				default: throw FileIo.GetException( path, win32Error, "FileEx.Exists" );
 			}
 			// After a tolerated error code the result of Exists is returned unchanged.
