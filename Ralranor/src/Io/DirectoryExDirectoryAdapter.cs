@@ -39,7 +39,7 @@ namespace Ralranor.Io
 		}
 
 		public DirectoryExDirectoryAdapter (string name)
-			: this ((ILogger)null, name)
+			: this (null, name)
 		{
 		}
 

@@ -453,8 +453,7 @@ namespace Ralranor.Io
 		public static FileStreamEx Open( string path, FileMode mode )
 		{
 			// Exclusive ReadWrite open; a file already open elsewhere makes this fail.
-			FileStreamEx stream = new FileStreamEx( path, mode, FileAccess.ReadWrite, FileShare.None );
-			return stream;
+			return new FileStreamEx( path, mode, FileAccess.ReadWrite, FileShare.None );
 		}
 
 		/// <summary>

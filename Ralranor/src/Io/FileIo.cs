@@ -358,7 +358,7 @@ namespace Ralranor.Io
         // Recomputed on every attempt because SetFilePointer writes the resulting high word back
         // through the ref. Example: 0x100000010 splits into low 0x10 and high 1; -3 splits into
         // low 0xFFFFFFFD and high 0xFFFFFFFF.
-        uint distToMoveHi = (uint)((position >> (int)32) & 0xFFFFFFFF);
+        uint distToMoveHi = (uint)((position >> 32) & 0xFFFFFFFF);
         uint newPosition;
         using (new PowerOffLock("FileIo.Seek"))
         {

@@ -147,7 +147,7 @@ namespace Ralranor.Io
         // matching from start to end
         if (success)
         {
-          mask = "^" + mask.ToString() + "$";
+          mask = "^" + mask + "$";
         }
       }
       // special: name.* also matches name without extension

@@ -188,7 +188,6 @@ public class SerialConnection : ISerialConnection, IDisposable
 	private bool EnablePowerSupply (IntPtr portHandle, out int error)
 	{
 		int bytesReturned = 0;
-		IntPtr handle = portHandle;
 		// Under the standard Windows layout (device type << 16 | access << 14 | function << 2 |
 		// method), this is 0x1B0000 | 0x2000 = 0x1B2000.
 		int controlCode = WinApi.CTL_CODE (
@@ -197,7 +196,7 @@ public class SerialConnection : ISerialConnection, IDisposable
 		// DisablePowerSupply sends 0 with the same control code.
 		byte[] inBuffer = new byte[1] { 1 };
 
-		if (WinApi.DeviceIoControl (handle, controlCode, inBuffer, 1,
+		if (WinApi.DeviceIoControl (portHandle, controlCode, inBuffer, 1,
 			new byte[0], 0, ref bytesReturned, IntPtr.Zero) != 0)
 		{
 			error = 0;
@@ -223,13 +222,12 @@ public class SerialConnection : ISerialConnection, IDisposable
 	private bool DisablePowerSupply (IntPtr portHandle, out int error)
 	{
 		int bytesReturned = 0;
-		IntPtr handle = portHandle;
 		int controlCode = WinApi.CTL_CODE (
 			FILE_DEVICE_SERIAL_PORT, 0x800, METHOD_BUFFERED, FILE_ANY_ACCESS);
 		// A fresh byte array is zero, which is the "off" value for the shared control code.
 		byte[] inBuffer = new byte[1];
 
-		if (WinApi.DeviceIoControl (handle, controlCode, inBuffer, 1,
+		if (WinApi.DeviceIoControl (portHandle, controlCode, inBuffer, 1,
 			new byte[0], 0, ref bytesReturned, IntPtr.Zero) != 0)
 		{
 			error = 0;
