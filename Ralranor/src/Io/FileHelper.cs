@@ -189,11 +189,11 @@ namespace Ralranor.Io
 					// push its remaining bytes into the stream below before that one closes.
 					for (int i = writeStreams.Count - 1; i >= 0; i--)
 					{
-						Stream xStream = null;
+						Stream writeStream = null;
 						try
 						{
-							xStream = (Stream)writeStreams[i];
-							xStream.Close();
+							writeStream = (Stream)writeStreams[i];
+							writeStream.Close();
 						}
 						catch (Exception ex)
 						{
@@ -203,7 +203,7 @@ namespace Ralranor.Io
 								operationResult = false;
 								resultDetails = CopyResultDetails.DestinationNotWritable;
 							}
-							if (logger != null) logger.AddFormat(LogLevel.Error, "Ausnahme beim Schließen des Ziel-Streams <{0}>:\r\n{1}", "FileHelper.CopyTo", xStream != null ? xStream.ToString() : "null", FormatException(ex));
+							if (logger != null) logger.AddFormat(LogLevel.Error, "Ausnahme beim Schließen des Ziel-Streams <{0}>:\r\n{1}", "FileHelper.CopyTo", writeStream != null ? writeStream.ToString() : "null", FormatException(ex));
 						}
 					}
 				}
@@ -243,15 +243,15 @@ namespace Ralranor.Io
 				{
 					// Read streams are closed in creation order, innermost wrapper first; they
 					// carry no pending output, so the order does not flush anything.
-					foreach (Stream xStream in readStreams)
+					foreach (Stream readStream in readStreams)
 					{
 						try
 						{
-							xStream.Close();
+							readStream.Close();
 						}
 						catch (Exception ex)
 						{
-							if (logger != null) logger.AddFormat(LogLevel.Error, "Ausnahme beim Schließen des Quell-Streams <{0}>:\r\n{1}", "FileHelper.CopyTo", xStream != null ? xStream.ToString() : "null", FormatException(ex));
+							if (logger != null) logger.AddFormat(LogLevel.Error, "Ausnahme beim Schließen des Quell-Streams <{0}>:\r\n{1}", "FileHelper.CopyTo", readStream != null ? readStream.ToString() : "null", FormatException(ex));
 						}
 					}
 				}

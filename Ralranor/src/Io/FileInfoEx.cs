@@ -219,9 +219,9 @@ namespace Ralranor.Io
 		public override void Delete()
 		{
 			// Ungültiger Pfad
-			int ctErrorCode;
+			int errorCode;
 			// Deleting a file that is not there is a no-op, not an error.
-			if (!FileIo.Exists(FullPath, out ctErrorCode))
+			if (!FileIo.Exists(FullPath, out errorCode))
 			{
 				return;
 			}
@@ -234,9 +234,9 @@ namespace Ralranor.Io
 			}
 
 			// Datei löschen
-			if (!FileIo.DeleteFile(FullPath, out ctErrorCode))
+			if (!FileIo.DeleteFile(FullPath, out errorCode))
 			{
-				throw FileIo.GetException(OriginalPath, ctErrorCode, "FileInfoEx.Delete");
+				throw FileIo.GetException(OriginalPath, errorCode, "FileInfoEx.Delete");
 			}
 		}
 
@@ -270,11 +270,11 @@ namespace Ralranor.Io
 			}
 
 			// Ziel existiert?
-			int ctErrorCode;
+			int errorCode;
 			// Moves never overwrite; an existing file or directory at the target raises an
 			// IOException.
-			if (FileIo.Exists(destination, out ctErrorCode)
-					|| FileIo.ExistsDirectory(destination, out ctErrorCode))
+			if (FileIo.Exists(destination, out errorCode)
+					|| FileIo.ExistsDirectory(destination, out errorCode))
 			{
 				throw new IOException();
 			}
