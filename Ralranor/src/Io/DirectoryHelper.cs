@@ -236,8 +236,8 @@ namespace Ralranor.Io
 			// must match in content, the rest are copied from source 2.
 			if (success && (directory2Files.Length > 0))
 			{
-				ArrayList directory1FilesList = new ArrayList();
-				ArrayList directory2FilesList = new ArrayList();
+				ArrayList fullFilesList = new ArrayList();
+				ArrayList uniqueFilesList = new ArrayList();
 
 				foreach (IFile file2 in directory2Files)
 				{
@@ -272,18 +272,18 @@ namespace Ralranor.Io
 					{
 						// This list holds source-2 files present in both sources, not source-1
 						// files.
-						directory1FilesList.Add (file2);
+						fullFilesList.Add (file2);
 					}
 					//
 					// Datei, welche nur im zweiten Verzeichnis enthalten ist
 					//
 					else
 					{
-						directory2FilesList.Add (file2);
+						uniqueFilesList.Add (file2);
 					}
 				}
-				fullFiles = (IFile[])directory1FilesList.ToArray (typeof (IFile));
-				uniqueFiles = (IFile[])directory2FilesList.ToArray (typeof (IFile));
+				fullFiles = (IFile[])fullFilesList.ToArray (typeof (IFile));
+				uniqueFiles = (IFile[])uniqueFilesList.ToArray (typeof (IFile));
 			}
 			//
 			// Ermitteln wie viele Daten eventuell kopiert werden müssen
@@ -320,7 +320,7 @@ namespace Ralranor.Io
 				// the destination untouched.
 				foreach (IFile file in fullFiles)
 				{
-					bool compareSuccess = true;
+					bool contentIsEqual = true;
 					if (success)
 					{
 						SubOperationProgressVisitor subVisitor = new SubOperationProgressVisitor (
@@ -331,7 +331,7 @@ namespace Ralranor.Io
 						// below.
 						success = success && file.CompareContent(
 							sourceDirectory1.ConstructFile(file.NameWithoutPath),
-							subVisitor, out compareSuccess, out details);
+							subVisitor, out contentIsEqual, out details);
 						if (success)
 						{
 							totalVolume += subVisitor.Volume;
@@ -352,7 +352,7 @@ namespace Ralranor.Io
 					{
 						// Content differing only counts after the compare itself succeeded; a
 						// differing pair is reported as Conflict.
-						success = success && compareSuccess;
+						success = success && contentIsEqual;
 						if (!success)
 						{
 							resultDetails = MergeResultDetails.Conflict;
