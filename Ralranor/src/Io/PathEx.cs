@@ -51,7 +51,7 @@ namespace Ralranor.Io
                 string dirName = Path.GetDirectoryName(directory);
                 if (dirName != null)
                 {
-                    string[] dirParts = Path.GetDirectoryName(directory).Split(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+                    string[] dirParts = dirName.Split(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                     int index = 0;
                     // Leading empty segments are skipped. Collection then stops at the first empty
                     // segment, so nothing after a doubled separator is returned.
