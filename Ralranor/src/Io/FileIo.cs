@@ -679,17 +679,17 @@ namespace Ralranor.Io
       // always close
       if (IsValidHandle(sourceHandle))
       {
-        int tmp;
-        FileIo.Close(sourceHandle, out tmp);
+        int closeError;
+        FileIo.Close(sourceHandle, out closeError);
         // The assignment to error runs only while success is still true, so a close error never
         // replaces an earlier failure.
-        success = success && ((error = tmp) == 0);
+        success = success && ((error = closeError) == 0);
       }
       if (IsValidHandle(destinationHandle))
       {
-        int tmp;
-        FileIo.Close(destinationHandle, out tmp);
-        success = success && ((error = tmp) == 0);
+        int closeError;
+        FileIo.Close(destinationHandle, out closeError);
+        success = success && ((error = closeError) == 0);
       }
       // copy Attributes
       success = success && SetFileAttributes(destination, attributes, out error);
@@ -698,9 +698,9 @@ namespace Ralranor.Io
       {
         if (destinationCreated)
         {
-          int tmp;
-          // The delete result goes to tmp so error still reports why the copy failed.
-          FileIo.DeleteFile(destination, out tmp);
+          int deleteError;
+          // The delete result goes to deleteError so error still reports why the copy failed.
+          FileIo.DeleteFile(destination, out deleteError);
         }
       }
       return success;
@@ -933,9 +933,9 @@ namespace Ralranor.Io
       success = success && FileIo.SetFileTime(handle, creationTime, DateTime.MinValue, DateTime.MinValue, out error);
       if (IsValidHandle(handle))
       {
-        int tmp;
-        // The close result goes to tmp so error still reports why setting the time failed.
-        FileIo.Close(handle, out tmp);
+        int closeError;
+        // The close result goes to closeError so error still reports why setting the time failed.
+        FileIo.Close(handle, out closeError);
       }
       return success;
     }
@@ -947,8 +947,8 @@ namespace Ralranor.Io
       success = success && FileIo.SetFileTime(handle, DateTime.MinValue, lastAccessTime, DateTime.MinValue, out error);
       if (IsValidHandle(handle))
       {
-        int tmp;
-        FileIo.Close(handle, out tmp);
+        int closeError;
+        FileIo.Close(handle, out closeError);
       }
       return success;
     }
@@ -960,8 +960,8 @@ namespace Ralranor.Io
       success = success && FileIo.SetFileTime(handle, DateTime.MinValue, DateTime.MinValue, lastWriteTime, out error);
       if (IsValidHandle(handle))
       {
-        int tmp;
-        FileIo.Close(handle, out tmp);
+        int closeError;
+        FileIo.Close(handle, out closeError);
       }
       return success;
     }
