@@ -204,10 +204,10 @@ namespace Ralranor.Reflection
 				value = map.PropertyInfo[ndx].GetValue(obj,null);
 				if (value!=null)
 				{
-					// A property is encrypted when it is marked Allowde, or when an enclosing node
+					// A property is encrypted when it is marked Yes, or when an enclosing node
 					// forced encryption and the property is not Forbidden. Import uses the same
 					// rule, so both sides must see the same attribute settings.
-					bool encrypt = (map.PropertyIoInfo[ndx].Encrypted==ObjectIoInfoAttribute.EncryptObject.Allowde) ||
+					bool encrypt = (map.PropertyIoInfo[ndx].Encrypted==ObjectIoInfoAttribute.EncryptObject.Yes) ||
 						(forceEncryption && map.PropertyIoInfo[ndx].Encrypted!=ObjectIoInfoAttribute.EncryptObject.Forbidden);
 
 					// Scalar-like classes become attributes of the current node; arrays, lists and
@@ -266,7 +266,7 @@ namespace Ralranor.Reflection
 				int propertyIndex = map.GetPropertyIndexByIoName(names[ndx]);
 				if (propertyIndex>=0)
 				{
-					bool decrypt = (map.PropertyIoInfo[propertyIndex].Encrypted==ObjectIoInfoAttribute.EncryptObject.Allowde) ||
+					bool decrypt = (map.PropertyIoInfo[propertyIndex].Encrypted==ObjectIoInfoAttribute.EncryptObject.Yes) ||
 						(forceDecryption && map.PropertyIoInfo[propertyIndex].Encrypted!=ObjectIoInfoAttribute.EncryptObject.Forbidden);
 					PropertyInfo propertyInfo = map.PropertyInfo[propertyIndex];
 					switch (map.PropertyClass[propertyIndex])
@@ -305,7 +305,7 @@ namespace Ralranor.Reflection
 				int propertyIndex = map.GetPropertyIndexByIoName(subNames[subNdx]);
 				if (propertyIndex>=0)
 				{
-					bool decrypt = (map.PropertyIoInfo[propertyIndex].Encrypted==ObjectIoInfoAttribute.EncryptObject.Allowde) ||
+					bool decrypt = (map.PropertyIoInfo[propertyIndex].Encrypted==ObjectIoInfoAttribute.EncryptObject.Yes) ||
 						(forceDecryption && map.PropertyIoInfo[propertyIndex].Encrypted!=ObjectIoInfoAttribute.EncryptObject.Forbidden);
 					PropertyInfo propertyInfo = map.PropertyInfo[propertyIndex];
 					switch (map.PropertyClass[propertyIndex])
@@ -333,7 +333,7 @@ namespace Ralranor.Reflection
 			{
 				ObjectHelper.ObjectClass objClass;
 				// Root objects are never encrypted; encryption only starts at properties marked
-				// Allowde, which then force it on their children.
+				// Yes, which then force it on their children.
 				objClass = ObjectHelper.GetObjectClass(obj.GetType());
 
 				switch (objClass)

@@ -123,8 +123,7 @@ namespace Ralranor.Reflection
 		{
 			Yes,
 			No,
-			Forbidden,
-			Allowde = Yes	// the name ObjectIo reads for Yes
+			Forbidden
 		}
 
 		#endregion
