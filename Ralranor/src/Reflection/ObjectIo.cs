@@ -868,7 +868,7 @@ namespace Ralranor.Reflection
 								retValue = null;
 							break;
 						case ObjectHelper.ObjectClass.String:
-							retValue = (string)value;
+							retValue = value;
 							break;
 						case ObjectHelper.ObjectClass.Decimal:
 							retValue = Decimal.Parse(value,DefaultCulture);
