@@ -12,11 +12,11 @@ namespace Ralranor.Strings
 			string result = new string(charArray);
 			// Everything from the first NUL on is cut off; a string without a NUL is returned
 			// whole.
-			int there = result.IndexOf('\0');
+			int nulIndex = result.IndexOf('\0');
 			
-			if (there >= 0)
+			if (nulIndex >= 0)
 			{
-				result = result.Substring(0, there);
+				result = result.Substring(0, nulIndex);
 			}
 
 			return result;

@@ -86,10 +86,10 @@ namespace Ralranor.Security.Cryptography
 			{
 				string strHashText = "";
 
-				byte[] arrTmp = Hash;
-				for(int i=0; i < arrTmp.Length; i++)
+				byte[] hash = Hash;
+				for(int i=0; i < hash.Length; i++)
 				{
-					strHashText += string.Format("{0:x2}", arrTmp[i]);
+					strHashText += string.Format("{0:x2}", hash[i]);
 				}
 				return strHashText;
 			}
