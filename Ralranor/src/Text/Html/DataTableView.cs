@@ -108,20 +108,20 @@ namespace Ralranor.Text.Html
 			// One TD is reused for every cell, so all of them share the light gray background.
 			TD			td = new TD();
 			td.bgColor = System.Drawing.Color.LightGray;
-			StringBuilder	sbHeader = new StringBuilder();
+			StringBuilder	sbRow = new StringBuilder();
 
 			foreach (DataColumn c in m_datatable.Columns)
 			{
 				if (c == null)
 					continue;
 				td.InLay = "<b>" + HtmlHelper.MaskReservedCharacters(c.Caption,false) + "</b>";
-				sbHeader.Append(td.ToHtml(configuration));
+				sbRow.Append(td.ToHtml(configuration));
 			}
-			tr.InLay = sbHeader.ToString();
+			tr.InLay = sbRow.ToString();
 			table.InLay = tr.ToHtml(configuration);
 
 			// create a second row with the first value of every row in the dataTable.
-			sbHeader = new StringBuilder();
+			sbRow = new StringBuilder();
 
 			foreach (DataRow r in m_datatable.Rows)
 			{
@@ -130,9 +130,9 @@ namespace Ralranor.Text.Html
 					
 				// Only column 0 of each row is shown; a table with no columns throws here.
 				td.InLay = HtmlHelper.MaskReservedCharacters(r.ItemArray[0].ToString(),false);
-				sbHeader.Append(td.ToHtml(configuration));
+				sbRow.Append(td.ToHtml(configuration));
 			}
-			tr.InLay = sbHeader.ToString();
+			tr.InLay = sbRow.ToString();
 			table.InLay += tr.ToHtml(configuration);
 
 			table.border = new border(1);

@@ -74,13 +74,8 @@ namespace Ralranor.Text.Html
             this.Alignment = alignment; 
         }
 
-        /// <summary>
-        /// Chains to the (font, alignment) constructor, which already sets the alignment, so the
-        /// assignment below repeats it.
-        /// </summary>
         public ItemLayout(TextAlignment alignment) : this(null, alignment)
         { 
-            this.Alignment = alignment;
         }
         #endregion
 
