@@ -1086,11 +1086,10 @@ namespace TorraLor
 
 			decimal width = m_PictureBox_Gauge.Width;
 			decimal height = m_PictureBox_Gauge.Height;
-			// Despite its name, pi holds π/2 here: Acos(0) is π/2, and *2/2 leaves it unchanged.
-			// So angle2Pi is π, the half circle the dial covers from speed m_GaugeFrom to
+			// Acos(0) is π/2; pi is the half circle the dial covers from speed m_GaugeFrom to
 			// m_GaugeTo.
-			double pi = Math.Acos(0) * 2 / 2;
-			double angle2Pi = pi * 2;
+			double halfPi = Math.Acos(0);
+			double pi = halfPi * 2;
 
 			double angle;
 			int detectQuadrant;
@@ -1103,7 +1102,7 @@ namespace TorraLor
 			if (point.X > center.X) 
 			{
 				detectQuadrant = 2;
-				angle = pi;
+				angle = halfPi;
 				deltaX = center.X - point.X;
 				deltaY = center.Y - point.Y;
 			}
@@ -1120,15 +1119,15 @@ namespace TorraLor
 			double resRD = Math.Asin((double)deltaX / Math.Sqrt(deltaX * deltaX + deltaY * deltaY));
 			if (detectQuadrant == 1)
 			{
-				angle += (pi - resRD);
+				angle += (halfPi - resRD);
 			}
 			else
 			{
-				angle = (pi - resRD);
+				angle = (halfPi - resRD);
 			}
 			// The result is truncated toward zero, not rounded, so a tap just short of the top
 			// gives 62, not 63.
-			ret = m_GaugeFrom + (int)(angle / angle2Pi * deltaMax);
+			ret = m_GaugeFrom + (int)(angle / pi * deltaMax);
 			return ret;
 		}
 		/// <summary>
@@ -1155,21 +1154,21 @@ namespace TorraLor
 			Image image = (Image)GaugeBaseImage.Clone();
 			decimal width = image.Width;
 			decimal height = image.Height;
-			double pi = Math.Acos(0) * 2 / 2;
-			double angle2Pi = pi * 2;
+			double halfPi = Math.Acos(0);
+			double pi = halfPi * 2;
 
-			// Example: speed 63 with range 0..126 gives π/2. That equals the variable pi (π/2), so
+			// Example: speed 63 with range 0..126 gives π/2. That equals halfPi, so
 			// it stays in quadrant 1 and the needle points straight up.
-			double angle = angle2Pi * ((double)speedValue / deltaMax);
+			double angle = pi * ((double)speedValue / deltaMax);
 			double angle2;
 			int detectQuadrant;
 
 			// Past the top of the dial the angle is folded back. Cos/Sin are taken of the
 			// remaining part, and X is negated so the needle tip moves to the right of the centre.
-			if (angle > pi) 
+			if (angle > halfPi) 
 			{
 				detectQuadrant = 2;
-				angle2 = angle - pi;
+				angle2 = angle - halfPi;
 			}
 			else
 			{
@@ -1182,8 +1181,8 @@ namespace TorraLor
 			{
 				// The needle length is half the image width minus 25 pixels, which keeps the tip
 				// inside the dial face.
-				xAct = (int)(Math.Cos(pi - angle2) * ((int)(width / 2 - 25)));
-				yAct = (int)(Math.Sin(pi - angle2) * ((int)(width / 2 - 25)));
+				xAct = (int)(Math.Cos(halfPi - angle2) * ((int)(width / 2 - 25)));
+				yAct = (int)(Math.Sin(halfPi - angle2) * ((int)(width / 2 - 25)));
 				xAct = -xAct;
 			}
 			else
