@@ -576,7 +576,7 @@ namespace TorraLor
 
 					// init + sync with remote controller
 					//
-					// load lok, soliarcit and s88 data
+					// load lok, schaltartikel and s88 data
 					//
 					if (!ECoSControl.Init(out errMsg, false, 0, 0, 0, 0))
 					{
