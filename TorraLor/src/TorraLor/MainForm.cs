@@ -1081,7 +1081,6 @@ namespace TorraLor
 		/// </summary>
 		private int Gauge_Calculate_ValueFromPoint(Point point)
 		{
-			int ret;
 			int deltaMax = (m_GaugeTo - m_GaugeFrom);
 
 			decimal width = m_PictureBox_Gauge.Width;
@@ -1127,8 +1126,7 @@ namespace TorraLor
 			}
 			// The result is truncated toward zero, not rounded, so a tap just short of the top
 			// gives 62, not 63.
-			ret = m_GaugeFrom + (int)(angle / pi * deltaMax);
-			return ret;
+			return m_GaugeFrom + (int)(angle / pi * deltaMax);
 		}
 		/// <summary>
 		/// Redraws the dial needle for a speed. The same scaling as Gauge_Calculate_ValueFromPoint
