@@ -59,7 +59,7 @@ namespace TorraLor
 
 			// Sections are numbered from 1; the displayed name falls back to "KRAN n".
 			for (int i = 0; i < 5; i++)
-				m_ComboBox_Kran.Items.Add(m_Ini.GetKey(String.Format("KRAN_{0}", (int)(i+1)), "NAME", String.Format("KRAN {0}", (int)(i+1))));
+				m_ComboBox_Kran.Items.Add(m_Ini.GetKey(String.Format("KRAN_{0}", i+1), "NAME", String.Format("KRAN {0}", i+1)));
 
 			return Ret;
 		}
