@@ -437,9 +437,9 @@ namespace TorraLor
 					}
 				}
 			}
-			catch (Exception obs)
+			catch (Exception exp)
 			{
-				MessageBox.Show(obs.Message);
+				MessageBox.Show(exp.Message);
 			}
 		}
 
