@@ -99,20 +99,19 @@ namespace MsgWnd
     /// <returns>Returns bool</returns>
     public bool RegisterHotKey(Keys key, KeyEventHandler hotkeyHandler)
     {
-      bool flag = true;
       lock (m_HotKeys)
       {
         // The key code serves as both id and virtual key, so one key shares a single system
         // registration across all three tables. Hashtable.Add throws if the key is already in this
         // table.
-        flag = flag && CalbeDor.WinApi.RegisterHotKey(Hwnd, (int)key, CalbeDor.WinApi.KeyModifiers.None, (int)key);
-        if(flag) 
+        bool registered = CalbeDor.WinApi.RegisterHotKey(Hwnd, (int)key, CalbeDor.WinApi.KeyModifiers.None, (int)key);
+        if(registered) 
         {
           // The handler is stored only after the system accepted the hotkey, so the table never
           // lists a key the window does not own.
           m_HotKeys.Add((int)key, hotkeyHandler);
         }
-        return flag;
+        return registered;
       }
     }
     /// <summary>
@@ -123,17 +122,16 @@ namespace MsgWnd
     /// <returns>Returns bool</returns>
     public bool RegisterHotKeyUp(Keys key, KeyEventHandler hotkeyHandler)
     {
-      bool flag = true;
       lock (m_HotKeysUp)
       {
         // Registering with the KEY_UP modifier asks the system to deliver the release as well,
         // which WndProc detects through the same bit.
-        flag = flag && CalbeDor.WinApi.RegisterHotKey(Hwnd, (int)key, (CalbeDor.WinApi.KeyModifiers)KEY_UP, (int)key);
-        if (flag)
+        bool registered = CalbeDor.WinApi.RegisterHotKey(Hwnd, (int)key, (CalbeDor.WinApi.KeyModifiers)KEY_UP, (int)key);
+        if (registered)
         {
           m_HotKeysUp.Add((int)key, hotkeyHandler);
         }
-        return flag;
+        return registered;
       }
     }
     /// <summary>
@@ -144,15 +142,14 @@ namespace MsgWnd
     /// <returns>Returns bool</returns>
     public bool RegisterHotKeyDown(Keys key, KeyEventHandler hotkeyHandler)
     {
-      bool flag = true;
       lock (m_HotKeysDown)
       {
-        flag = flag && CalbeDor.WinApi.RegisterHotKey(Hwnd, (int)key, (CalbeDor.WinApi.KeyModifiers)KEY_UP, (int)key);
-        if (flag)
+        bool registered = CalbeDor.WinApi.RegisterHotKey(Hwnd, (int)key, (CalbeDor.WinApi.KeyModifiers)KEY_UP, (int)key);
+        if (registered)
         {
           m_HotKeysDown.Add((int)key, hotkeyHandler);
         }
-        return flag;
+        return registered;
       }
     }
 
@@ -217,7 +214,7 @@ namespace MsgWnd
     /// <returns>Returns bool</returns>
     public bool UnregisterHotKey()
     {
-      bool flag = true;
+      bool allUnregistered = true;
       lock (m_HotKeys)
       {
         // Every key is attempted even after a failure, so one bad key does not leave the rest
@@ -226,7 +223,7 @@ namespace MsgWnd
         {
           if (!CalbeDor.WinApi.UnregisterHotKey(Hwnd, (int)key))
           {
-            flag = false;
+            allUnregistered = false;
           }
         }
         // The table is cleared even when an unregister failed, and false then reports that
@@ -239,7 +236,7 @@ namespace MsgWnd
         {
           if (!CalbeDor.WinApi.UnregisterHotKey(Hwnd, (int)key))
           {
-            flag = false;
+            allUnregistered = false;
           }
         }
         m_HotKeysUp.Clear();
@@ -250,12 +247,12 @@ namespace MsgWnd
         {
           if (!CalbeDor.WinApi.UnregisterHotKey(Hwnd, (int)key))
           {
-            flag = false;
+            allUnregistered = false;
           }
         }
         m_HotKeysDown.Clear();
       }
-      return flag;
+      return allUnregistered;
     }
 
     /// <summary>
