@@ -97,7 +97,7 @@ namespace TorraLor.Tests.Forms
 					{
 						Assert.True(window.RegisterHotKeyUp(Keys.Up, (s, e) => { }));
 						Assert.True(window.RegisterHotKeyDown(Keys.Up, (s, e) => downs++));
-						Assert.True(window.UnregisterHotKeyUpDown(Keys.Up));
+						Assert.True(window.UnregisterHotKeyUp(Keys.Up));
 						Press(app, 0xFF52);	// Up
 						app.PumpUntil(() => downs == 1, "down handler");
 					}

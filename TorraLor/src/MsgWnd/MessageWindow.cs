@@ -174,11 +174,11 @@ namespace MsgWnd
       }
     }
     /// <summary>
-    /// Unregisters the hot key up down.
+    /// Unregisters the hot key up.
     /// </summary>
     /// <param name="key">The key.</param>
     /// <returns>Returns bool</returns>
-    public bool UnregisterHotKeyUpDown(Keys key)
+    public bool UnregisterHotKeyUp(Keys key)
     {
       lock (m_HotKeysUp)
       {
