@@ -164,7 +164,7 @@ namespace ECoSControlGui
 				return ir;
 			}
 
-			return (int)def;
+			return def;
 		}
 
 		public void SetValue(string identifier, object val)
