@@ -392,22 +392,22 @@ namespace CalbeDor
                         OnEachInfo(newResponse);
 
                     // Events have no error number here, so they always take this branch.
-                    if (id == 1)
+                    if (id == Const.ECoS_OBJ_Basis)
                     {
                         if (OnBasisInfo != null)
                             OnBasisInfo(newResponse);
                     }
-                    else if (id == 10)
+                    else if (id == Const.ECoS_OBJ_LokManager)
                     {
                         if (OnLokManagerInfo != null)
                             OnLokManagerInfo(newResponse);
                     }
-                    else if (id == 11)
+                    else if (id == Const.ECoS_OBJ_SchaltartikelManager)
                     {
                         if (OnSchaltartikelManagerInfo != null)
                             OnSchaltartikelManagerInfo(newResponse);
                     }
-                    else if (id == 26)
+                    else if (id == Const.ECoS_OBJ_S88Manager)
                     {
                         if (OnS88ManagerInfo != null)
                             OnS88ManagerInfo(newResponse);

@@ -208,7 +208,7 @@ namespace CalbeDor
                 while(true) {
                   // The station buffers at most 1024 characters; a command is written only once it
                   // fits in the free space, otherwise this loop polls until the count drops.
-                  if((1024 - this.TcpCommunication.TcpSendBufferUsedLength) >= request.Length) {
+                  if((Const.EcOS_MAX_MESSAGE_QUEUE_LENGTH - this.TcpCommunication.TcpSendBufferUsedLength) >= request.Length) {
                     // Flag aktivieren, dass das Kommando an ECoS gesendet worden ist
                     request.Send = true;
                     // Anzahl der belegten Zeichen im Sendepuffer 
