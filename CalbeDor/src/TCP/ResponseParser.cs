@@ -31,14 +31,14 @@ namespace CalbeDor.TCP
                         description = description.Substring(0, pos);
                     }
                     if (description.StartsWith("\"") && description.EndsWith("\""))
-						description = description;
+                    {
+                        // quoted values stay whole
+                    }
                     else if ((pos2 = description.IndexOf(",")) > -1)
                     {
                         name = String.Format("{0}[{1}]", name, description.Substring(0, pos2));
 						description = description.Substring(pos2+1).Trim();
                     }
-					else 
-						description = description;
 				}
 				else
 				{
