@@ -18,8 +18,7 @@ namespace CalbeDor
 			result += id.ToString() + command;
 			foreach (string parameter in parameters)
 			{
-				string p = parameter;
-				result = result + p.Replace(",","");
+				result = result + parameter.Replace(",","");
 			}
 
 			return result;
