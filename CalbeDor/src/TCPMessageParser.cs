@@ -213,7 +213,7 @@ namespace CalbeDor
 				string[] sas;
 				
 				string endBlock;
-				int iLenGes = 0;
+				int errorNr = 0;
 				int i1, i2;
 
 				#endregion
@@ -235,7 +235,7 @@ namespace CalbeDor
 							endBlock = endBlock.Substring(5);
 							if ((i2 = endBlock.IndexOf(" ")) > -1) 
 							{
-								iLenGes = int.Parse(endBlock.Substring(0, i2));
+								errorNr = int.Parse(endBlock.Substring(0, i2));
 							}
 						}
 
@@ -308,7 +308,7 @@ namespace CalbeDor
 					{
 						sas[i] = (string)responses[i];
 					}
-					parseTcpMessageReply = new TcpMessageReply(id, command, parameters, sas, iLenGes);
+					parseTcpMessageReply = new TcpMessageReply(id, command, parameters, sas, errorNr);
 				} 
 				catch (Exception) 
 				{
