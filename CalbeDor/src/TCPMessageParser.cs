@@ -210,7 +210,7 @@ namespace CalbeDor
 				string command = null;
 				string parameters = null;
 				ArrayList responses = new ArrayList();
-				string[] sas;
+				string[] responseLines;
 				
 				string endBlock;
 				int errorNr = 0;
@@ -303,12 +303,12 @@ namespace CalbeDor
 				TcpMessageReply parseTcpMessageReply = null;
 				try 
 				{
-					sas = new string[responses.Count];
+					responseLines = new string[responses.Count];
 					for (int i = 0; i < responses.Count; i++) 
 					{
-						sas[i] = (string)responses[i];
+						responseLines[i] = (string)responses[i];
 					}
-					parseTcpMessageReply = new TcpMessageReply(id, command, parameters, sas, errorNr);
+					parseTcpMessageReply = new TcpMessageReply(id, command, parameters, responseLines, errorNr);
 				} 
 				catch (Exception) 
 				{
@@ -331,7 +331,7 @@ namespace CalbeDor
 				
 				int id = 0;
 				ArrayList responses = new ArrayList();
-				string[] sas;
+				string[] responseLines;
 				int i1;
 
 				#endregion
@@ -379,12 +379,12 @@ namespace CalbeDor
 				TcpMessageEvent parseTcpMessageEvent = null;
 				try 
 				{
-					sas = new string[responses.Count];
+					responseLines = new string[responses.Count];
 					for (int i = 0; i < responses.Count; i++) 
 					{
-						sas[i] = (string)responses[i];
+						responseLines[i] = (string)responses[i];
 					}
-					parseTcpMessageEvent = new TcpMessageEvent(id, sas);
+					parseTcpMessageEvent = new TcpMessageEvent(id, responseLines);
 				} 
 				catch (Exception) 
 				{
