@@ -230,8 +230,8 @@ namespace CalbeDor
                     this.TcpCommunication.TcpSendBufferUsedLength += request.Length;
                     // wenn jemand ein Datensenden gestartet hat, dann gebe ich ihm Kommando frei!
                     if(this.TcpCommunication.m_OnDataSend != null) {
-                      string h = System.Text.Encoding.UTF8.GetString(request.RequestData, 0, request.RequestData.Length);
-                      this.TcpCommunication.m_OnDataSend(h);
+                      string data = System.Text.Encoding.UTF8.GetString(request.RequestData, 0, request.RequestData.Length);
+                      this.TcpCommunication.m_OnDataSend(data);
                     }
                     // The write is started asynchronously; TcpWriteInternal completes it and
                     // swallows any failure, so a lost write still counts in the used length.
@@ -577,8 +577,8 @@ namespace CalbeDor
           {
             // Decodes only the bytes just read, which start at the old used length inside the
             // buffer.
-            string h = System.Text.Encoding.UTF8.GetString(m_TcpReadBuffer, this.TcpReadBufferUsedLength, bytesRead);
-            m_OnDataReceive(h);
+            string data = System.Text.Encoding.UTF8.GetString(m_TcpReadBuffer, this.TcpReadBufferUsedLength, bytesRead);
+            m_OnDataReceive(data);
           }
           m_TcpReadBufferUsedLength += bytesRead;
 
