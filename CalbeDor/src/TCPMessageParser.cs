@@ -412,7 +412,7 @@ namespace CalbeDor
 				#region Felder
 
 				int usedBufferLength;
-				int temp1, temp2, endTagStartIndex;
+				int temp1, temp2, messageLength;
 
 				string message;
 		
@@ -470,15 +470,15 @@ namespace CalbeDor
 							{
 								if ((temp2 = temp.Substring(temp1).IndexOf(">\r\n")) > -1) 
 								{
-									endTagStartIndex = temp1 + temp2 + (">\r\n").Length;
+									messageLength = temp1 + temp2 + (">\r\n").Length;
 									// die Anzahl der Zeichen stimmt nur, wenn das Byte-Array z.B. in UTF8
 									// konvertiert wird.
 									// ansonsten ist die Zeichenlänge um die Umlaute verlängert
-									message = temp.Substring(0, endTagStartIndex);
+									message = temp.Substring(0, messageLength);
 									// Byte length is counted after UTF8 re-encoding because
 									// umlauts take more bytes than characters.
 									byte[] sourceBytes = Encoding.UTF8.GetBytes(message);
-									temp = temp.Remove(0, endTagStartIndex); 
+									temp = temp.Remove(0, messageLength); 
 									usedBufferLength -= sourceBytes.Length;
 
 									if (usedBufferLength < 0) 
