@@ -412,7 +412,7 @@ namespace CalbeDor
 				#region Felder
 
 				int usedBufferLength;
-				int temp1, temp2, messageLength;
+				int pos1, pos2, messageLength;
 
 				string message;
 		
@@ -431,33 +431,33 @@ namespace CalbeDor
 				{
 					if (buffer != null) 
 					{
-						string temp = Encoding.UTF8.GetString(buffer, 0, usedBufferLength);
-						while (!breakWhile && (temp.Length > 0))
+						string text = Encoding.UTF8.GetString(buffer, 0, usedBufferLength);
+						while (!breakWhile && (text.Length > 0))
 						{
-							if (temp.StartsWith(MessageStampStartReply)) 
+							if (text.StartsWith(MessageStampStartReply)) 
 							{
 								messageTyp = 1;
 							} 
-							else if (temp.StartsWith(MessageStampStartEvent)) 
+							else if (text.StartsWith(MessageStampStartEvent)) 
 							{
 								messageTyp = 2;
 							} 
 							else 
 							{
-								temp1 = temp.IndexOf(MessageStampStartReply);
-								temp2 = temp.IndexOf(MessageStampStartEvent);
-								if (temp1 == -1) 
-									temp1 = 99999;
-								if (temp2 == -1) 
-									temp2 = 99999;
-								temp1 = Math.Min(temp1, temp2);
+								pos1 = text.IndexOf(MessageStampStartReply);
+								pos2 = text.IndexOf(MessageStampStartEvent);
+								if (pos1 == -1) 
+									pos1 = 99999;
+								if (pos2 == -1) 
+									pos2 = 99999;
+								pos1 = Math.Min(pos1, pos2);
 
 								// 99999 marks "no start tag found"; leading bytes before the next
 								// tag are discarded, and with no tag at all the rest is dropped.
-								if (temp1 != 99999) 
+								if (pos1 != 99999) 
 								{
-									temp = temp.Remove(0, temp1);
-									usedBufferLength -= temp1;
+									text = text.Remove(0, pos1);
+									usedBufferLength -= pos1;
 								} 
 								else 
 								{
@@ -466,19 +466,19 @@ namespace CalbeDor
 								continue;
 							}
 
-							if ((temp1 = temp.IndexOf(MessageStampEnd)) > -1) 
+							if ((pos1 = text.IndexOf(MessageStampEnd)) > -1) 
 							{
-								if ((temp2 = temp.Substring(temp1).IndexOf(">\r\n")) > -1) 
+								if ((pos2 = text.Substring(pos1).IndexOf(">\r\n")) > -1) 
 								{
-									messageLength = temp1 + temp2 + (">\r\n").Length;
+									messageLength = pos1 + pos2 + (">\r\n").Length;
 									// die Anzahl der Zeichen stimmt nur, wenn das Byte-Array z.B. in UTF8
 									// konvertiert wird.
 									// ansonsten ist die Zeichenlänge um die Umlaute verlängert
-									message = temp.Substring(0, messageLength);
+									message = text.Substring(0, messageLength);
 									// Byte length is counted after UTF8 re-encoding because
 									// umlauts take more bytes than characters.
 									byte[] sourceBytes = Encoding.UTF8.GetBytes(message);
-									temp = temp.Remove(0, messageLength); 
+									text = text.Remove(0, messageLength); 
 									usedBufferLength -= sourceBytes.Length;
 
 									if (usedBufferLength < 0) 
@@ -521,11 +521,11 @@ namespace CalbeDor
 							else 
 							{
 								// am Ende steht ein Start-Block drin aber der Endblock fehlt noch
-								byte[] tempB = Encoding.UTF8.GetBytes(temp);
+								byte[] restBytes = Encoding.UTF8.GetBytes(text);
 								// A trailing start tag without an end is copied back into the
 								// dequeued array only; that array is not used afterwards.
-								tempB.CopyTo(buffer, 0);
-								usedBufferLength = tempB.Length;
+								restBytes.CopyTo(buffer, 0);
+								usedBufferLength = restBytes.Length;
 								breakWhile = true;
 							}
 						}
