@@ -67,30 +67,30 @@ namespace CalbeDor
 		{
 			byte[] Ergebnis;
 			string paramList;
-			string strParam;
+			string requestText;
 			try 
 			{
 				paramList = null;
 				// A null parameter array throws here, so CreateRequest returns null and reading
 				// its Length in the constructor throws.
-				foreach (string Variable in Parameters) 
+				foreach (string parameter in Parameters) 
 				{
 					// Each parameter adds a leading comma, e.g. get, ID 10, {"name"} gives
 					// "get(10,name)"; no parameters give "get(10)".
-					paramList = string.Format("{0},{1}", paramList, Variable);
+					paramList = string.Format("{0},{1}", paramList, parameter);
 				}
 
 				if (paramList == null) 
 				{
-					strParam = string.Format("{0}({1})", Command, ID.ToString());
+					requestText = string.Format("{0}({1})", Command, ID.ToString());
 				}	 		
 				else
 				{
-					strParam = string.Format("{0}({1}{2})", Command, ID.ToString(), paramList);
+					requestText = string.Format("{0}({1}{2})", Command, ID.ToString(), paramList);
 				}
 				
 				// ASCII encoding turns non-ASCII characters into '?', one byte each.
-				Ergebnis = System.Text.Encoding.ASCII.GetBytes(strParam);
+				Ergebnis = System.Text.Encoding.ASCII.GetBytes(requestText);
 			} 
 			catch 
 			{
