@@ -300,7 +300,7 @@ namespace CalbeDor
 				{
 				}
 				// die Rückgabe zusammensetzen
-				TcpMessageReply parseTcpMessageReply = null;
+				TcpMessageReply reply = null;
 				try 
 				{
 					responseLines = new string[responses.Count];
@@ -308,7 +308,7 @@ namespace CalbeDor
 					{
 						responseLines[i] = (string)responses[i];
 					}
-					parseTcpMessageReply = new TcpMessageReply(id, command, parameters, responseLines, errorNr);
+					reply = new TcpMessageReply(id, command, parameters, responseLines, errorNr);
 				} 
 				catch (Exception) 
 				{
@@ -316,7 +316,7 @@ namespace CalbeDor
 
 				// Returns null only if building the reply throws; parse errors above still yield a
 				// reply with defaults.
-				return parseTcpMessageReply;
+				return reply;
 			}
 
 			/// <summary>
@@ -376,7 +376,7 @@ namespace CalbeDor
 				{
 				}
 				// die Rückgabe zusammensetzen
-				TcpMessageEvent parseTcpMessageEvent = null;
+				TcpMessageEvent messageEvent = null;
 				try 
 				{
 					responseLines = new string[responses.Count];
@@ -384,13 +384,13 @@ namespace CalbeDor
 					{
 						responseLines[i] = (string)responses[i];
 					}
-					parseTcpMessageEvent = new TcpMessageEvent(id, responseLines);
+					messageEvent = new TcpMessageEvent(id, responseLines);
 				} 
 				catch (Exception) 
 				{
 				}
 
-				return parseTcpMessageEvent;
+				return messageEvent;
 			}
 
 			/// <summary>
