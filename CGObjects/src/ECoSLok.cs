@@ -804,13 +804,11 @@ namespace CGObjects
 		private string BuildImageFileName()
 		{
 			string ret = "";
-			char c;
 
 			if (Description != null)
 			{
-				foreach (char c2 in Description)
+				foreach (char c in Description)
 				{
-					c = c2;
 					// Keeps only letters, digits, German umlauts, space, dot, hyphen and
 					// underscore; the result is trimmed and used as the settings file base name.
 					if (
