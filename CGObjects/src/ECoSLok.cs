@@ -380,10 +380,10 @@ namespace CGObjects
 					{
 						if (messageResponse2.Command.IndexOf("[") > 0)
 						{
-							string comcom = messageResponse2.Command.Substring(messageResponse2.Command.IndexOf("[") + 1);
-							if (comcom.IndexOf("]") > -1)
+							string indexText = messageResponse2.Command.Substring(messageResponse2.Command.IndexOf("[") + 1);
+							if (indexText.IndexOf("]") > -1)
 							{
-								int id = Int32.Parse(comcom.Substring(0, comcom.IndexOf("]")));
+								int id = Int32.Parse(indexText.Substring(0, indexText.IndexOf("]")));
 
 								int symbol;
 								string type;
@@ -410,10 +410,10 @@ namespace CGObjects
 					{
 						if (messageResponse2.Command.IndexOf("[") > 0)
 						{
-							string comcom = messageResponse2.Command.Substring(messageResponse2.Command.IndexOf("[") + 1);
-							if (comcom.IndexOf("]") > -1)
+							string indexText = messageResponse2.Command.Substring(messageResponse2.Command.IndexOf("[") + 1);
+							if (indexText.IndexOf("]") > -1)
 							{
-								int id = Int32.Parse(comcom.Substring(0, comcom.IndexOf("]")));
+								int id = Int32.Parse(indexText.Substring(0, indexText.IndexOf("]")));
 
 								bool setting = (messageResponse2.Data == "1");
 
