@@ -218,11 +218,11 @@ namespace CGObjects
 			if (messageFunction)
 				return;
 
-			foreach (TcpMessageResponse messageResponse2 in messageResponses)
+			foreach (TcpMessageResponse response in messageResponses)
 			{
 				try
 				{
-					if (messageResponse2.Command.IndexOf("control") > -1)
+					if (response.Command.IndexOf("control") > -1)
 					{
 						// A control response from a reply means control was gained, unless the
 						// reply was to a release command.
@@ -235,9 +235,9 @@ namespace CGObjects
 						}
 					}
 					// Name der Lok
-					if (messageResponse2.Command.IndexOf("name") > -1)
+					if (response.Command.IndexOf("name") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse.StartsWith("\"") && messageResponse.EndsWith("\""))
 							messageResponse = messageResponse.Substring(1, messageResponse.Length - 2);
 						if (messageResponse != null)
@@ -250,10 +250,10 @@ namespace CGObjects
 					}
 
 					// Protocol
-					if (messageResponse2.Command.IndexOf("protocol") > -1)
+					if (response.Command.IndexOf("protocol") > -1)
 					{
 						functionChange = true;
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							m_Protocol = messageResponse;
@@ -283,9 +283,9 @@ namespace CGObjects
 					}
 
 					// Geschwindigkeit
-					if (messageResponse2.Command.IndexOf("speedstep") > -1)
+					if (response.Command.IndexOf("speedstep") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							int value = Int32.Parse(messageResponse);
@@ -307,9 +307,9 @@ namespace CGObjects
 							m_SpeedStep = value;
 						}
 					}
-					else if (messageResponse2.Command.IndexOf("speedindicator") > -1)
+					else if (response.Command.IndexOf("speedindicator") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							try
@@ -322,9 +322,9 @@ namespace CGObjects
 							}
 						}
 					}
-					else if (messageResponse2.Command.IndexOf("speed") > -1)
+					else if (response.Command.IndexOf("speed") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							int value = Int32.Parse(messageResponse);
@@ -356,9 +356,9 @@ namespace CGObjects
 					}
 
 					// Lokadresse
-					if (messageResponse2.Command.IndexOf("addr") > -1)
+					if (response.Command.IndexOf("addr") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							m_Address = Int32.Parse(messageResponse);
@@ -366,9 +366,9 @@ namespace CGObjects
 					}
 
 					// Fahrtrichtung
-					if (messageResponse2.Command.IndexOf("dir") > -1)
+					if (response.Command.IndexOf("dir") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							m_DirectionBackwards = (messageResponse == "1");
@@ -376,26 +376,26 @@ namespace CGObjects
 					}
 
 					// Funktion Flags
-					if (messageResponse2.Command.IndexOf("funcdesc") > -1)
+					if (response.Command.IndexOf("funcdesc") > -1)
 					{
-						if (messageResponse2.Command.IndexOf("[") > 0)
+						if (response.Command.IndexOf("[") > 0)
 						{
-							string indexText = messageResponse2.Command.Substring(messageResponse2.Command.IndexOf("[") + 1);
+							string indexText = response.Command.Substring(response.Command.IndexOf("[") + 1);
 							if (indexText.IndexOf("]") > -1)
 							{
 								int id = Int32.Parse(indexText.Substring(0, indexText.IndexOf("]")));
 
 								int symbol;
 								string type;
-								if (messageResponse2.Data.IndexOf(",") > 0)
+								if (response.Data.IndexOf(",") > 0)
 								{
-									symbol = Int32.Parse(messageResponse2.Data.Substring(0, messageResponse2.Data.IndexOf(",")));
-									type = messageResponse2.Data.Substring(messageResponse2.Data.IndexOf(",")+1).Trim();
+									symbol = Int32.Parse(response.Data.Substring(0, response.Data.IndexOf(",")));
+									type = response.Data.Substring(response.Data.IndexOf(",")+1).Trim();
 								}
 								else
 								{
 									type = "switch";
-									symbol = Int32.Parse(messageResponse2.Data);
+									symbol = Int32.Parse(response.Data);
 								}
 								// A reported symbol of 2 is stored as 0.
 								if (symbol == 2)
@@ -406,16 +406,16 @@ namespace CGObjects
 							}
 						}
 					}
-					else if (messageResponse2.Command.IndexOf("func") > -1)
+					else if (response.Command.IndexOf("func") > -1)
 					{
-						if (messageResponse2.Command.IndexOf("[") > 0)
+						if (response.Command.IndexOf("[") > 0)
 						{
-							string indexText = messageResponse2.Command.Substring(messageResponse2.Command.IndexOf("[") + 1);
+							string indexText = response.Command.Substring(response.Command.IndexOf("[") + 1);
 							if (indexText.IndexOf("]") > -1)
 							{
 								int id = Int32.Parse(indexText.Substring(0, indexText.IndexOf("]")));
 
-								bool setting = (messageResponse2.Data == "1");
+								bool setting = (response.Data == "1");
 
 								Functions[id].SettingChanged(setting);
 							}
@@ -423,9 +423,9 @@ namespace CGObjects
 					}
 
 					// Nachricht anzeigen
-					if (messageResponse2.Command.IndexOf("msg") > -1)
+					if (response.Command.IndexOf("msg") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							if (messageResponse == "CONTROL_LOST")
