@@ -1031,8 +1031,8 @@ namespace CGObjects
 								if (speedTarget != SpeedReal && m_SpeedLastSet != DateTime.MinValue)
 								{
 									DateTime timeNow = DateTime.Now;
-									int speed = m_Acceleration[(SpeedReal < 0 || SpeedReal == 0 && speedTarget < 0 ? 1 : 0)];
-									if (speed == 0)
+									int acceleration = m_Acceleration[(SpeedReal < 0 || SpeedReal == 0 && speedTarget < 0 ? 1 : 0)];
+									if (acceleration == 0)
 									{
 										// No acceleration: the target is sent at once.
 										if (m_SpeedCalculation)
@@ -1050,12 +1050,12 @@ namespace CGObjects
 										double speedStep = 126.0 / m_Acceleration[dir];
 										if (speedTarget < SpeedReal)
 											speedStep *= -1;
-										// Despite the name this is elapsed seconds: milliseconds
+										// Elapsed seconds: milliseconds
 										// divided by 1000. With acceleration 10 the step is 126/10
 										// = 12.6 per second, so 0.5 s elapsed adds 6.3 to
 										// SpeedReal.
-										double msSinceLastUpdate = (double)(timeNow.Subtract(m_SpeedLastSet).TotalMilliseconds) / 1000;
-										double add = (msSinceLastUpdate * speedStep);
+										double secondsSinceLastUpdate = timeNow.Subtract(m_SpeedLastSet).TotalMilliseconds / 1000;
+										double add = (secondsSinceLastUpdate * speedStep);
 										if (add != 0)
 										{
 											double speedNew = SpeedReal + (add);
