@@ -474,7 +474,7 @@ namespace CGObjects
 			{
 				if (m_Description != null)
 				{
-					return string.Format("{0} ({1})", m_Description.ToString(), m_Address.ToString());
+					return string.Format("{0} ({1})", m_Description, m_Address.ToString());
 				}
 				else
 				{
@@ -617,7 +617,7 @@ namespace CGObjects
 				// Converts a protocol speed step to the 0..126 scale: with 28 steps, step 14 gives
 				// 126 * 14 / 28 = 63. If SpeedStepMax is still 0 the double division gives
 				// infinity or NaN before the cast.
-				int speedGes = (int)((double)126 * ((double)value / (double)SpeedStepMax));
+				int speedGes = (int)(126 * ((double)value / SpeedStepMax));
 				if (m_SpeedSet != speedGes)
 				{
 					this.SpeedSet = speedGes;
@@ -1081,7 +1081,7 @@ namespace CGObjects
 											{
 												if (m_SpeedCalculation)
 												{
-													if ((int)SpeedDirect != Math.Abs((int)speedNew))
+													if (SpeedDirect != Math.Abs((int)speedNew))
 													{
 														SpeedDirect = Math.Abs((int)speedNew);
 													}
