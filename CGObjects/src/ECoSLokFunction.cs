@@ -126,10 +126,10 @@ namespace CGObjects
         {
             // OnChanged fires only when the value really differs, so repeating the same setting
             // stays silent.
-            bool refresh = m_Setting;
+            bool oldSetting = m_Setting;
             m_Setting = setting;
 
-            if (refresh != m_Setting)
+            if (oldSetting != m_Setting)
             {
                 if (OnChanged != null)
                 {
