@@ -94,7 +94,7 @@ namespace CGObjects
         /// <param name="obj">Die Änderung enthaltendes Objekt</param>
         private void ECoSS88_OnObjectInfo(object obj)
         {
-            ArrayList v;
+            ArrayList responses;
             int id;
             string strValue;
             bool queryingObjects = false;
@@ -103,7 +103,7 @@ namespace CGObjects
             if (obj.GetType() == typeof(TcpMessageReply))
             {
                 TcpMessageReply reply = (TcpMessageReply)obj;
-                v = reply.Responses;
+                responses = reply.Responses;
 
                 if (reply.Command == "queryObjects")
                 {
@@ -114,7 +114,7 @@ namespace CGObjects
             else if (obj.GetType() == typeof(TcpMessageEvent))
             {
                 TcpMessageEvent evt = (TcpMessageEvent)obj;
-                v = evt.Responses;
+                responses = evt.Responses;
                 id = evt.ID;
             }
             else
@@ -138,7 +138,7 @@ namespace CGObjects
             bool fireOnPortsChanged = false;
 
             // The matching is by substring, so one response can hit several of the branches below.
-            foreach (TcpMessageResponse res in v)
+            foreach (TcpMessageResponse res in responses)
             {
                 // 1. Control-Info für das Objekt
                 if (res.Command.IndexOf("control") > -1)
