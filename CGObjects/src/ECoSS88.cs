@@ -1,10 +1,6 @@
 using System;
 using System.Collections;
 
-using System.Reflection.Emit;
-using System.Runtime.CompilerServices;
-
-
 using System.Threading;
 
 using CalbeDor;

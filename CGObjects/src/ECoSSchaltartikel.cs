@@ -1,11 +1,6 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Collections;
-using System.Security.Permissions;
 using System.Threading;
-using System.Runtime.InteropServices;
-using Microsoft.Win32;
-using System.Net.Sockets;
 using System.IO;
 
 namespace CGObjects
