@@ -252,9 +252,9 @@ namespace CGObjects
         private void ECoSSchaltartikel_OnObjectInfo(object obj)
         {
             string str;
-            int i;
+            int id;
 
-            ArrayList arr;
+            ArrayList responses;
 
             bool isquery = false;
             CalbeDor.TcpMessageReply rep;
@@ -264,33 +264,33 @@ namespace CGObjects
             if (obj.GetType() == typeof(CalbeDor.TcpMessageReply))
             {
                 rep = (CalbeDor.TcpMessageReply)obj;
-                arr = rep.Responses;
+                responses = rep.Responses;
                 if (rep.Command == "queryObjects")
                     isquery = true;
-                i = rep.ID;
+                id = rep.ID;
             }
             else if (obj.GetType() == typeof(CalbeDor.TcpMessageEvent))
             {
                 ev = (CalbeDor.TcpMessageEvent)obj;
-                arr = ev.Responses;
-                i = ev.ID;
+                responses = ev.Responses;
+                id = ev.ID;
             }
             else return;
 
             // OnObjectInfo is raised for every object, so each instance filters on its own ID.
-            if (i != ID) return;
+            if (id != ID) return;
 
             // Replies to queryObjects are dropped here, before any field is touched.
             if (isquery)
                 return;
 
-            bool hasChanged = false, hasChanged2 = false;
+            bool definitionChanged = false, valueChanged = false;
 
-            foreach (CalbeDor.TCP.TcpMessageResponse r in arr)
+            foreach (CalbeDor.TCP.TcpMessageResponse r in responses)
             {
                 // Matching is by substring, so any response command containing "state" lands here.
                 // In PULSE mode both replies and events update the state, but only a reply sets
-                // hasChanged2.
+                // valueChanged.
                 if (r.Command.IndexOf("state") > -1)
                 {
                     if (m_Mode == "PULSE")
@@ -303,7 +303,7 @@ namespace CGObjects
                                 int stateOld = m_State;
                                 m_State = int.Parse(str);
 
-                                hasChanged2 = true;
+                                valueChanged = true;
 
                                 // Clearing the switched time makes the worker's first blink check
                                 // toggle at once. Setting the changed time starts a blink period
@@ -420,7 +420,7 @@ namespace CGObjects
                 {
                     // Mode, type and symbol feed the State, States and Symbol members, so a change
                     // to any of them raises OnDefinitionChanged.
-                    hasChanged = true;
+                    definitionChanged = true;
                     str = r.Data;
                     if (str != null)
                     {
@@ -430,7 +430,7 @@ namespace CGObjects
 
                 if (r.Command.IndexOf("type") > -1)
                 {
-                    hasChanged = true;
+                    definitionChanged = true;
                     str = r.Data;
                     if (str != null)
                     {
@@ -449,7 +449,7 @@ namespace CGObjects
 
                 if (r.Command.IndexOf("symbol") > -1)
                 {
-                    hasChanged = true;
+                    definitionChanged = true;
                     str = r.Data;
                     if (str != null)
                     {
@@ -484,10 +484,10 @@ namespace CGObjects
 
             // Raised once per message, after all its response lines. Events always raise
             // OnValueChanged, and replies raise it only after a PULSE-mode state update.
-            if (obj.GetType() == typeof(CalbeDor.TcpMessageEvent) || hasChanged2 == true)
+            if (obj.GetType() == typeof(CalbeDor.TcpMessageEvent) || valueChanged == true)
                 if (OnValueChanged != null)
                     OnValueChanged();
-            if (hasChanged == true)
+            if (definitionChanged == true)
                 if (OnDefinitionChanged != null)
                     OnDefinitionChanged();
         }
