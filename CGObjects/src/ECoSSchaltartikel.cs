@@ -854,7 +854,7 @@ namespace CGObjects
 
         private void WorkerThreadMethod()
         {
-            int blinkDauerTimeout = 0;
+            int timeout = 0;
 
             try
             {
@@ -868,7 +868,7 @@ namespace CGObjects
                         // The timeout is 0, so this only polls the shutdown event. Any result
                         // other than WAIT_TIMEOUT (258, the Win32 value), including a failed wait,
                         // ends the loop. The loop is paced by the Sleep(1) below.
-                        if ((CalbeDor.WinApi.WaitForSingleObject(WorkerThreadShutdownEvent, blinkDauerTimeout) != WAIT_TIMEOUT) || (shutdown == true))
+                        if ((CalbeDor.WinApi.WaitForSingleObject(WorkerThreadShutdownEvent, timeout) != WAIT_TIMEOUT) || (shutdown == true))
                             break;
                         if (m_WorkerThreadSuspended == false)
                         {
