@@ -189,7 +189,7 @@ namespace CGObjects
 			string messageResponse;
 			int messageID = 0;
 			ArrayList messageResponses;
-			bool messageFunction = false;
+			bool queryingObjects = false;
 			bool functionChange = false;
 
 			// Antwort auf eine Abfrage
@@ -198,7 +198,7 @@ namespace CGObjects
 				TcpMessageReply messageReply = (TcpMessageReply)obj;
 				messageResponses = messageReply.Responses;
 				if (messageReply.Command == "queryObjects")
-					messageFunction = true;
+					queryingObjects = true;
 				messageID = messageReply.ID;
 			}
 			// textseitiges Ereignis
@@ -215,7 +215,7 @@ namespace CGObjects
 				return;
 
 			// Replies to queryObjects carry this ID but are ignored here.
-			if (messageFunction)
+			if (queryingObjects)
 				return;
 
 			foreach (TcpMessageResponse response in messageResponses)
