@@ -1055,10 +1055,10 @@ namespace CGObjects
 										// = 12.6 per second, so 0.5 s elapsed adds 6.3 to
 										// SpeedReal.
 										double secondsSinceLastUpdate = timeNow.Subtract(m_SpeedLastSet).TotalMilliseconds / 1000;
-										double add = (secondsSinceLastUpdate * speedStep);
+										double add = secondsSinceLastUpdate * speedStep;
 										if (add != 0)
 										{
-											double speedNew = SpeedReal + (add);
+											double speedNew = SpeedReal + add;
 											// Clamp so the simulated speed never overshoots the
 											// target in either direction; without it the loop
 											// would oscillate around speedTarget.
