@@ -189,7 +189,7 @@ namespace CGObjects
 			string messageResponse;
 			int messageID = 0;
 			ArrayList messageResponses;
-			bool messageFunction = false;
+			bool queryingObjects = false;
 			bool functionChange = false;
 
 			// Antwort auf eine Abfrage
@@ -198,7 +198,7 @@ namespace CGObjects
 				TcpMessageReply messageReply = (TcpMessageReply)obj;
 				messageResponses = messageReply.Responses;
 				if (messageReply.Command == "queryObjects")
-					messageFunction = true;
+					queryingObjects = true;
 				messageID = messageReply.ID;
 			}
 			// textseitiges Ereignis
@@ -215,14 +215,14 @@ namespace CGObjects
 				return;
 
 			// Replies to queryObjects carry this ID but are ignored here.
-			if (messageFunction)
+			if (queryingObjects)
 				return;
 
-			foreach (TcpMessageResponse messageResponse2 in messageResponses)
+			foreach (TcpMessageResponse response in messageResponses)
 			{
 				try
 				{
-					if (messageResponse2.Command.IndexOf("control") > -1)
+					if (response.Command.IndexOf("control") > -1)
 					{
 						// A control response from a reply means control was gained, unless the
 						// reply was to a release command.
@@ -235,9 +235,9 @@ namespace CGObjects
 						}
 					}
 					// Name der Lok
-					if (messageResponse2.Command.IndexOf("name") > -1)
+					if (response.Command.IndexOf("name") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse.StartsWith("\"") && messageResponse.EndsWith("\""))
 							messageResponse = messageResponse.Substring(1, messageResponse.Length - 2);
 						if (messageResponse != null)
@@ -250,10 +250,10 @@ namespace CGObjects
 					}
 
 					// Protocol
-					if (messageResponse2.Command.IndexOf("protocol") > -1)
+					if (response.Command.IndexOf("protocol") > -1)
 					{
 						functionChange = true;
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							m_Protocol = messageResponse;
@@ -283,9 +283,9 @@ namespace CGObjects
 					}
 
 					// Geschwindigkeit
-					if (messageResponse2.Command.IndexOf("speedstep") > -1)
+					if (response.Command.IndexOf("speedstep") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							int value = Int32.Parse(messageResponse);
@@ -307,9 +307,9 @@ namespace CGObjects
 							m_SpeedStep = value;
 						}
 					}
-					else if (messageResponse2.Command.IndexOf("speedindicator") > -1)
+					else if (response.Command.IndexOf("speedindicator") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							try
@@ -322,9 +322,9 @@ namespace CGObjects
 							}
 						}
 					}
-					else if (messageResponse2.Command.IndexOf("speed") > -1)
+					else if (response.Command.IndexOf("speed") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							int value = Int32.Parse(messageResponse);
@@ -356,9 +356,9 @@ namespace CGObjects
 					}
 
 					// Lokadresse
-					if (messageResponse2.Command.IndexOf("addr") > -1)
+					if (response.Command.IndexOf("addr") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							m_Address = Int32.Parse(messageResponse);
@@ -366,9 +366,9 @@ namespace CGObjects
 					}
 
 					// Fahrtrichtung
-					if (messageResponse2.Command.IndexOf("dir") > -1)
+					if (response.Command.IndexOf("dir") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							m_DirectionBackwards = (messageResponse == "1");
@@ -376,26 +376,26 @@ namespace CGObjects
 					}
 
 					// Funktion Flags
-					if (messageResponse2.Command.IndexOf("funcdesc") > -1)
+					if (response.Command.IndexOf("funcdesc") > -1)
 					{
-						if (messageResponse2.Command.IndexOf("[") > 0)
+						if (response.Command.IndexOf("[") > 0)
 						{
-							string comcom = messageResponse2.Command.Substring(messageResponse2.Command.IndexOf("[") + 1);
-							if (comcom.IndexOf("]") > -1)
+							string indexText = response.Command.Substring(response.Command.IndexOf("[") + 1);
+							if (indexText.IndexOf("]") > -1)
 							{
-								int id = Int32.Parse(comcom.Substring(0, comcom.IndexOf("]")));
+								int id = Int32.Parse(indexText.Substring(0, indexText.IndexOf("]")));
 
 								int symbol;
 								string type;
-								if (messageResponse2.Data.IndexOf(",") > 0)
+								if (response.Data.IndexOf(",") > 0)
 								{
-									symbol = Int32.Parse(messageResponse2.Data.Substring(0, messageResponse2.Data.IndexOf(",")));
-									type = messageResponse2.Data.Substring(messageResponse2.Data.IndexOf(",")+1).Trim();
+									symbol = Int32.Parse(response.Data.Substring(0, response.Data.IndexOf(",")));
+									type = response.Data.Substring(response.Data.IndexOf(",")+1).Trim();
 								}
 								else
 								{
 									type = "switch";
-									symbol = Int32.Parse(messageResponse2.Data);
+									symbol = Int32.Parse(response.Data);
 								}
 								// A reported symbol of 2 is stored as 0.
 								if (symbol == 2)
@@ -406,16 +406,16 @@ namespace CGObjects
 							}
 						}
 					}
-					else if (messageResponse2.Command.IndexOf("func") > -1)
+					else if (response.Command.IndexOf("func") > -1)
 					{
-						if (messageResponse2.Command.IndexOf("[") > 0)
+						if (response.Command.IndexOf("[") > 0)
 						{
-							string comcom = messageResponse2.Command.Substring(messageResponse2.Command.IndexOf("[") + 1);
-							if (comcom.IndexOf("]") > -1)
+							string indexText = response.Command.Substring(response.Command.IndexOf("[") + 1);
+							if (indexText.IndexOf("]") > -1)
 							{
-								int id = Int32.Parse(comcom.Substring(0, comcom.IndexOf("]")));
+								int id = Int32.Parse(indexText.Substring(0, indexText.IndexOf("]")));
 
-								bool setting = (messageResponse2.Data == "1");
+								bool setting = (response.Data == "1");
 
 								Functions[id].SettingChanged(setting);
 							}
@@ -423,9 +423,9 @@ namespace CGObjects
 					}
 
 					// Nachricht anzeigen
-					if (messageResponse2.Command.IndexOf("msg") > -1)
+					if (response.Command.IndexOf("msg") > -1)
 					{
-						messageResponse = messageResponse2.Data;
+						messageResponse = response.Data;
 						if (messageResponse != null)
 						{
 							if (messageResponse == "CONTROL_LOST")
@@ -474,7 +474,7 @@ namespace CGObjects
 			{
 				if (m_Description != null)
 				{
-					return string.Format("{0} ({1})", m_Description.ToString(), m_Address.ToString());
+					return string.Format("{0} ({1})", m_Description, m_Address.ToString());
 				}
 				else
 				{
@@ -617,7 +617,7 @@ namespace CGObjects
 				// Converts a protocol speed step to the 0..126 scale: with 28 steps, step 14 gives
 				// 126 * 14 / 28 = 63. If SpeedStepMax is still 0 the double division gives
 				// infinity or NaN before the cast.
-				int speedGes = (int)((double)126 * ((double)value / (double)SpeedStepMax));
+				int speedGes = (int)(126 * ((double)value / SpeedStepMax));
 				if (m_SpeedSet != speedGes)
 				{
 					this.SpeedSet = speedGes;
@@ -804,13 +804,11 @@ namespace CGObjects
 		private string BuildImageFileName()
 		{
 			string ret = "";
-			char c;
 
 			if (Description != null)
 			{
-				foreach (char c2 in Description)
+				foreach (char c in Description)
 				{
-					c = c2;
 					// Keeps only letters, digits, German umlauts, space, dot, hyphen and
 					// underscore; the result is trimmed and used as the settings file base name.
 					if (
@@ -1033,8 +1031,8 @@ namespace CGObjects
 								if (speedTarget != SpeedReal && m_SpeedLastSet != DateTime.MinValue)
 								{
 									DateTime timeNow = DateTime.Now;
-									int speed = m_Acceleration[(SpeedReal < 0 || SpeedReal == 0 && speedTarget < 0 ? 1 : 0)];
-									if (speed == 0)
+									int acceleration = m_Acceleration[(SpeedReal < 0 || SpeedReal == 0 && speedTarget < 0 ? 1 : 0)];
+									if (acceleration == 0)
 									{
 										// No acceleration: the target is sent at once.
 										if (m_SpeedCalculation)
@@ -1052,15 +1050,15 @@ namespace CGObjects
 										double speedStep = 126.0 / m_Acceleration[dir];
 										if (speedTarget < SpeedReal)
 											speedStep *= -1;
-										// Despite the name this is elapsed seconds: milliseconds
+										// Elapsed seconds: milliseconds
 										// divided by 1000. With acceleration 10 the step is 126/10
 										// = 12.6 per second, so 0.5 s elapsed adds 6.3 to
 										// SpeedReal.
-										double msSinceLastUpdate = (double)(timeNow.Subtract(m_SpeedLastSet).TotalMilliseconds) / 1000;
-										double add = (msSinceLastUpdate * speedStep);
+										double secondsSinceLastUpdate = timeNow.Subtract(m_SpeedLastSet).TotalMilliseconds / 1000;
+										double add = secondsSinceLastUpdate * speedStep;
 										if (add != 0)
 										{
-											double speedNew = SpeedReal + (add);
+											double speedNew = SpeedReal + add;
 											// Clamp so the simulated speed never overshoots the
 											// target in either direction; without it the loop
 											// would oscillate around speedTarget.
@@ -1083,7 +1081,7 @@ namespace CGObjects
 											{
 												if (m_SpeedCalculation)
 												{
-													if ((int)SpeedDirect != Math.Abs((int)speedNew))
+													if (SpeedDirect != Math.Abs((int)speedNew))
 													{
 														SpeedDirect = Math.Abs((int)speedNew);
 													}

@@ -1,11 +1,6 @@
 using System;
-using System.Runtime.CompilerServices;
 using System.Collections;
-using System.Security.Permissions;
 using System.Threading;
-using System.Runtime.InteropServices;
-using Microsoft.Win32;
-using System.Net.Sockets;
 using System.IO;
 
 namespace CGObjects
@@ -196,34 +191,34 @@ namespace CGObjects
                 GPObjects.Add(new GPObject(false, 0, null, "GP_gerade", new GPWay[] { new GPWay(1, new int[] { 3 }), new GPWay(3, new int[] { 1 }) }));
                 GPObjects.Add(new GPObject(false, 1, null, "GP_gerade_kurz", new GPWay[] { new GPWay(1, new int[] { 3 }), new GPWay(3, new int[] { 1 }) }));
                 GPObjects.Add(new GPObject(false, 2, null, "GP_kurve", new GPWay[] { new GPWay(2, new int[] { 3 }), new GPWay(3, new int[] { 2 }) }));
-                GPObjects.Add(new GPObject(false, 3, new byte[] { (byte)1, (byte)2 }, "GP_weiche_2", new GPWay[] { new GPWay(1, new int[] { 3 }, new int[] { 0 }), new GPWay(3, new int[] { 1, 4 }, new int[] { 0, 1 }), new GPWay(4, new int[] { 3 }, new int[] { 1 }) }));
-                GPObjects.Add(new GPObject(false, 4, new byte[] { (byte)1, (byte)2, (byte)3 }, "GP_weiche_3", new GPWay[] { new GPWay(1, new int[] { 3 }, new int[] { 0 }), new GPWay(3, new int[] { 1, 4, 2 }, new int[] { 0, 1, 2 }) }));
+                GPObjects.Add(new GPObject(false, 3, new byte[] { 1, 2 }, "GP_weiche_2", new GPWay[] { new GPWay(1, new int[] { 3 }, new int[] { 0 }), new GPWay(3, new int[] { 1, 4 }, new int[] { 0, 1 }), new GPWay(4, new int[] { 3 }, new int[] { 1 }) }));
+                GPObjects.Add(new GPObject(false, 4, new byte[] { 1, 2, 3 }, "GP_weiche_3", new GPWay[] { new GPWay(1, new int[] { 3 }, new int[] { 0 }), new GPWay(3, new int[] { 1, 4, 2 }, new int[] { 0, 1, 2 }) }));
                 GPObjects.Add(new GPObject(false, 5, null, "GP_kreuzung", new GPWay[] { new GPWay(1, new int[] { 3 }), new GPWay(3, new int[] { 1 }), new GPWay(2, new int[] { 4 }), new GPWay(4, new int[] { 2 }) }));
                 GPObjects.Add(new GPObject(false, 6, null, "GP_schraege", new GPWay[] { new GPWay(2, new int[] { 3 }), new GPWay(3, new int[] { 2 }) }));
-                GPObjects.Add(new GPObject(false, 7, new byte[] { (byte)1, (byte)2 }, "GP_light", null));
+                GPObjects.Add(new GPObject(false, 7, new byte[] { 1, 2 }, "GP_light", null));
                 GPObjects.Add(new GPObject(false, 8, null, "GP_prellbock", null));
-                GPObjects.Add(new GPObject(false, 9, new byte[] { (byte)1, (byte)2 }, "GP_zweibegriff", null));
-                GPObjects.Add(new GPObject(false, 10, new byte[] { (byte)1, (byte)2, (byte)3 }, "GP_dreibegriff", null));
-                GPObjects.Add(new GPObject(false, 11, new byte[] { (byte)1, (byte)2, (byte)3, (byte)4 }, "GP_vierbegriff", null));
-                GPObjects.Add(new GPObject(false, 12, new byte[] { (byte)1, (byte)2 }, "GP_kupplung", null));
-                GPObjects.Add(new GPObject(false, 13, new byte[] { (byte)1, (byte)2, (byte)3, (byte)4 }, "GP_dkw", new GPWay[] { new GPWay(1, new int[] { 3, 2 }, new int[] { 0, 2 }), new GPWay(3, new int[] { 1, 4 }, new int[] { 0, 3 }), new GPWay(2, new int[] { 4, 1 }, new int[] { 1, 2 }), new GPWay(4, new int[] { 2, 3 }, new int[] { 1, 3 }) }));
-                GPObjects.Add(new GPObject(false, 14, new byte[] { (byte)1 }, "GP_pin_blue", null));
-                GPObjects.Add(new GPObject(false, 15, new byte[] { (byte)1 }, "GP_pin_red", null));
-                GPObjects.Add(new GPObject(false, 16, new byte[] { (byte)1 }, "GP_pin_green", null));
-                GPObjects.Add(new GPObject(false, 17, new byte[] { (byte)1 }, "GP_pin_yellow", null));
-                GPObjects.Add(new GPObject(false, 18, new byte[] { (byte)1, (byte)2 }, "GP_pfeil_blue", null));
-                GPObjects.Add(new GPObject(false, 19, new byte[] { (byte)1, (byte)2 }, "GP_pfeil_red", null));
-                GPObjects.Add(new GPObject(false, 20, new byte[] { (byte)1, (byte)2 }, "GP_pfeil_yellow", null));
-                GPObjects.Add(new GPObject(false, 21, new byte[] { (byte)1, (byte)2 }, "GP_pfeil_green", null));
-                GPObjects.Add(new GPObject(false, 22, new byte[] { (byte)1, (byte)2 }, "GP_pfeil_klein_blue", null));
-                GPObjects.Add(new GPObject(false, 23, new byte[] { (byte)1, (byte)2 }, "GP_pfeil_klein_red", null));
-                GPObjects.Add(new GPObject(false, 24, new byte[] { (byte)1, (byte)2 }, "GP_pfeil_klein_yellow", null));
-                GPObjects.Add(new GPObject(false, 25, new byte[] { (byte)1, (byte)2 }, "GP_pfeil_klein_green", null));
-                GPObjects.Add(new GPObject(false, 26, new byte[] { (byte)1, (byte)2 }, "GP_dkw_2", new GPWay[] { new GPWay(1, new int[] { 3, 2 }, new int[] { 0, 1 }), new GPWay(2, new int[] { 4, 1 }, new int[] { 0, 1 }), new GPWay(3, new int[] { 1, 4 }, new int[] { 0, 1 }), new GPWay(4, new int[] { 2, 3 }, new int[] { 0, 1 }) }));
+                GPObjects.Add(new GPObject(false, 9, new byte[] { 1, 2 }, "GP_zweibegriff", null));
+                GPObjects.Add(new GPObject(false, 10, new byte[] { 1, 2, 3 }, "GP_dreibegriff", null));
+                GPObjects.Add(new GPObject(false, 11, new byte[] { 1, 2, 3, 4 }, "GP_vierbegriff", null));
+                GPObjects.Add(new GPObject(false, 12, new byte[] { 1, 2 }, "GP_kupplung", null));
+                GPObjects.Add(new GPObject(false, 13, new byte[] { 1, 2, 3, 4 }, "GP_dkw", new GPWay[] { new GPWay(1, new int[] { 3, 2 }, new int[] { 0, 2 }), new GPWay(3, new int[] { 1, 4 }, new int[] { 0, 3 }), new GPWay(2, new int[] { 4, 1 }, new int[] { 1, 2 }), new GPWay(4, new int[] { 2, 3 }, new int[] { 1, 3 }) }));
+                GPObjects.Add(new GPObject(false, 14, new byte[] { 1 }, "GP_pin_blue", null));
+                GPObjects.Add(new GPObject(false, 15, new byte[] { 1 }, "GP_pin_red", null));
+                GPObjects.Add(new GPObject(false, 16, new byte[] { 1 }, "GP_pin_green", null));
+                GPObjects.Add(new GPObject(false, 17, new byte[] { 1 }, "GP_pin_yellow", null));
+                GPObjects.Add(new GPObject(false, 18, new byte[] { 1, 2 }, "GP_pfeil_blue", null));
+                GPObjects.Add(new GPObject(false, 19, new byte[] { 1, 2 }, "GP_pfeil_red", null));
+                GPObjects.Add(new GPObject(false, 20, new byte[] { 1, 2 }, "GP_pfeil_yellow", null));
+                GPObjects.Add(new GPObject(false, 21, new byte[] { 1, 2 }, "GP_pfeil_green", null));
+                GPObjects.Add(new GPObject(false, 22, new byte[] { 1, 2 }, "GP_pfeil_klein_blue", null));
+                GPObjects.Add(new GPObject(false, 23, new byte[] { 1, 2 }, "GP_pfeil_klein_red", null));
+                GPObjects.Add(new GPObject(false, 24, new byte[] { 1, 2 }, "GP_pfeil_klein_yellow", null));
+                GPObjects.Add(new GPObject(false, 25, new byte[] { 1, 2 }, "GP_pfeil_klein_green", null));
+                GPObjects.Add(new GPObject(false, 26, new byte[] { 1, 2 }, "GP_dkw_2", new GPWay[] { new GPWay(1, new int[] { 3, 2 }, new int[] { 0, 1 }), new GPWay(2, new int[] { 4, 1 }, new int[] { 0, 1 }), new GPWay(3, new int[] { 1, 4 }, new int[] { 0, 1 }), new GPWay(4, new int[] { 2, 3 }, new int[] { 0, 1 }) }));
                 GPObjects.Add(new GPObject(false, 27, null, "GP_kreuzung_schraeg", null));
                 GPObjects.Add(new GPObject(false, 28, null, "GP_bruecke", new GPWay[] { new GPWay(1, new int[] { 3 }), new GPWay(3, new int[] { 1 }) }));
                 GPObjects.Add(new GPObject(false, 29, null, "GP_bruecke_uebergang", new GPWay[] { new GPWay(1, new int[] { 3 }), new GPWay(3, new int[] { 1 }), new GPWay(2, new int[] { 4 }), new GPWay(4, new int[] { 2 }) }));
-                GPObjects.Add(new GPObject(false, 30, new byte[] { (byte)1, (byte)2 }, "GP_gleissperre", null));
+                GPObjects.Add(new GPObject(false, 30, new byte[] { 1, 2 }, "GP_gleissperre", null));
                 GPObjects.Add(new GPObject(false, 31, null, "GP_zahnrad", null));
                 GPObjects.Add(new GPObject(false, 32, null, "GP_text", null));
                 GPObjects.Add(new GPObject(false, 33, null, "GP_gerade_kurz_pfeil", new GPWay[] { new GPWay(1, new int[] { 3 }) }));
@@ -257,9 +252,9 @@ namespace CGObjects
         private void ECoSSchaltartikel_OnObjectInfo(object obj)
         {
             string str;
-            int i;
+            int id;
 
-            ArrayList arr;
+            ArrayList responses;
 
             bool isquery = false;
             CalbeDor.TcpMessageReply rep;
@@ -269,33 +264,33 @@ namespace CGObjects
             if (obj.GetType() == typeof(CalbeDor.TcpMessageReply))
             {
                 rep = (CalbeDor.TcpMessageReply)obj;
-                arr = rep.Responses;
+                responses = rep.Responses;
                 if (rep.Command == "queryObjects")
                     isquery = true;
-                i = rep.ID;
+                id = rep.ID;
             }
             else if (obj.GetType() == typeof(CalbeDor.TcpMessageEvent))
             {
                 ev = (CalbeDor.TcpMessageEvent)obj;
-                arr = ev.Responses;
-                i = ev.ID;
+                responses = ev.Responses;
+                id = ev.ID;
             }
             else return;
 
             // OnObjectInfo is raised for every object, so each instance filters on its own ID.
-            if (i != ID) return;
+            if (id != ID) return;
 
             // Replies to queryObjects are dropped here, before any field is touched.
             if (isquery)
                 return;
 
-            bool hasChanged = false, hasChanged2 = false;
+            bool definitionChanged = false, valueChanged = false;
 
-            foreach (CalbeDor.TCP.TcpMessageResponse r in arr)
+            foreach (CalbeDor.TCP.TcpMessageResponse r in responses)
             {
                 // Matching is by substring, so any response command containing "state" lands here.
                 // In PULSE mode both replies and events update the state, but only a reply sets
-                // hasChanged2.
+                // valueChanged.
                 if (r.Command.IndexOf("state") > -1)
                 {
                     if (m_Mode == "PULSE")
@@ -308,7 +303,7 @@ namespace CGObjects
                                 int stateOld = m_State;
                                 m_State = int.Parse(str);
 
-                                hasChanged2 = true;
+                                valueChanged = true;
 
                                 // Clearing the switched time makes the worker's first blink check
                                 // toggle at once. Setting the changed time starts a blink period
@@ -425,7 +420,7 @@ namespace CGObjects
                 {
                     // Mode, type and symbol feed the State, States and Symbol members, so a change
                     // to any of them raises OnDefinitionChanged.
-                    hasChanged = true;
+                    definitionChanged = true;
                     str = r.Data;
                     if (str != null)
                     {
@@ -435,7 +430,7 @@ namespace CGObjects
 
                 if (r.Command.IndexOf("type") > -1)
                 {
-                    hasChanged = true;
+                    definitionChanged = true;
                     str = r.Data;
                     if (str != null)
                     {
@@ -454,7 +449,7 @@ namespace CGObjects
 
                 if (r.Command.IndexOf("symbol") > -1)
                 {
-                    hasChanged = true;
+                    definitionChanged = true;
                     str = r.Data;
                     if (str != null)
                     {
@@ -489,10 +484,10 @@ namespace CGObjects
 
             // Raised once per message, after all its response lines. Events always raise
             // OnValueChanged, and replies raise it only after a PULSE-mode state update.
-            if (obj.GetType() == typeof(CalbeDor.TcpMessageEvent) || hasChanged2 == true)
+            if (obj.GetType() == typeof(CalbeDor.TcpMessageEvent) || valueChanged == true)
                 if (OnValueChanged != null)
                     OnValueChanged();
-            if (hasChanged == true)
+            if (definitionChanged == true)
                 if (OnDefinitionChanged != null)
                     OnDefinitionChanged();
         }
@@ -859,7 +854,7 @@ namespace CGObjects
 
         private void WorkerThreadMethod()
         {
-            int blinkDauerTimeout = 0;
+            int timeout = 0;
 
             try
             {
@@ -873,7 +868,7 @@ namespace CGObjects
                         // The timeout is 0, so this only polls the shutdown event. Any result
                         // other than WAIT_TIMEOUT (258, the Win32 value), including a failed wait,
                         // ends the loop. The loop is paced by the Sleep(1) below.
-                        if ((CalbeDor.WinApi.WaitForSingleObject(WorkerThreadShutdownEvent, blinkDauerTimeout) != WAIT_TIMEOUT) || (shutdown == true))
+                        if ((CalbeDor.WinApi.WaitForSingleObject(WorkerThreadShutdownEvent, timeout) != WAIT_TIMEOUT) || (shutdown == true))
                             break;
                         if (m_WorkerThreadSuspended == false)
                         {
