@@ -717,7 +717,7 @@ namespace CGController
 									LinkedObjectsSchaltartikel.Add(member);
 
 							if (LinkedObjectsSchaltartikel.Count > 0)
-								m_ECoSCom.MultiTraktionSchaltartikelChilds.Add(new MultiTraktion(id, LinkedObjectsSchaltartikel));
+								m_ECoSCom.MultiTraktionSchaltartikel.Add(new MultiTraktion(id, LinkedObjectsSchaltartikel));
 						}
 						else if (IsS88ID(id) == true)
 						{

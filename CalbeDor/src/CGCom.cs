@@ -129,7 +129,7 @@ namespace CalbeDor
                 return m_MultiTraktionLok;
             }
         }
-        public ArrayList MultiTraktionSchaltartikelChilds
+        public ArrayList MultiTraktionSchaltartikel
         {
             get
             {
@@ -278,7 +278,7 @@ namespace CalbeDor
         {
             try
             {
-                foreach (MultiTraktion multiTraktion in MultiTraktionSchaltartikelChilds)
+                foreach (MultiTraktion multiTraktion in MultiTraktionSchaltartikel)
                 {
                     foreach (int child in multiTraktion.Childs)
                     {
@@ -298,7 +298,7 @@ namespace CalbeDor
         {
             try
             {
-                foreach (MultiTraktion multiTraktion in MultiTraktionSchaltartikelChilds)
+                foreach (MultiTraktion multiTraktion in MultiTraktionSchaltartikel)
                 {
                     if (multiTraktion.ID == id)
                         return true;
